@@ -1,0 +1,94 @@
+using System;
+using Lassalle.Flow;
+using PrisaZo.Media;
+using DirectShowLib;
+
+namespace PrisaZo.Controller.New
+{
+    /// <summary>
+    /// Describes a live video capture device and tracks whether its stream is currently available.
+    /// </summary>
+    public class LiveInfo : DrawableInfo
+    {
+        #region Members
+
+        private string mPath;
+
+        private string mFullName;
+
+        #endregion
+
+        #region Public methods
+
+        public LiveInfo(MediaManager iParent, DsDevice iDevice)
+            : base(iParent)
+        {
+            mPath = iDevice.DevicePath;
+            mName = iDevice.Name;
+            mFullName = iDevice.Name;
+            
+            bool lExists = TextureLoader.Singleton.DoesStreamExist(mPath);
+            if (lExists)
+            {
+                // Error code 0 marks the device as present; 2 marks it as missing.
+                mErrorCode = 0;
+            }
+            else
+            {
+                mErrorCode = 2;
+            }
+        }
+        public LiveInfo()
+        {
+        }
+        public override Scenes.ADrawable CreateInstance()
+        {
+            try
+            {
+                Scenes.ADrawable lDrawable = new LiveTexture(mPath);
+                ErrorCode = 0;
+                return lDrawable;
+            }
+            catch (AvException ex)
+            {
+                ErrorCode = ex.ErrorCode;
+                // Rethrowing with "throw ex" resets the stack trace to this method.
+                throw ex;
+            }
+        }
+        /// <summary>
+        /// Only switches between the present and missing states, so any other code set by a failed
+        /// CreateInstance is left unchanged.
+        /// </summary>
+        public override void UpdateErrorCode()
+        {
+            bool lExists = TextureLoader.Singleton.DoesStreamExist(mPath);
+            if (ErrorCode == 2 && lExists)
+            {
+                ErrorCode = 0;
+            }
+            if (ErrorCode == 0 && !lExists)
+            {
+                ErrorCode = 2;
+            }
+        }
+
+        #endregion
+
+        #region Public properties
+
+        [PrisaZo.Scenes.Attributes.ReadOnly]
+        [PrisaZo.Scenes.Attributes.ExposedProperty("Path")]
+        public string Path { get { return mPath; } set { mPath = value; } }
+
+        [PrisaZo.Scenes.Attributes.ReadOnly]
+        [PrisaZo.Scenes.Attributes.ExposedProperty("Source name")]
+        public String FullName
+        {
+            get { return mFullName; }
+            set { mFullName = value; }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace PrisaZo.Scenes.Attributes
+{
+    /// <summary>
+    /// Marker attribute; carries no data.
+    /// </summary>
+    public class ReadOnlyAttribute : Attribute
+    {
+    }
+}
