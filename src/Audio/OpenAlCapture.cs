@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using Tao.OpenAl;
 
 namespace PrisaZo.Audio
@@ -34,6 +35,10 @@ namespace PrisaZo.Audio
 
         static OpenAlCapture mSingleton;
         float mBufferVolume;
+        /// <summary>
+        /// One segment as it comes from the device, before it is copied into the ring.
+        /// </summary>
+        short[] mSegment;
 
         OpenAlCapture()
         {
@@ -48,6 +53,7 @@ namespace PrisaZo.Audio
             }
             mMaxFftValues = new float[mNoSegments];
 
+            mSegment = new short[mSegmentSize];
             mFftComp = new FftComp(mSegmentSize);
             // The beat period is the segment duration: 1024 / 44100 is about 0.0232 s.
             mBeatComp = new BeatProcessor(mSegmentSize, (float)mSegmentSize / mFreq);
@@ -146,6 +152,66 @@ namespace PrisaZo.Audio
 
             Alc.alcCaptureStart(mDevice);
             mStarted = true;
+        }
+
+        /// <summary>
+        /// Takes every whole segment the capture device holds into the ring, in place of the oldest,
+        /// so that this[0] stays the oldest sample and AudioLatestUpdateIndex the start of the
+        /// newest segment. Each segment gets its FFT, its maximum and its volume, and is passed on
+        /// to the beat processor, whose period is one segment. Without a device nothing is read.
+        /// </summary>
+        public void UpdateBuffer(int iFrameIndex)
+        {
+            if (!mStarted || mDevice == IntPtr.Zero)
+                return;
+
+            int lAvailable;
+            Alc.alcGetIntegerv(mDevice, Alc.ALC_CAPTURE_SAMPLES, 1, out lAvailable);
+            int lSegments = lAvailable / mSegmentSize;
+            if (lSegments <= 0)
+                return;
+
+            GCHandle lPinned = GCHandle.Alloc(mSegment, GCHandleType.Pinned);
+            try
+            {
+                for (int s = 0; s < lSegments; s++)
+                {
+                    Alc.alcCaptureSamples(mDevice, lPinned.AddrOfPinnedObject(), mSegmentSize);
+                    Array.Copy(mSegment, 0, mAudioData, mAudioDataStartIndex, mSegmentSize);
+                    mAudioDataStartIndex = (mAudioDataStartIndex + mSegmentSize) % mBufferLength;
+
+                    mNewestSegmentIndex = (mNewestSegmentIndex + 1) % mNoSegments;
+                    mMaxFftValues[mNewestSegmentIndex] = mFftComp.ComputeFft(mSegment, 0, mFfts[mNewestSegmentIndex]);
+                    mSegmentVolumes[mNewestSegmentIndex] = SegmentVolume(mSegment);
+
+                    float lTotal = 0;
+                    for (int i = 0; i < mNoSegments; i++)
+                    {
+                        lTotal += mSegmentVolumes[i];
+                    }
+                    mBufferVolume = lTotal / mNoSegments;
+
+                    mBeatComp.ComputeBeatValue(Fft, mBufferVolume, iFrameIndex);
+                }
+            }
+            finally
+            {
+                lPinned.Free();
+            }
+        }
+
+        /// <summary>
+        /// The RMS level of a segment in percent of full scale: a full-scale sine gives about 71,
+        /// and under 5 counts as quiet.
+        /// </summary>
+        static float SegmentVolume(short[] iSamples)
+        {
+            double lSum = 0;
+            for (int i = 0; i < iSamples.Length; i++)
+            {
+                lSum += (double)iSamples[i] * iSamples[i];
+            }
+            return (float)(100.0 * Math.Sqrt(lSum / iSamples.Length) / 32768.0);
         }
 
         public void StopCapture()

@@ -981,9 +981,22 @@ namespace PrisaZo.Gui
 		{
 			OperatingSystem lOS = Environment.OSVersion;
 			if(lOS.Version.Major > 5 /*Vista*/)
-				Process.Start("http://www.visuals-editor.example/configvista.html");
+				OpenPage("http://www.visuals-editor.example/configvista.html");
 			else
-				Process.Start("http://www.visuals-editor.example/configxp.html");
+				OpenPage("http://www.visuals-editor.example/configxp.html");
+		}
+		
+		/// <summary>
+		/// Opens a page in the default browser. Where the runtime cannot open an address itself, as
+		/// Mono on Linux cannot, the desktop's xdg-open opens it.
+		/// </summary>
+		private static void OpenPage(string iAddress)
+		{
+			try{
+				Process.Start(iAddress);
+			}catch(System.ComponentModel.Win32Exception){
+				Process.Start("xdg-open", iAddress);
+			}
 		}
 		
 		/// <summary>
@@ -1041,6 +1054,9 @@ namespace PrisaZo.Gui
 		private void PopulateSceneTree()
 		{
 			Dictionary<Type, TreeNodeCollection> lSeen = new Dictionary<Type, TreeNodeCollection>();
+			// Batched like the media tree, so expanding draws once instead of scrolling the window
+			// per node.
+			mComponentTree.BeginUpdate();
 			mComponentTree.Nodes.Clear();
 			lSeen[typeof(ADrawable)] = mComponentTree.Nodes;
 
@@ -1053,6 +1069,7 @@ namespace PrisaZo.Gui
 			{
 				lNode.Expand();
 			}
+			mComponentTree.EndUpdate();
 		}
 		
 		
@@ -1257,14 +1274,14 @@ namespace PrisaZo.Gui
 		}
 
 		/// <summary>
-		/// For Removed, the item must already be in mMediaTreeMap, or the indexer throws. Modified
+		/// For Deleted, the item must already be in mMediaTreeMap, or the indexer throws. Modified
 		/// relabels and re-icons the existing node, and New creates the node and scrolls it into
 		/// view.
 		/// </summary>
 		private void InvokeNodeEvent(MediaManager iSender, DrawableInfo iNode, MediaManager.eNodeEvent iType)
 		{
 			mMediaTree.BeginUpdate();
-			if(iType == MediaManager.eNodeEvent.Removed)
+			if(iType == MediaManager.eNodeEvent.Deleted)
 			{
 				TreeNode lChild = mMediaTreeMap[iNode];
 				lChild.Parent.Nodes.Remove(lChild);
@@ -1548,7 +1565,7 @@ namespace PrisaZo.Gui
 		}
 		
 		/// <summary>
-		/// The tree node is not removed here; only InvokeNodeEvent removes it, when a Removed event
+		/// The tree node is not removed here; only InvokeNodeEvent removes it, when a Deleted event
 		/// arrives.
 		/// </summary>
 		private void mTabDelete_Click(object iSender, EventArgs iArgs)
@@ -1746,22 +1763,22 @@ namespace PrisaZo.Gui
 		
 		private void mTutorialsMenuItem_Click(object sender, System.EventArgs e)
 		{
-			Process.Start("http://www.visuals-editor.example/tutorials.html");
+			OpenPage("http://www.visuals-editor.example/tutorials.html");
 		}
 		
 		private void mForumsMenuItem_Click(object sender, System.EventArgs e)
 		{
-			Process.Start("http://www.visuals-editor.example/forums.html");
+			OpenPage("http://www.visuals-editor.example/forums.html");
 		}
 		
 		private void mProblemsMenuItem_Click(object sender, System.EventArgs e)
 		{
-			Process.Start("http://www.visuals-editor.example/commonproblems.html");
+			OpenPage("http://www.visuals-editor.example/commonproblems.html");
 		}
 		
 		private void mWebsiteMenuItem_Click(object sender, System.EventArgs e)
 		{
-			Process.Start("http://www.visuals-editor.example");
+			OpenPage("http://www.visuals-editor.example");
 		}
 		
 		private void mConfigMenuItem_Click(object sender, System.EventArgs e)
@@ -1771,7 +1788,7 @@ namespace PrisaZo.Gui
 		
 		private void mAboutMenuItem_Click(object sender, System.EventArgs e)
 		{
-			Process.Start("http://www.visuals-editor.example/about_1.5_free.html");
+			OpenPage("http://www.visuals-editor.example/about_1.5_free.html");
 		}
 	
 		/// <summary>

@@ -26,7 +26,7 @@ namespace PrisaZo.Logging
 			}
 		}
 
-		public void newLogEvent( eLogEventType iType, string iText, string iStackTrace )
+		public void newLogEvent( eLogEventType iType, string iText, string iStackTrace = null )
 		{
 			if( NewEvent != null )
 			{

@@ -71,7 +71,7 @@ namespace PrisaZo.Media
 			}
 			else
 			{
-				throw new MediaException(string.Concat("Device not found : ", iDevicePath), MediaException.MediaExceptionType.CANT_FIND_DEVICE);
+				throw new MediaException(string.Concat("Device not found : ", iDevicePath), AvException.DEVICE_NOT_FOUND);
 			}
 		}
 
@@ -85,7 +85,7 @@ namespace PrisaZo.Media
 			FileInfo fileInfo = new FileInfo(iFileName);
 			if (!fileInfo.Exists)
 			{
-				throw new MediaException(string.Concat("File not found : ", fileInfo.Name), MediaException.MediaExceptionType.CANT_FIND_FILE);
+				throw new MediaException(string.Concat("File not found : ", fileInfo.Name), AvException.FILE_NOT_FOUND);
 			}
 			// The full path is the base key, so different relative paths to the same file map to
 			// one key.
@@ -371,7 +371,7 @@ namespace PrisaZo.Media
 			FileInfo fileInfo = new FileInfo(iFileName);
 			if (!fileInfo.Exists)
 			{
-				throw new MediaException(string.Concat("File not found : ", fileInfo.Name), MediaException.MediaExceptionType.CANT_FIND_FILE);
+				throw new MediaException(string.Concat("File not found : ", fileInfo.Name), AvException.FILE_NOT_FOUND);
 			}
 			string fullName = fileInfo.FullName;
 			if (mSharedImageTextures.ContainsKey(fullName))

@@ -7,6 +7,7 @@ using PrisaZo.Scenes;
 using PrisaZo.Audio;
 using PrisaZo.Media;
 using PrisaZo.Utils;
+using PrisaZo.Scenes.Controllers;
 
 namespace PrisaZo.OpenGl
 {
@@ -504,7 +505,7 @@ namespace PrisaZo.OpenGl
         /// Runs the work immediately if no frame is rendering. Earlier queued work runs first to
         /// keep the order; otherwise the unit waits for the end of the next frame.
         /// </summary>
-        internal void ScheduleWorkOrhogonalGlThread(Delegate iUnit, object[] iParams)
+        internal void ScheduleWorkOrhogonalGlThread(Delegate iUnit, params object[] iParams)
         {
             bool acquiredLock = mRenderLock.LockIfAvailable();
             if (acquiredLock)
@@ -531,6 +532,14 @@ namespace PrisaZo.OpenGl
                     mWorkArgs.Enqueue(iParams);
                 }
             }
+        }
+
+        /// <summary>
+        /// The same for work that takes no arguments, so callers can hand over a method group.
+        /// </summary>
+        internal void ScheduleWorkOrhogonalGlThread(BetweenFramesWorkUnit iUnit)
+        {
+            ScheduleWorkOrhogonalGlThread((Delegate)iUnit);
         }
         #endregion
 

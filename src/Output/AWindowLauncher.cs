@@ -1,6 +1,5 @@
-using Lassalle.Flow;
 using System.Windows.Forms;
-using OpenTK.Graphics;
+using OpenTK;
 
 namespace PrisaZo.Output
 {

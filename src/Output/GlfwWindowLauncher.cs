@@ -4,11 +4,10 @@ using System.Threading;
 using Tao.Glfw;
 using Tao.OpenGl;
 
-using OpenTK.Graphics;
+using OpenTK;
 
 using System.Windows.Forms;
 
-using Lassalle.Flow;
 using PrisaZo.OpenGl;
 using PrisaZo.Utils;
 

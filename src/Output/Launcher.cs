@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Runtime.CompilerServices;
 using PrisaZo.Scenes;
-using OpenTK.Graphics;
+using OpenTK;
 
 namespace PrisaZo.Output
 {

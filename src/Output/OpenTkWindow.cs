@@ -201,7 +201,7 @@ namespace PrisaZo.Output
 		}
 
 		private void Render() {
-			RenderManager.Singleton.glDrawGraph(mTarget,Media.Graph.Filters.Launcher.Singleton.OutputPin.Target);
+			RenderManager.Singleton.glDrawGraph(mTarget,Launcher.Singleton.OutputPin.Target);
 			glControl.SwapBuffers();
 		}
 

@@ -10,10 +10,10 @@ namespace PrisaZo.Output
     public class ScreenInfo
     {
         private string mName;
-        private OpenTK.Graphics.DisplayDevice mDevice;
+        private OpenTK.DisplayDevice mDevice;
         private Screen mScreen;
 
-        private ScreenInfo(Screen iScreen, OpenTK.Graphics.DisplayDevice iDevice)
+        private ScreenInfo(Screen iScreen, OpenTK.DisplayDevice iDevice)
         {
             mScreen = iScreen;
             mDevice = iDevice;
@@ -33,16 +33,16 @@ namespace PrisaZo.Output
         }
 
         // Get a list of all the available resolutions
-        public OpenTK.Graphics.DisplayResolution[] AvailableResolutions
+        public OpenTK.DisplayResolution[] AvailableResolutions
         {
             get
             {
-                return mDevice.AvailableResolutions;
+                return new List<OpenTK.DisplayResolution>(mDevice.AvailableResolutions).ToArray();
             }
         }
 
         // Change the screen resolution to iResolution's default rate
-        public void ChangeResolution(OpenTK.Graphics.DisplayResolution iResolution)
+        public void ChangeResolution(OpenTK.DisplayResolution iResolution)
         {
             mDevice.ChangeResolution(iResolution);
         }
@@ -89,7 +89,7 @@ namespace PrisaZo.Output
         }
 
         // Get the default resolution
-        public OpenTK.Graphics.DisplayResolution Default
+        public OpenTK.DisplayResolution Default
         {
             get
             {
@@ -103,7 +103,7 @@ namespace PrisaZo.Output
             get
             {
                 Screen s = Screen.PrimaryScreen;
-                OpenTK.Graphics.DisplayDevice d = OpenTK.Graphics.DisplayDevice.Default;
+                OpenTK.DisplayDevice d = OpenTK.DisplayDevice.Default;
                 return new ScreenInfo(s, d);
             }
         }
@@ -114,7 +114,7 @@ namespace PrisaZo.Output
             get
             {
                 Screen[] screens = Screen.AllScreens;
-                OpenTK.Graphics.DisplayDevice[] devices = OpenTK.Graphics.DisplayDevice.AvailableDisplays;
+                OpenTK.DisplayDevice[] devices = new List<OpenTK.DisplayDevice>(OpenTK.DisplayDevice.AvailableDisplays).ToArray();
 
                 ScreenInfo[] ret = new ScreenInfo[screens.Length];
 

@@ -33,7 +33,7 @@ namespace PrisaZo.Utils
 		/// When iWakeupNow is false, the job runs only once a later call pulses the worker or the
 		/// worker is already draining the queue.
 		/// </summary>
-		public void Enqueue(WorkDelegate iDelegate, bool iWakeupNow) 
+		public void Enqueue(WorkDelegate iDelegate, bool iWakeupNow = true) 
 		{
 			lock(mWorkQueue) 
 			{

@@ -242,7 +242,7 @@ namespace PrisaZo.Controller.New
 		{	
 			if( iSource.Count == 0 )
 			{
-				throw new PrisaZo.Media.Directshow.MediaException("No media item of the specified type is available", (int)MediaErrorCode.MediaType);
+				throw new PrisaZo.Media.Directshow.MediaException("No media item of the specified type is available", AvException.NO_AVAILABLE_OBJECT);
 			}
 			else if( iSource.Count == 1 )
 			{
@@ -258,7 +258,7 @@ namespace PrisaZo.Controller.New
 		{
 			if( iSource.Count == 0 )
 			{
-				throw new PrisaZo.Media.Directshow.MediaException("No media item of the specified type is available",(int)MediaErrorCode.MediaType);
+				throw new PrisaZo.Media.Directshow.MediaException("No media item of the specified type is available",AvException.NO_AVAILABLE_OBJECT);
 			}
 			else if( iSource.Count == 1 )
 			{
@@ -342,7 +342,7 @@ namespace PrisaZo.Controller.New
 
 			for( int i = 0; i < iList.Count; i++ )
 			{
-				if (iList[i].ErrorCode == (int)MediaErrorCode.Ok) total += iList[i].Weight;
+				if (iList[i].ErrorCode == 0) total += iList[i].Weight;
 				iList[i].AccumulatedWeight = total;
 			}
 		}

@@ -128,7 +128,7 @@ namespace PrisaZo.Media.Directshow
             {
                 // Any failure while building the graph surfaces as one media exception naming the
                 // device.
-                throw new MediaException("Failed to initialise live device : " + Description, MediaFault.InvalidDxMedia);
+                throw new MediaException("Failed to initialise live device : " + Description, AvException.UNRECOGNISED_FORMAT);
             }
         }
     }

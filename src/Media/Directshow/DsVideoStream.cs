@@ -24,7 +24,7 @@ namespace PrisaZo.Media.Directshow
                 mType = VideoType.WMV;
             else
                 throw new MediaException("Unsupported video type : " + new System.IO.FileInfo(videoFile).Name + 
-                                      ". Valid file types are .avi, .mpeg and .wmv", MediaException.eType.MissingVideoCodecs);
+                                      ". Valid file types are .avi, .mpeg and .wmv", AvException.UNRECOGNISED_FORMAT);
             SetupGraph(mFileName);                        
         }
 
@@ -83,7 +83,7 @@ namespace PrisaZo.Media.Directshow
                         break;
                     default:
                         throw new MediaException("Unsupported video type : " + new System.IO.FileInfo(videoFile).Name +
-                                              ". Valid file types are .avi, .mpeg and .wmv", MediaException.eType.MissingVideoCodecs);
+                                              ". Valid file types are .avi, .mpeg and .wmv", AvException.UNRECOGNISED_FORMAT);
                 }
                 DsError.ThrowExceptionForHR(hr);                     
                 
@@ -105,7 +105,7 @@ namespace PrisaZo.Media.Directshow
             }
             catch (Exception)
             {
-                throw new MediaException("Failed to load video file : " + new System.IO.FileInfo(videoFile).Name + ". You may be missing some required video codecs.", MediaException.eType.FileNotFound);
+                throw new MediaException("Failed to load video file : " + new System.IO.FileInfo(videoFile).Name + ". You may be missing some required video codecs.", AvException.FILE_NOT_FOUND);
             }
         }        
     }

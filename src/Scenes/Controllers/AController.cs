@@ -1,5 +1,4 @@
 using PrisaZo.Controller;
-using PrisaZo.DirectmNg;
 using PrisaZo.Controller.New;
 using PrisaZo.Scenes.Attributes;
 

@@ -3,7 +3,6 @@ using Tao.OpenGl;
 using PrisaZo.Scenes.Attributes;
 using PrisaZo.OpenGl;
 using PrisaZo.Audio;
-using PrisaZo.Audio.Processors;
 
 namespace PrisaZo.Scenes.CoreScenes
 {

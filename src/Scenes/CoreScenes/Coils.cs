@@ -1,16 +1,14 @@
 using System;
 using PrisaZo.Utils;
 using PrisaZo.Scenes.Attributes;
-using PrisaZo.Renders;
 using Tao.OpenGl;
-using Lassalle.Flow;
 
 namespace PrisaZo.Scenes.CoreScenes
 {
     /// <summary>
     /// Blurry Wave Scope
     /// </summary>
-    [SceneInfo("Prisarel", "Coils")]
+    [SceneInfo("Prisarel", "Coils", 1.0f)]
     class Coils : ABlurryScene
     {
         public enum eColours { Red, Green, Blue };

@@ -1,10 +1,8 @@
 using Tao.OpenGl;
-using PrisaZo.Scenes.BaseComponents.Overlays;
 using PrisaZo.Scenes.BaseComponents;
 using System.Windows.Forms;
 using PrisaZo.Scenes.Attributes;
 using PrisaZo.Utils;
-using PrisaZo.Interaction;
 
 namespace PrisaZo.Scenes.CoreScenes
 {

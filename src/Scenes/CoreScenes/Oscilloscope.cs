@@ -1,7 +1,6 @@
 using PrisaZo.Scenes.BaseComponents;
 using Tao.OpenGl;
 using PrisaZo.Scenes.Attributes;
-using PrisaZo.Scenes.Extensions;
 using PrisaZo.Utils;
 
 namespace PrisaZo.Scenes.CoreScenes

@@ -3,10 +3,8 @@ using System;
 using Tao.OpenGl;
 using Tao.FreeGlut;
 
-using PrisaZo.GUI;
 using PrisaZo.Scenes;
 using PrisaZo.Scenes.Attributes;
-using PrisaZo.DirectmNg;
 using PrisaZo.Utils;
 using PrisaZo.Controller.New;
 

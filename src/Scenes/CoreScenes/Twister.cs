@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using PrisaZo.Scenes.Attributes;
-using PrisaZo.Scenes.Components;
 using PrisaZo.Utils;
 
 using Tao.OpenGl;

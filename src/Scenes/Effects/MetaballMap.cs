@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using OpenTK.Math;
 using Tao.OpenGl;
 using PrisaZo.Scenes.BaseComponents;
 using PrisaZo.Scenes.Attributes;

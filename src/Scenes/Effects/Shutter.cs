@@ -3,8 +3,6 @@ using System;
 using Tao.OpenGl;
 
 using PrisaZo.Audio;
-using PrisaZo.Audio.Processors;
-using PrisaZo.Gui.Controls;
 using PrisaZo.Scenes.Attributes;
 using PrisaZo.OpenGl;
 using PrisaZo.Utils;

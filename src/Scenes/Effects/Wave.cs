@@ -8,7 +8,7 @@ namespace PrisaZo.Scenes.Effects
     /// <summary>
     /// Wavy rotating mesh textured with the child scene
     /// </summary>
-    [SceneInfo("Prisarel", "Wave")]
+    [SceneInfo("Prisarel", "Wave", 1.0f)]
     class Wave : AEffect
     {
         public Wave()

@@ -4,7 +4,6 @@ using Tao.FreeGlut;
 using PrisaZo.Scenes.Attributes;
 using PrisaZo.OpenGl;
 using PrisaZo.Media;
-using PrisaZo.Media.Audio;
 using PrisaZo.Media.OpenGl;
 using PrisaZo.Utils;
 

@@ -2,7 +2,6 @@ using System;
 using PrisaZo.Scenes.Attributes;
 using Tao.OpenGl;
 using PrisaZo.Scenes;
-using PrisaZo.Scenes.Extensions;
 using PrisaZo.Utils;
 
 namespace PrisaZo.Scenes.Effects.ColourFilters
@@ -39,7 +38,7 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
             mColour.glSetColor();
 
             Gl.glDisable(Gl.GL_TEXTURE_2D);
-            if (mMode == eFilterMode.Normal)
+            if (mMode == eFilterMode.Colour)
                 Gl.glBlendFunc(Gl.GL_DST_COLOR, Gl.GL_ZERO);
             else
                 Gl.glBlendFunc(Gl.GL_ONE_MINUS_DST_COLOR, Gl.GL_ZERO);

@@ -3,7 +3,6 @@ using PrisaZo.Gui;
 using PrisaZo.Utils;
 using PrisaZo.Media;
 using PrisaZo.OpenGl;
-using PrisaZo.Effects.ColourFilters;
 using PrisaZo.Scenes.Attributes;
 using PrisaZo.Scenes.Controllers;
 

@@ -1,7 +1,6 @@
 using Tao.OpenGl;
 using PrisaZo.Scenes;
 using PrisaZo.Scenes.Attributes;
-using PrisaZo.Scenes.Extensions;
 using PrisaZo.Utils;
 
 namespace PrisaZo.Scenes.Effects.ColourFilters
@@ -26,7 +25,7 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
             Gl.glLoadIdentity();
             glSetDefaultOrtho();
             Gl.glDisable(Gl.GL_TEXTURE_2D);
-            if (mMode == eFilterMode.Normal)
+            if (mMode == eFilterMode.Colour)
                 Gl.glBlendFunc(Gl.GL_DST_COLOR, Gl.GL_ZERO);
             else
                 Gl.glBlendFunc(Gl.GL_ONE_MINUS_DST_COLOR, Gl.GL_ZERO);

@@ -20,7 +20,7 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
             Gl.glLoadIdentity();
             glSetDefaultOrtho();
             Gl.glDisable(Gl.GL_TEXTURE_2D);
-            if (mMode == eFilterMode.Fade)
+            if (mMode == eFilterMode.Colour)
             {
                 // Fade multiplies the scene by the colour. The other mode multiplies the inverted
                 // scene by the colour, which gives the negative strips.
