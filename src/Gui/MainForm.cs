@@ -2235,6 +2235,7 @@ namespace PrisaZo.Gui
 			
 			lLauncher.Dock = DockStyle.Fill;
 			lLauncher.SelectionChange += new Lassalle.Flow.AddFlow.SelectionChangeEventHandler(lPanel_SelectionChange);
+			lLauncher.MouseDown += new MouseEventHandler(addFlow1_MouseDown);
 
 			TabPage lNewTab = new TabPage();
 			lNewTab.UseVisualStyleBackColor = true;
@@ -2275,6 +2276,7 @@ namespace PrisaZo.Gui
 			}
 			lLauncher.Dock = DockStyle.Fill;
 			lLauncher.SelectionChange += new Lassalle.Flow.AddFlow.SelectionChangeEventHandler(lPanel_SelectionChange);
+			lLauncher.MouseDown += new MouseEventHandler(addFlow1_MouseDown);
 
 			TabPage lNewTab = new TabPage();
 			lNewTab.UseVisualStyleBackColor = true;

@@ -11,7 +11,7 @@ namespace PrisaZo.Utils
         public BigSerializer(string iFileName)
         {
             mWriter = new System.IO.StreamWriter(iFileName);
-            BeginSection("NOISECRADLE_HEADER");
+            BeginSection("TORBEREL_HEADER");
             mWriter.WriteLine("FileFormat = 1.0");
             EndSection();
         }
