@@ -9,7 +9,7 @@ RUNNER="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tool
 # The editor writes its libraries into the application-data folder: the tests get their own.
 export HOME="$(mktemp -d)"
 set +e
-mono "$RUNNER" tests/PrisaZo.Tests/bin/Debug/net48/PrisaZo.Tests.dll -noshadow -parallel none | tee "$HOME/xunit.log"
+mono "$RUNNER" tests/PrisaZo.Tests/bin/Debug/net48/PrisaZo.Tests.dll -noshadow -noappdomain -parallel none | tee "$HOME/xunit.log"
 status=${PIPESTATUS[0]}
 set -e
 # The summary as one plain line: "N passed, N failed".
