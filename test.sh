@@ -5,6 +5,7 @@ cd "$(dirname "$0")"
 bash build.sh
 source stubs/env.sh
 start_display
+start_audio_input
 RUNNER="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 # The editor writes its libraries into the application-data folder: the tests get their own.
 export HOME="$(mktemp -d)"

@@ -1,9 +1,22 @@
-# Sourced by the start and test scripts: the paths the stand-ins need, and a display.
+# Sourced by the start and test scripts: the paths the stand-ins need, a display and the audio input.
 STUBS="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
+export STUBS
 # The web browser stand-in (xdg-open) comes first on the path.
-export PATH="$STUBS/bin:$PATH"
+export PATH="$STUBS/browser:$PATH"
 # The code writes paths with backslashes; Mono maps them to ordinary folders.
 export MONO_IOMAP=all
+source "$STUBS/audio-input.sh"
+
+STARTED_PIDS=""
+# Stops what the scripts started; the script's own exit status stays.
+stop_stubs() {
+  local status=$?
+  set +e
+  stop_audio_input
+  [ -n "$STARTED_PIDS" ] && kill $STARTED_PIDS 2>/dev/null
+  exit $status
+}
+trap stop_stubs EXIT
 
 # Starts Xvfb on a free display number when there is no display.
 start_display() {
@@ -11,8 +24,7 @@ start_display() {
     local n=90
     while [ -e "/tmp/.X11-unix/X$n" ] || [ -e "/tmp/.X$n-lock" ]; do n=$((n + 1)); done
     Xvfb ":$n" -screen 0 1280x800x24 >/dev/null 2>&1 &
-    XVFB_PID=$!
-    trap 'kill $XVFB_PID 2>/dev/null' EXIT
+    STARTED_PIDS="$STARTED_PIDS $!"
     export DISPLAY=":$n"
     for _ in $(seq 50); do [ -e "/tmp/.X11-unix/X$n" ] && break; sleep 0.1; done
   fi

@@ -16,6 +16,33 @@ namespace PrisaZo.Tests
             System.AppDomain.CurrentDomain.ProcessExit += (s, e) => System.Console.SetOut(System.IO.TextWriter.Null);
         }
 
+        /// <summary>
+        /// Runs a shell command line with the stand-ins' functions loaded, and waits for it.
+        /// </summary>
+        public static void Shell(string iCommand)
+        {
+            string lStubs = System.Environment.GetEnvironmentVariable("STUBS");
+            System.Diagnostics.ProcessStartInfo lInfo = new System.Diagnostics.ProcessStartInfo("bash",
+                "-c \"source '" + lStubs + "/audio-input.sh' && " + iCommand.Replace("\"", "\\\"") + "\"");
+            lInfo.UseShellExecute = false;
+            using (System.Diagnostics.Process lProcess = System.Diagnostics.Process.Start(lInfo))
+            {
+                lProcess.WaitForExit();
+                if (lProcess.ExitCode != 0)
+                    throw new System.InvalidOperationException(iCommand + " failed: " + lProcess.ExitCode);
+            }
+        }
+
+        /// <summary>
+        /// A mono sound made by ffmpeg from a lavfi source description, in a temporary file.
+        /// </summary>
+        public static string MakeSound(string iName, string iSource)
+        {
+            string lFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "prisazo-" + iName + ".wav");
+            Shell("ffmpeg -loglevel error -nostdin -y -f lavfi -i '" + iSource + "' -ac 1 '" + lFile + "'");
+            return lFile;
+        }
+
         public static T Field<T>(object iOwner, string iName)
         {
             FieldInfo lField = iOwner.GetType().GetField(iName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
