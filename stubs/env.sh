@@ -21,11 +21,11 @@ trap stop_stubs EXIT
 # Starts Xvfb on a free display number when there is no display.
 start_display() {
   if [ -z "${DISPLAY:-}" ]; then
-    local n=90
-    while [ -e "/tmp/.X11-unix/X$n" ] || [ -e "/tmp/.X$n-lock" ]; do n=$((n + 1)); done
-    Xvfb ":$n" -screen 0 1280x800x24 >/dev/null 2>&1 &
+    local numberfile; numberfile="$(mktemp)"
+    Xvfb -displayfd 3 -screen 0 1280x800x24 3> "$numberfile" >/dev/null 2>&1 &
     STARTED_PIDS="$STARTED_PIDS $!"
-    export DISPLAY=":$n"
-    for _ in $(seq 50); do [ -e "/tmp/.X11-unix/X$n" ] && break; sleep 0.1; done
+    for _ in $(seq 100); do [ -s "$numberfile" ] && break; sleep 0.1; done
+    export DISPLAY=":$(head -n 1 "$numberfile")"
+    rm -f "$numberfile"
   fi
 }

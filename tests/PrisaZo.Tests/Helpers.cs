@@ -25,11 +25,13 @@ namespace PrisaZo.Tests
             System.Diagnostics.ProcessStartInfo lInfo = new System.Diagnostics.ProcessStartInfo("bash",
                 "-c \"source '" + lStubs + "/audio-input.sh' && " + iCommand.Replace("\"", "\\\"") + "\"");
             lInfo.UseShellExecute = false;
+            lInfo.RedirectStandardError = true;
             using (System.Diagnostics.Process lProcess = System.Diagnostics.Process.Start(lInfo))
             {
+                string lErrors = lProcess.StandardError.ReadToEnd();
                 lProcess.WaitForExit();
                 if (lProcess.ExitCode != 0)
-                    throw new System.InvalidOperationException(iCommand + " failed: " + lProcess.ExitCode);
+                    throw new System.InvalidOperationException(iCommand + " failed: " + lProcess.ExitCode + " " + lErrors);
             }
         }
 

@@ -1,0 +1,154 @@
+using System;
+using System.Drawing;
+using System.Threading;
+using System.Windows.Forms;
+using PrisaZo.OpenGl;
+using PrisaZo.Output;
+using PrisaZo.Scenes;
+using Tao.OpenGl;
+using Xunit;
+
+namespace PrisaZo.Tests
+{
+    /// <summary>
+    /// A scene whose drawing is known: it fills the output with one colour.
+    /// </summary>
+    public class SolidScene : ADrawable
+    {
+        private readonly Color mColour;
+
+        public SolidScene(Color iColour) { mColour = iColour; }
+
+        protected override void glDrawScene(int iFrameIndex, float iElapsedTime)
+        {
+            Gl.glClearColor(mColour.R / 255f, mColour.G / 255f, mColour.B / 255f, 1f);
+            Gl.glClear(Gl.GL_COLOR_BUFFER_BIT);
+        }
+    }
+
+    public class OutputTests
+    {
+        /// <summary>
+        /// Waits up to iSeconds for a condition.
+        /// </summary>
+        public static bool WaitFor(Func<bool> iCondition, double iSeconds = 10)
+        {
+            DateTime lEnd = DateTime.Now.AddSeconds(iSeconds);
+            while (!iCondition())
+            {
+                if (DateTime.Now > lEnd)
+                    return false;
+                Thread.Sleep(50);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The pixels of the frame just drawn, read on the render thread after the frame.
+        /// </summary>
+        public static byte[] ReadFrame(out int oWidth, out int oHeight)
+        {
+            byte[] lPixels = null;
+            int lWidth = 0, lHeight = 0;
+            ManualResetEvent lDone = new ManualResetEvent(false);
+            RenderManager.Singleton.ScheduleWorkInGlThread(new Action(() =>
+            {
+                int[] lViewport = new int[4];
+                Gl.glGetIntegerv(Gl.GL_VIEWPORT, lViewport);
+                lWidth = lViewport[2];
+                lHeight = lViewport[3];
+                lPixels = new byte[lWidth * lHeight * 4];
+                Gl.glReadPixels(0, 0, lWidth, lHeight, Gl.GL_RGBA, Gl.GL_UNSIGNED_BYTE, lPixels);
+                lDone.Set();
+            }), null);
+            Assert.True(lDone.WaitOne(10000), "no frame was drawn");
+            oWidth = lWidth;
+            oHeight = lHeight;
+            return lPixels;
+        }
+
+        public static Color CentreColour()
+        {
+            int lWidth, lHeight;
+            byte[] lPixels = ReadFrame(out lWidth, out lHeight);
+            int i = ((lHeight / 2) * lWidth + lWidth / 2) * 4;
+            return Color.FromArgb(lPixels[i], lPixels[i + 1], lPixels[i + 2]);
+        }
+
+        /// <summary>
+        /// Presses a key in the output window, as a user does.
+        /// </summary>
+        private static void Key(string iKey)
+        {
+            // The key goes through the X server to the window under the pointer.
+            Helpers.Shell("for i in $(seq 100); do w=$(xdotool search --onlyvisible --name 'Noisecradle Output' | tail -1); [ -n \"$w\" ] && break; sleep 0.1; done; " +
+                          "xdotool windowraise $w mousemove --window $w 50 50 key " + iKey);
+        }
+
+        public static Graph GraphOf(ADrawable iRoot)
+        {
+            Graph lGraph = new Graph();
+            lGraph.Root.SetTarget(iRoot);
+            return lGraph;
+        }
+
+        /// <summary>
+        /// Opens the GLFW output window as the Launch button does, on the primary screen.
+        /// </summary>
+        public static void Launch(Graph iGraph)
+        {
+            Launcher lLauncher = Launcher.Singleton;
+            lLauncher.WindowType = Launcher.eWindowType.GLFW;
+            lLauncher.SelectedScreen = ScreenInfo.PrimaryScreen;
+            lLauncher.SelectedResolution = ScreenInfo.PrimaryScreen.Default;
+            lLauncher.LaunchFullscreen = false;
+            lLauncher.OutputPin.Target = iGraph;
+            Assert.Equal(AWindowLauncher.eLaunchResult.SUCCESS, lLauncher.OpenWindow());
+        }
+
+        public static void Close()
+        {
+            Launcher.Singleton.CloseWindow();
+            Assert.True(WaitFor(() => !Launcher.Singleton.WindowVisible), "the window stays open");
+        }
+
+        [Fact]
+        public void LaunchedGraphIsDrawnAndTheWindowKeysToggleSwitchAndClose()
+        {
+            Graph lRed = GraphOf(new SolidScene(Color.Red));
+            Graph lBlue = GraphOf(new SolidScene(Color.Blue));
+            Launch(lRed);
+            try
+            {
+                Assert.Equal(Color.FromArgb(255, 0, 0), CentreColour());
+
+                Assert.True(Launcher.Singleton.SetHotkey(Keys.D2, lBlue));
+                Key("2");
+                Assert.True(WaitFor(() => Launcher.Singleton.OutputPin.Target == lBlue), "the hotkey did not switch");
+                Assert.Equal(Color.FromArgb(0, 0, 255), CentreColour());
+
+                Key("q");
+                Thread.Sleep(500);
+                Assert.Same(lBlue, Launcher.Singleton.OutputPin.Target);
+                Assert.True(Launcher.Singleton.WindowVisible);
+
+                Key("F1");
+                Assert.True(WaitFor(() => GlfwWindowLauncher.Singleton.Fullscreen), "F1 did not go full screen");
+                Assert.True(Launcher.Singleton.WindowVisible);
+                int lWidth, lHeight;
+                Assert.True(WaitFor(() => { ReadFrame(out lWidth, out lHeight); return lWidth == ScreenInfo.PrimaryScreen.Default.Width; }));
+                Key("F1");
+                Assert.True(WaitFor(() => !GlfwWindowLauncher.Singleton.Fullscreen), "F1 did not come back");
+
+                Key("Escape");
+                Assert.True(WaitFor(() => !Launcher.Singleton.WindowVisible), "Escape did not close");
+                Assert.Null(Launcher.Singleton.OutputPin.Target);
+            }
+            finally
+            {
+                Launcher.Singleton.SetHotkey(Keys.None, lBlue);
+                Close();
+            }
+        }
+    }
+}
