@@ -3,6 +3,8 @@ STUBS="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 export STUBS
 # The web browser stand-in (xdg-open) comes first on the path.
 export PATH="$STUBS/browser:$PATH"
+# The ole32 stand-in, which Mono calls to create COM objects.
+export LD_LIBRARY_PATH="$STUBS/ole32${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
 # The code writes paths with backslashes; Mono maps them to ordinary folders.
 export MONO_IOMAP=all
 source "$STUBS/audio-input.sh"

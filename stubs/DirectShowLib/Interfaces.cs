@@ -102,6 +102,101 @@ namespace DirectShowLib
         public BitmapInfoHeader BmiHeader;
     }
 
+    /// <summary>
+    /// Passes an AMMediaType that the callee fills: Mono does not copy an [In, Out] class back to
+    /// the caller of a COM method, so the filled structure is copied back when it is cleaned up.
+    /// </summary>
+    internal class AMMediaTypeMarshaler : ICustomMarshaler
+    {
+        private static readonly AMMediaTypeMarshaler sInstance = new AMMediaTypeMarshaler();
+        private readonly System.Collections.Generic.Dictionary<IntPtr, AMMediaType> mPending = new System.Collections.Generic.Dictionary<IntPtr, AMMediaType>();
+
+        public static ICustomMarshaler GetInstance(string iCookie)
+        {
+            return sInstance;
+        }
+
+        public IntPtr MarshalManagedToNative(object iObject)
+        {
+            if (iObject == null)
+                return IntPtr.Zero;
+            IntPtr lNative = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(AMMediaType)));
+            Marshal.StructureToPtr(iObject, lNative, false);
+            lock (mPending)
+                mPending[lNative] = (AMMediaType)iObject;
+            return lNative;
+        }
+
+        public object MarshalNativeToManaged(IntPtr iNative)
+        {
+            return iNative == IntPtr.Zero ? null : Marshal.PtrToStructure(iNative, typeof(AMMediaType));
+        }
+
+        public void CleanUpNativeData(IntPtr iNative)
+        {
+            AMMediaType lObject;
+            lock (mPending)
+            {
+                if (mPending.TryGetValue(iNative, out lObject))
+                    mPending.Remove(iNative);
+            }
+            if (lObject != null)
+                Marshal.PtrToStructure(iNative, lObject);
+            Marshal.FreeCoTaskMem(iNative);
+        }
+
+        public void CleanUpManagedData(object iObject)
+        {
+        }
+
+        public int GetNativeDataSize()
+        {
+            return -1;
+        }
+    }
+
+    /// <summary>
+    /// Passes a DsLong as a pointer to its value, or a null pointer for null.
+    /// </summary>
+    internal class DsLongMarshaler : ICustomMarshaler
+    {
+        private static readonly DsLongMarshaler sInstance = new DsLongMarshaler();
+
+        public static ICustomMarshaler GetInstance(string iCookie)
+        {
+            return sInstance;
+        }
+
+        public IntPtr MarshalManagedToNative(object iObject)
+        {
+            if (iObject == null)
+                return IntPtr.Zero;
+            IntPtr lNative = Marshal.AllocCoTaskMem(sizeof(long));
+            Marshal.WriteInt64(lNative, ((DsLong)iObject).ToInt64());
+            return lNative;
+        }
+
+        public object MarshalNativeToManaged(IntPtr iNative)
+        {
+            return iNative == IntPtr.Zero ? null : new DsLong(Marshal.ReadInt64(iNative));
+        }
+
+        public void CleanUpNativeData(IntPtr iNative)
+        {
+            if (iNative != IntPtr.Zero)
+                Marshal.FreeCoTaskMem(iNative);
+        }
+
+        public void CleanUpManagedData(object iObject)
+        {
+        }
+
+        public int GetNativeDataSize()
+        {
+            return -1;
+        }
+    }
+
     public static class DsUtils
     {
         public static void FreeAMMediaType(AMMediaType iType)
@@ -159,7 +254,7 @@ namespace DirectShowLib
     public interface ISampleGrabber
     {
         [PreserveSig] int SetMediaType([In] AMMediaType pType);
-        [PreserveSig] int GetConnectedMediaType([In, Out] AMMediaType pType);
+        [PreserveSig] int GetConnectedMediaType([MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(AMMediaTypeMarshaler))] AMMediaType pType);
         [PreserveSig] int SetCallback(ISampleGrabberCB pCallback, int WhichMethodToCallback);
     }
 
@@ -210,8 +305,8 @@ namespace DirectShowLib
     {
         [PreserveSig] int SetTimeFormat([In, MarshalAs(UnmanagedType.LPStruct)] Guid pFormat);
         [PreserveSig] int GetDuration(out long pDuration);
-        [PreserveSig] int SetPositions([In, Out] DsLong pCurrent, AMSeekingSeekingFlags dwCurrentFlags,
-                                       [In, Out] DsLong pStop, AMSeekingSeekingFlags dwStopFlags);
+        [PreserveSig] int SetPositions([MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(DsLongMarshaler))] DsLong pCurrent, AMSeekingSeekingFlags dwCurrentFlags,
+                                       [MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(DsLongMarshaler))] DsLong pStop, AMSeekingSeekingFlags dwStopFlags);
         [PreserveSig] int SetRate(double dRate);
         [PreserveSig] int GetRate(out double pdRate);
     }
