@@ -15,6 +15,20 @@ namespace PrisaZo.Scenes.Overlays
     [SceneInfo("Prisarel", "Debug Overlay", 1.0f, true)]
     class DebugOverlay : AOverlay
     {
+        /// <summary>
+        /// GLUT's 10-point Helvetica. GLUT on Windows names its fonts by number, as Tao's constant
+        /// does; freeglut elsewhere names them by the address of the font in the library.
+        /// </summary>
+        private static readonly IntPtr mFont = Environment.OSVersion.Platform == PlatformID.Win32NT
+            ? Glut.GLUT_BITMAP_HELVETICA_10
+            : dlsym(dlopen("libglut.so.3.12", 1), "glutBitmapHelvetica10");
+
+        [System.Runtime.InteropServices.DllImport("libdl.so.2")]
+        private static extern IntPtr dlopen(string iFile, int iMode);
+
+        [System.Runtime.InteropServices.DllImport("libdl.so.2")]
+        private static extern IntPtr dlsym(IntPtr iLibrary, string iName);
+
         private bool mBeat; // Flicker value
         private RenderManager mManager = RenderManager.Singleton;
         private Colour mCol = Colour.fromHLS(0.5f, 0.5f, 0.5f);
@@ -427,7 +441,7 @@ namespace PrisaZo.Scenes.Overlays
         /// <param name="iHeight">Height to draw.</param>
         private void glDrawBox(string iTitle, int iLeft, int iTop, int iWidth, int iHeight)
         {
-            int textLength = Glut.glutBitmapLength(Glut.GLUT_BITMAP_HELVETICA_10, iTitle);
+            int textLength = Glut.glutBitmapLength(mFont, iTitle);
 
             Gl.glColor4fv(mBgColour);
 
@@ -442,7 +456,7 @@ namespace PrisaZo.Scenes.Overlays
             // Right-aligns the title 2 pixels inside the box, but never starts it closer than 5
             // pixels to the left edge; 11 pixels down puts the baseline inside a 17-pixel row.
             Gl.glRasterPos2f(Math.Max(iLeft + 5, iLeft + iWidth - textLength - 2), iTop - 11); // lower line
-            Glut.glutBitmapString(Glut.GLUT_BITMAP_HELVETICA_10, iTitle);
+            Glut.glutBitmapString(mFont, iTitle);
 
             Gl.glColor4fv(mFgColour);
             Gl.glBegin(Gl.GL_LINE_LOOP);
