@@ -8,7 +8,7 @@ using Xunit;
 
 namespace PrisaZo.Tests
 {
-    public class AudioTests
+    public class AudioTests : ProgramTest
     {
         private const int SEGMENT = 1024;
         private const float RATE = 44100f;

@@ -3,19 +3,22 @@ using System.Reflection;
 namespace PrisaZo.Tests
 {
     /// <summary>
+    /// The base of the test classes. Scenes print a warning when they are finalized; at the end of
+    /// the run Mono finalizes them after the runner's output is closed, so their warnings go nowhere.
+    /// </summary>
+    public abstract class ProgramTest
+    {
+        static ProgramTest()
+        {
+            System.AppDomain.CurrentDomain.ProcessExit += (s, e) => System.Console.SetOut(System.IO.TextWriter.Null);
+        }
+    }
+
+    /// <summary>
     /// Reads a private field of a form or control, as the tests look into what the program built.
     /// </summary>
     static class Helpers
     {
-        /// <summary>
-        /// Scenes print a warning when they are finalized; at the end of the run Mono finalizes
-        /// them after the runner's output is closed, so their warnings go nowhere.
-        /// </summary>
-        static Helpers()
-        {
-            System.AppDomain.CurrentDomain.ProcessExit += (s, e) => System.Console.SetOut(System.IO.TextWriter.Null);
-        }
-
         /// <summary>
         /// Runs a shell command line with the stand-ins' functions loaded, and waits for it.
         /// </summary>

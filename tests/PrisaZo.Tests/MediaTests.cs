@@ -12,7 +12,7 @@ using Xunit;
 
 namespace PrisaZo.Tests
 {
-    public class MediaTests
+    public class MediaTests : ProgramTest
     {
         /// <summary>
         /// A short video made by ffmpeg from a lavfi filter graph, in a temporary file.

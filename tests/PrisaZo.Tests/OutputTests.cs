@@ -26,7 +26,7 @@ namespace PrisaZo.Tests
         }
     }
 
-    public class OutputTests
+    public class OutputTests : ProgramTest
     {
         /// <summary>
         /// Waits up to iSeconds for a condition.

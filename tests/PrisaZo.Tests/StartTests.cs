@@ -11,7 +11,7 @@ using Xunit;
 
 namespace PrisaZo.Tests
 {
-    public class StartTests
+    public class StartTests : ProgramTest
     {
         [Fact]
         public void LoadedScenesFillTheCategoriesAndTheMainWindowShowsTreesAndDemoGraph()

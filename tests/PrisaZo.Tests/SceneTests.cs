@@ -1,0 +1,233 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using PrisaZo.Controller;
+using PrisaZo.Controller.New;
+using PrisaZo.Gui;
+using PrisaZo.OpenGl;
+using PrisaZo.Output;
+using PrisaZo.Scenes;
+using PrisaZo.Scenes.BaseComponents;
+using PrisaZo.Scenes.Composition;
+using PrisaZo.Scenes.Controllers;
+using PrisaZo.Scenes.CoreScenes;
+using PrisaZo.Scenes.Effects.ColourFilters;
+using PrisaZo.Scenes.Transitions;
+using Tao.OpenGl;
+using Xunit;
+
+namespace PrisaZo.Tests
+{
+    /// <summary>
+    /// Each family of scenes launched into the output window as the Launch button does, with the
+    /// pixels read back on the render thread.
+    /// </summary>
+    public class SceneTests : ProgramTest
+    {
+        static SceneTests()
+        {
+            // As the program's start does.
+            Tao.FreeGlut.Glut.glutInit();
+            SceneManager.Singleton.LoadScenesFromAssembly(typeof(MainForm).Assembly);
+        }
+
+        private static bool Near(Color iColour, int iR, int iG, int iB)
+        {
+            return Math.Abs(iColour.R - iR) < 40 && Math.Abs(iColour.G - iG) < 40 && Math.Abs(iColour.B - iB) < 40;
+        }
+
+        private static void Show(ADrawable iRoot, Action iChecks)
+        {
+            OutputTests.Launch(OutputTests.GraphOf(iRoot));
+            try
+            {
+                iChecks();
+            }
+            finally
+            {
+                OutputTests.Close();
+            }
+        }
+
+        private static void WaitForCentre(Func<Color, bool> iWanted, string iWhat, double iSeconds = 5)
+        {
+            Color lSeen = Color.Empty;
+            Assert.True(OutputTests.WaitFor(() => iWanted(lSeen = OutputTests.CentreColour()), iSeconds), iWhat + ", saw " + lSeen);
+        }
+
+        [Fact]
+        public void MetaballsDrawTheirSurface()
+        {
+            Show(new MetaBallsSingle(), () =>
+            {
+                int lWidth, lHeight;
+                Assert.True(OutputTests.WaitFor(() =>
+                {
+                    byte[] lPixels = OutputTests.ReadFrame(out lWidth, out lHeight);
+                    int lLit = 0;
+                    for (int i = 0; i < lPixels.Length; i += 4)
+                        if (lPixels[i] + lPixels[i + 1] + lPixels[i + 2] > 60)
+                            lLit++;
+                    return lLit > lWidth * lHeight / 50;
+                }, 5), "the metaballs drew nothing");
+            });
+        }
+
+        [Fact]
+        public void NegativeFilterInvertsItsPicture()
+        {
+            string lPicture = Path.Combine(Path.GetTempPath(), "prisazo-orange.png");
+            using (Bitmap lBitmap = new Bitmap(32, 32))
+            {
+                using (Graphics g = Graphics.FromImage(lBitmap))
+                    g.Clear(Color.FromArgb(255, 160, 0));
+                lBitmap.Save(lPicture);
+            }
+            DNegative lFilter = new DNegative();
+            lFilter.Child.SetTarget(MediaManager.Singleton.InsertBackgroundImage(lPicture).CreateInstance());
+            Show(lFilter, () => WaitForCentre(c => Near(c, 0, 95, 255), "the inverted picture"));
+        }
+
+        [Fact]
+        public void FadeShowsBothScenesHalfWayThenTheNewOne()
+        {
+            FadeTransition lFade = new FadeTransition();
+            lFade.TransitionTime = 3;
+            lFade.OldScene.SetTarget(new SolidScene(Color.Red));
+            lFade.NewScene.SetTarget(new SolidScene(Color.Blue));
+            Show(lFade, () =>
+            {
+                WaitForCentre(c => c.R > 60 && c.B > 60 && c.G < 40, "red and blue together");
+                WaitForCentre(c => Near(c, 0, 0, 255), "the new scene alone");
+            });
+        }
+
+        [Fact]
+        public void AdditiveBlendAddsItsScenes()
+        {
+            AdditiveBlend lBlend = new AdditiveBlend();
+            lBlend.Scene1.SetTarget(new SolidScene(Color.Red));
+            lBlend.Scene2.SetTarget(new SolidScene(Color.Blue));
+            Show(lBlend, () => WaitForCentre(c => Near(c, 255, 0, 255), "red plus blue"));
+        }
+
+        [Fact]
+        public void SceneControllerMovesOnThroughATransitionWhenItsTimeIsUp()
+        {
+            SimpleController lController = new SimpleController();
+            lController.MinSceneTime = 1;
+            lController.MaxSceneTime = 1;
+            lController.MaxTransitionTime = 1;
+            lController.MinTransitionTime = 1;
+            SceneRef lBase = Helpers.Field<SceneRef>(lController, "mBase");
+            ADrawable lFirst = lBase.Target;
+            Show(lController, () =>
+            {
+                Assert.True(OutputTests.WaitFor(() => lBase.Target is ATransition, 8), "no transition began");
+                Assert.True(OutputTests.WaitFor(() => !(lBase.Target is ATransition) && lBase.Target != lFirst, 8), "no new scene came");
+            });
+        }
+
+        [Fact]
+        public void WeightedChoiceNeverPicksAZeroWeightSceneWhileAnotherHasWeight()
+        {
+            List<SceneInfo> lScenes = SceneManager.Singleton.Scenes;
+            float[] lWeights = lScenes.Select(s => s.Weight).ToArray();
+            try
+            {
+                foreach (SceneInfo lInfo in lScenes)
+                    lInfo.Weight = 0;
+                SceneInfo lOnly = lScenes.First(s => s.TypeName == typeof(Circles).FullName);
+                lOnly.Weight = 0.1f;
+                for (int i = 0; i < 200; i++)
+                    Assert.IsType<Circles>(SceneManager.Singleton.CreateWeightedScene());
+            }
+            finally
+            {
+                for (int i = 0; i < lScenes.Count; i++)
+                    lScenes[i].Weight = lWeights[i];
+            }
+        }
+
+        [Fact]
+        public void OneSpheresSurfaceLiesAtItsRadius()
+        {
+            const float RADIUS = 0.5f;
+            const int N = 24;
+            MetaBallUtils.MetaSphere[] lSpheres = { new MetaBallUtils.MetaSphere(new float[] { 0.05f, -0.03f, 0.02f }, RADIUS) };
+            float lStep = 2f / (N - 1);
+            MetaBallUtils.GridPoint[,,] lGrid = new MetaBallUtils.GridPoint[N, N, N];
+            for (int x = 0; x < N; x++)
+                for (int y = 0; y < N; y++)
+                    for (int z = 0; z < N; z++)
+                    {
+                        float[] lPoint = { -1 + x * lStep, -1 + y * lStep, -1 + z * lStep };
+                        lGrid[x, y, z] = new MetaBallUtils.GridPoint(lPoint, MetaBallUtils.EvaluateAll(lSpheres, lPoint));
+                    }
+
+            List<float[]> lVertices = new List<float[]>();
+            OutputTests.Launch(OutputTests.GraphOf(new SolidScene(Color.Black)));
+            try
+            {
+                ManualResetEvent lDone = new ManualResetEvent(false);
+                RenderManager.Singleton.ScheduleWorkInGlThread(new Action(() =>
+                {
+                    // GL's feedback mode gives back the vertices of the triangles emitted.
+                    float[] lBuffer = new float[1 << 20];
+                    GCHandle lPinned = GCHandle.Alloc(lBuffer, GCHandleType.Pinned);
+                    Gl.glViewport(0, 0, 1000, 1000);
+                    Gl.glMatrixMode(Gl.GL_PROJECTION);
+                    Gl.glLoadIdentity();
+                    Gl.glMatrixMode(Gl.GL_MODELVIEW);
+                    Gl.glLoadIdentity();
+                    Gl.glFeedbackBuffer(lBuffer.Length, Gl.GL_3D, lPinned.AddrOfPinnedObject());
+                    Gl.glRenderMode(Gl.GL_FEEDBACK);
+                    Gl.glBegin(Gl.GL_TRIANGLES);
+                    for (int x = 0; x < N - 1; x++)
+                        for (int y = 0; y < N - 1; y++)
+                            for (int z = 0; z < N - 1; z++)
+                                MetaBallUtils.glTriangulateCell(new MetaBallUtils.GridCell(new[] {
+                                    lGrid[x, y, z], lGrid[x + 1, y, z], lGrid[x + 1, y, z + 1], lGrid[x, y, z + 1],
+                                    lGrid[x, y + 1, z], lGrid[x + 1, y + 1, z], lGrid[x + 1, y + 1, z + 1], lGrid[x, y + 1, z + 1] }),
+                                    lSpheres, 1.0f, false);
+                    Gl.glEnd();
+                    int lCount = Gl.glRenderMode(Gl.GL_RENDER);
+                    for (int i = 0; i < lCount; )
+                    {
+                        if ((int)lBuffer[i] == Gl.GL_POLYGON_TOKEN)
+                        {
+                            int lCorners = (int)lBuffer[i + 1];
+                            for (int k = 0; k < lCorners; k++)
+                            {
+                                int j = i + 2 + 3 * k;
+                                lVertices.Add(new[] { lBuffer[j] / 500f - 1, lBuffer[j + 1] / 500f - 1, lBuffer[j + 2] * 2 - 1 });
+                            }
+                            i += 2 + 3 * lCorners;
+                        }
+                        else
+                            i += 1;
+                    }
+                    lPinned.Free();
+                    lDone.Set();
+                }), null);
+                Assert.True(lDone.WaitOne(10000));
+            }
+            finally
+            {
+                OutputTests.Close();
+            }
+
+            Assert.True(lVertices.Count > 100, "triangles " + lVertices.Count / 3);
+            float[] lCentre = lSpheres[0].mCentre;
+            foreach (float[] v in lVertices)
+            {
+                double lDistance = Math.Sqrt(Math.Pow(v[0] - lCentre[0], 2) + Math.Pow(v[1] - lCentre[1], 2) + Math.Pow(v[2] - lCentre[2], 2));
+                Assert.InRange(lDistance, RADIUS - 0.05, RADIUS + 0.05);
+            }
+        }
+    }
+}
