@@ -17,6 +17,7 @@ namespace PrisaZo
     {
         private Thread mSplashThread;
         private Splash mSplash;
+        private ManualResetEvent mSplashShown = new ManualResetEvent(false);
 
         private delegate void SplashAction();
 
@@ -46,6 +47,9 @@ namespace PrisaZo
             // GLUT, capture and scene loading run here.
             mSplashThread = new Thread(new ThreadStart(DoSplash));
             mSplashThread.Start();
+            // Loading waits until the splash is up: Mono's drawing library is not safe for two
+            // threads setting up their windows and fonts at once, and HideSplash needs the handle.
+            mSplashShown.WaitOne();
         }
 
         /// <summary>
@@ -54,6 +58,7 @@ namespace PrisaZo
         private void DoSplash()
         {
             mSplash = new Splash();
+            mSplash.Shown += delegate { mSplashShown.Set(); };
             mSplash.ShowDialog();
         }
 
