@@ -14,6 +14,10 @@ if [ -z "$SOUND" ]; then
   [ -f "$SOUND" ] || ffmpeg -loglevel error -nostdin -f lavfi \
     -i "aevalsrc=0.9*(random(0)*2-1)*exp(-10*mod(t\,0.5))+0.5*sin(2*PI*55*t)*exp(-6*mod(t\,0.5)):s=44100:d=8" -ac 1 "$SOUND"
 fi
-start_audio_input
-play_audio_input "$SOUND"
+# Without the audio stand-in the editor still starts; the scenes then see silence.
+if start_audio_input; then
+  play_audio_input "$SOUND"
+else
+  echo "The audio input stand-in did not start; the scenes get silence."
+fi
 mono src/bin/Debug/net48/PrisaZo.exe

@@ -12,14 +12,17 @@ start_audio_input() {
   local dir; dir="$(audio_input_dir)"
   mkdir -p "$dir"
   if ! pactl info >/dev/null 2>&1; then
-    # No sound server (no desktop): one of our own, on a socket of its own.
+    # No sound server (no desktop): one of our own, on a socket of its own. One that an earlier
+    # run is still stopping is waited for.
     export PULSE_SERVER="unix:$dir/native"
+    for _ in $(seq 30); do pgrep -f "pulseaudio.*$dir" >/dev/null && ! pactl info >/dev/null 2>&1 || break; sleep 0.1; done
     if ! pactl info >/dev/null 2>&1; then
       pulseaudio -D --exit-idle-time=-1 -n --log-target=file:"$dir/pulseaudio.log" \
         -L "module-native-protocol-unix socket=$dir/native auth-anonymous=1" > /dev/null 2>&1
       touch "$dir/daemon"
       for _ in $(seq 50); do pactl info >/dev/null 2>&1 && break; sleep 0.1; done
     fi
+    pactl info >/dev/null 2>&1 || return 1
   fi
   if ! pactl list short sources | grep -q "^[0-9]*[[:space:]]in[[:space:]]"; then
     rm -f "$dir/fifo"
