@@ -48,6 +48,22 @@ namespace PrisaZo.Tests
             return lFile;
         }
 
+        /// <summary>
+        /// Closes a main window and takes it off the media library's events, which the program's
+        /// one window never leaves, so that the next tests' library changes do not reach it.
+        /// </summary>
+        public static void CloseMainWindow(PrisaZo.Gui.MainForm iForm)
+        {
+            iForm.Close();
+            System.Reflection.FieldInfo lEvent = typeof(PrisaZo.Controller.New.MediaManager).GetField("NodeEvent",
+                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            System.Delegate lHandlers = (System.Delegate)lEvent.GetValue(PrisaZo.Controller.New.MediaManager.Singleton);
+            foreach (System.Delegate lHandler in lHandlers == null ? new System.Delegate[0] : lHandlers.GetInvocationList())
+                if (lHandler.Target == iForm)
+                    lEvent.SetValue(PrisaZo.Controller.New.MediaManager.Singleton,
+                                    System.Delegate.Remove((System.Delegate)lEvent.GetValue(PrisaZo.Controller.New.MediaManager.Singleton), lHandler));
+        }
+
         public static T Field<T>(object iOwner, string iName)
         {
             FieldInfo lField = iOwner.GetType().GetField(iName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);

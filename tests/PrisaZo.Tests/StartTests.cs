@@ -48,7 +48,7 @@ namespace PrisaZo.Tests
                 GraphGrid lDemo = (GraphGrid)lGraphs.TabPages[0].Controls[0];
                 Assert.IsType<SimpleController>(lDemo.Graph.Root.Target);
                 Assert.Equal(2, lDemo.Nodes.Cast<Lassalle.Flow.Node>().Count(n => n is BasePin || n is DrawableNode));
-                lForm.Close();
+                Helpers.CloseMainWindow(lForm);
             }
         }
     }
