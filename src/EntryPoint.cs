@@ -87,6 +87,10 @@ namespace PrisaZo
         /// </summary>
         private void LoadMainApp()
         {
+            // OpenTK 1.1 prefers SDL2 where it is installed; the output window's GLControl sits in a
+            // Windows Forms window, which needs the platform's own backend.
+            OpenTK.Toolkit.Init(new OpenTK.ToolkitOptions { Backend = OpenTK.PlatformBackend.PreferNative });
+
             // Initialise GLUT
             Glut.glutInit();
 

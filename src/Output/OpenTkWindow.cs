@@ -152,6 +152,9 @@ namespace PrisaZo.Output
 		}
 
 		private void Application_Idle(object sender, EventArgs e) {
+			// Mono raises Idle for the loops of every thread; only the window's own thread holds
+			// its GL context.
+			if (InvokeRequired) return;
 			// Renders back to back as long as no window messages are waiting, so redraws are
 			// continuous without starving input.
 			while (glControl.IsIdle) {Render();}

@@ -93,6 +93,12 @@ namespace PrisaZo.Output
         {
             get
             {
+                // OpenTK 1.1 on X11 gives the screen's depth (24) as its bits per pixel while its
+                // modes carry 32, so the listed mode of the current size and rate is taken first.
+                foreach (OpenTK.DisplayResolution lResolution in AvailableResolutions)
+                    if (lResolution.Width == mDevice.Width && lResolution.Height == mDevice.Height &&
+                        lResolution.RefreshRate == mDevice.RefreshRate && lResolution.BitsPerPixel >= 32)
+                        return lResolution;
                 return mDevice.SelectResolution(mDevice.Width, mDevice.Height, mDevice.BitsPerPixel, mDevice.RefreshRate);
             }
         }
