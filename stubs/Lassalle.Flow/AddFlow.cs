@@ -215,11 +215,6 @@ namespace Lassalle.Flow
         public ImagePosition ImagePosition { get; set; }
         public PointF ImageLocation { get; set; }
 
-        internal override void Changed()
-        {
-            base.Changed();
-        }
-
         /// <summary>With AutoSize NodeToText the node takes the size of its text on one line.</summary>
         private void FitToText()
         {
