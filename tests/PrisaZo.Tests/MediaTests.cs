@@ -24,16 +24,9 @@ namespace PrisaZo.Tests
             return lFile;
         }
 
-        private static bool Near(Color iColour, Color iExpected)
+        private static void WaitForColour(Color iExpected, double iSeconds)
         {
-            return Math.Abs(iColour.R - iExpected.R) < 60 && Math.Abs(iColour.G - iExpected.G) < 60 && Math.Abs(iColour.B - iExpected.B) < 60;
-        }
-
-        private static void WaitForColour(Color iExpected, double iSeconds = 8)
-        {
-            Color lSeen = Color.Empty;
-            Assert.True(OutputTests.WaitFor(() => Near(lSeen = OutputTests.CentreColour(), iExpected), iSeconds),
-                        "expected " + iExpected + " but saw " + lSeen);
+            OutputTests.WaitForCentre(c => OutputTests.Near(c, iExpected, 60), "expected " + iExpected, iSeconds);
         }
 
         [Fact]

@@ -78,6 +78,24 @@ namespace PrisaZo.Tests
         /// <summary>
         /// Presses a key in the output window, as a user does.
         /// </summary>
+        /// <summary>
+        /// Whether a colour is within iTolerance of another in each channel.
+        /// </summary>
+        public static bool Near(Color iColour, Color iExpected, int iTolerance)
+        {
+            return Math.Abs(iColour.R - iExpected.R) < iTolerance && Math.Abs(iColour.G - iExpected.G) < iTolerance &&
+                   Math.Abs(iColour.B - iExpected.B) < iTolerance;
+        }
+
+        /// <summary>
+        /// Waits until the centre of the output shows what is wanted.
+        /// </summary>
+        public static void WaitForCentre(Func<Color, bool> iWanted, string iWhat, double iSeconds)
+        {
+            Color lSeen = Color.Empty;
+            Assert.True(WaitFor(() => iWanted(lSeen = CentreColour()), iSeconds), iWhat + ", saw " + lSeen);
+        }
+
         private static void Key(string iKey)
         {
             // The key goes through the X server to the window under the pointer.

@@ -35,11 +35,6 @@ namespace PrisaZo.Tests
             SceneManager.Singleton.LoadScenesFromAssembly(typeof(MainForm).Assembly);
         }
 
-        private static bool Near(Color iColour, int iR, int iG, int iB)
-        {
-            return Math.Abs(iColour.R - iR) < 40 && Math.Abs(iColour.G - iG) < 40 && Math.Abs(iColour.B - iB) < 40;
-        }
-
         private static void Show(ADrawable iRoot, Action iChecks)
         {
             OutputTests.Launch(OutputTests.GraphOf(iRoot));
@@ -51,12 +46,6 @@ namespace PrisaZo.Tests
             {
                 OutputTests.Close();
             }
-        }
-
-        private static void WaitForCentre(Func<Color, bool> iWanted, string iWhat, double iSeconds = 5)
-        {
-            Color lSeen = Color.Empty;
-            Assert.True(OutputTests.WaitFor(() => iWanted(lSeen = OutputTests.CentreColour()), iSeconds), iWhat + ", saw " + lSeen);
         }
 
         [Fact]
@@ -89,7 +78,7 @@ namespace PrisaZo.Tests
             }
             DNegative lFilter = new DNegative();
             lFilter.Child.SetTarget(MediaManager.Singleton.InsertBackgroundImage(lPicture).CreateInstance());
-            Show(lFilter, () => WaitForCentre(c => Near(c, 0, 95, 255), "the inverted picture"));
+            Show(lFilter, () => OutputTests.WaitForCentre(c => OutputTests.Near(c, Color.FromArgb(0, 95, 255), 40), "the inverted picture", 5));
         }
 
         [Fact]
@@ -101,8 +90,8 @@ namespace PrisaZo.Tests
             lFade.NewScene.SetTarget(new SolidScene(Color.Blue));
             Show(lFade, () =>
             {
-                WaitForCentre(c => c.R > 60 && c.B > 60 && c.G < 40, "red and blue together");
-                WaitForCentre(c => Near(c, 0, 0, 255), "the new scene alone");
+                OutputTests.WaitForCentre(c => c.R > 60 && c.B > 60 && c.G < 40, "red and blue together", 5);
+                OutputTests.WaitForCentre(c => OutputTests.Near(c, Color.FromArgb(0, 0, 255), 40), "the new scene alone", 5);
             });
         }
 
@@ -112,7 +101,7 @@ namespace PrisaZo.Tests
             AdditiveBlend lBlend = new AdditiveBlend();
             lBlend.Scene1.SetTarget(new SolidScene(Color.Red));
             lBlend.Scene2.SetTarget(new SolidScene(Color.Blue));
-            Show(lBlend, () => WaitForCentre(c => Near(c, 255, 0, 255), "red plus blue"));
+            Show(lBlend, () => OutputTests.WaitForCentre(c => OutputTests.Near(c, Color.FromArgb(255, 0, 255), 40), "red plus blue", 5));
         }
 
         [Fact]
