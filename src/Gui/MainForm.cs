@@ -1001,13 +1001,15 @@ namespace PrisaZo.Gui
 		
 		/// <summary>
 		/// Unsubscribes from the logger first so that no status update is invoked on a closing
-		/// form, closes the render window, then writes both libraries back. Removing a fresh
-		/// delegate instance works because delegates compare equal by target and method.
+		/// form, closes the render window and waits until it has cleared its graph, which updates
+		/// this form's canvases, then writes both libraries back. Removing a fresh delegate
+		/// instance works because delegates compare equal by target and method.
 		/// </summary>
 		private void Form1_FormClosing(object sender, FormClosingEventArgs e)
 		{
 			Logger.Singleton.NewEvent -= new Logger.LogEvent(Singleton_NewEvent);
 			Launcher.Singleton.CloseWindow();
+			while(Launcher.Singleton.WindowVisible) Application.DoEvents();
 			string lAppDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)+"\\TorbeRel";
 			if(!Directory.Exists(lAppDataFolder)){
 				Directory.CreateDirectory(lAppDataFolder);

@@ -79,13 +79,15 @@ namespace PrisaZo.Output
 
         private void MainLoop()
         {
-            // The window is built on the render thread, so ShowDialog runs its message loop there.
-            // Calls from other threads must go through BeginInvoke.
+            // The window is built on the render thread, so Application.Run runs its message loop
+            // there; not being modal, it leaves the editor's windows enabled (under Mono a modal
+            // loop disables the forms of every thread). Calls from other threads must go through
+            // BeginInvoke.
             mLaunchedWindow = new OpenTkWindow(mScreen, mFullscreen, mResolution);
             mLaunchedWindow.KeyDown += new KeyEventHandler(RelayKeyEvent);
             mLaunchedWindow.Load += new EventHandler(Window_Load);
-            mLaunchedWindow.ShowDialog();
-            // Runs only after the dialog closes, so the output pin is cleared whenever the window
+            Application.Run(mLaunchedWindow);
+            // Runs only after the window closes, so the output pin is cleared whenever the window
             // ends, including when the version check fails.
             Launcher.Singleton.OutputPin.Clear();
             mLaunchedWindow = null;
@@ -123,7 +125,7 @@ namespace PrisaZo.Output
         private void Window_Load(object sender, EventArgs e)
         {
             // A bad OpenGL version closes the window. MainLoop then clears and nulls the window
-            // after ShowDialog returns.
+            // after Application.Run returns.
             mOpenGlVersionOk = mLaunchedWindow.OpenGlVersionOk;
 
             if(!mOpenGlVersionOk)

@@ -155,9 +155,10 @@ namespace PrisaZo.Output
 			// Mono raises Idle for the loops of every thread; only the window's own thread holds
 			// its GL context.
 			if (InvokeRequired) return;
-			// Renders back to back as long as no window messages are waiting, so redraws are
-			// continuous without starving input.
-			while (glControl.IsIdle) {Render();}
+			// Each idle pass asks for one more frame, drawn by the paint handler, so redraws are
+			// continuous and every message waiting (keys, BeginInvoke calls, which under Mono
+			// glControl.IsIdle does not see) is handled first.
+			glControl.Invalidate();
 		}
 
 		/// <summary>

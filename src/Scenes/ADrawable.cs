@@ -172,8 +172,10 @@ namespace PrisaZo.Scenes
         {
             // This only runs when Dispose was never called, because Dispose suppresses
             // finalization. It passes false so DisposeActions knows it is on the finalizer thread
-            // and should not touch managed objects.
-            Console.WriteLine("Warning :\tScene Finalizer Called\t" + ToString());
+            // and should not touch managed objects. At shutdown Mono may have closed the console
+            // before this runs, and writing to it then throws.
+            if (!Environment.HasShutdownStarted)
+                Console.WriteLine("Warning :\tScene Finalizer Called\t" + ToString());
             Dispose(false);
         }
 

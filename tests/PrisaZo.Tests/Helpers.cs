@@ -3,14 +3,14 @@ using System.Reflection;
 namespace PrisaZo.Tests
 {
     /// <summary>
-    /// The base of the test classes. Scenes print a warning when they are finalized; at the end of
-    /// the run Mono finalizes them after the runner's output is closed, so their warnings go nowhere.
+    /// The base of the test classes: it sets up what the program's start sets up before anything
+    /// else, OpenTK's native backend for the output window.
     /// </summary>
     public abstract class ProgramTest
     {
         static ProgramTest()
         {
-            System.AppDomain.CurrentDomain.ProcessExit += (s, e) => System.Console.SetOut(System.IO.TextWriter.Null);
+            OpenTK.Toolkit.Init(new OpenTK.ToolkitOptions { Backend = OpenTK.PlatformBackend.PreferNative });
         }
     }
 

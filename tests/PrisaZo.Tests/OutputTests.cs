@@ -76,9 +76,6 @@ namespace PrisaZo.Tests
         }
 
         /// <summary>
-        /// Presses a key in the output window, as a user does.
-        /// </summary>
-        /// <summary>
         /// Whether a colour is within iTolerance of another in each channel.
         /// </summary>
         public static bool Near(Color iColour, Color iExpected, int iTolerance)
@@ -96,10 +93,13 @@ namespace PrisaZo.Tests
             Assert.True(WaitFor(() => iWanted(lSeen = CentreColour()), iSeconds), iWhat + ", saw " + lSeen);
         }
 
-        private static void Key(string iKey)
+        /// <summary>
+        /// Presses a key in the output window, or the window named, as a user does.
+        /// </summary>
+        private static void Key(string iKey, string iWindow = "Noisecradle Output")
         {
             // The key goes through the X server to the window under the pointer.
-            Helpers.Shell("for i in $(seq 100); do w=$(xdotool search --onlyvisible --name 'Noisecradle Output' | tail -1); [ -n \"$w\" ] && break; sleep 0.1; done; " +
+            Helpers.Shell("for i in $(seq 100); do w=$(xdotool search --onlyvisible --name '" + iWindow + "' | tail -1); [ -n \"$w\" ] && break; sleep 0.1; done; " +
                           "xdotool windowraise $w mousemove --window $w 50 50 key " + iKey);
         }
 
@@ -111,12 +111,12 @@ namespace PrisaZo.Tests
         }
 
         /// <summary>
-        /// Opens the GLFW output window as the Launch button does, on the primary screen.
+        /// Opens the output window (GLFW unless told) as the Launch button does, on the primary screen.
         /// </summary>
-        public static void Launch(Graph iGraph)
+        public static void Launch(Graph iGraph, Launcher.eWindowType iType = Launcher.eWindowType.GLFW)
         {
             Launcher lLauncher = Launcher.Singleton;
-            lLauncher.WindowType = Launcher.eWindowType.GLFW;
+            lLauncher.WindowType = iType;
             lLauncher.SelectedScreen = ScreenInfo.PrimaryScreen;
             lLauncher.SelectedResolution = ScreenInfo.PrimaryScreen.Default;
             lLauncher.LaunchFullscreen = false;
@@ -167,6 +167,61 @@ namespace PrisaZo.Tests
                 Launcher.Singleton.SetHotkey(Keys.None, lBlue);
                 Close();
             }
+        }
+
+        [Fact]
+        public void OpenTkWindowDrawsTogglesAndClosesAtOnceWhileTheEditorStaysUsable()
+        {
+            // As the program's start does before the main window.
+            PrisaZo.Controller.SceneManager.Singleton.LoadScenesFromAssembly(typeof(PrisaZo.Gui.MainForm).Assembly);
+            using (PrisaZo.Gui.MainForm lForm = new PrisaZo.Gui.MainForm())
+            {
+                lForm.Show();
+                Application.DoEvents();
+                Helpers.Field<ToolStripComboBox>(lForm, "mMultiMonComboBox").SelectedIndex = 1;
+                Graph lBlue = GraphOf(new SolidScene(Color.Blue));
+                Launch(GraphOf(new SolidScene(Color.Red)), Launcher.eWindowType.OPENTK);
+                try
+                {
+                    OpenTkWindow lWindow = Helpers.Field<OpenTkWindow>(OpenTKWindowLauncher.Singleton, "mLaunchedWindow");
+                    Assert.Equal(Color.FromArgb(255, 0, 0), CentreColour());
+                    // Keys arrive while the editor's message loop runs, as they do for a user.
+                    Func<string, string, Func<bool>, bool> lPress = (iKey, iWindow, iDone) =>
+                    {
+                        System.Threading.Tasks.Task lKey = System.Threading.Tasks.Task.Run(() => Key(iKey, iWindow));
+                        return WaitFor(() => { Application.DoEvents(); return lKey.IsCompleted; }) &&
+                               WaitFor(() => { Application.DoEvents(); return iDone(); }, 2);
+                    };
+                    Assert.True(Launcher.Singleton.SetHotkey(Keys.D2, lBlue));
+                    Assert.True(lPress("2", "Torberel Editor", () => Launcher.Singleton.OutputPin.Target == lBlue), "the editor took no hotkey");
+                    Assert.True(lForm.Enabled, "the editor is disabled");
+                    Assert.Equal(Color.FromArgb(0, 0, 255), CentreColour());
+
+                    Assert.True(lPress("F1", "Noisecradle Output", () => lWindow.Fullscreen), "F1 did not go full screen at once");
+                    Assert.True(lPress("F1", "Noisecradle Output", () => !lWindow.Fullscreen), "F1 did not come back at once");
+                    Assert.True(lPress("Escape", "Noisecradle Output", () => !Launcher.Singleton.WindowVisible), "Escape did not close at once");
+                }
+                finally
+                {
+                    Launcher.Singleton.SetHotkey(Keys.None, lBlue);
+                    Close();
+                    Helpers.CloseMainWindow(lForm);
+                }
+            }
+        }
+
+        [Fact]
+        public void ClosingTheEditorClosesTheOutputBeforeItsCanvasesGo()
+        {
+            PrisaZo.Controller.SceneManager.Singleton.LoadScenesFromAssembly(typeof(PrisaZo.Gui.MainForm).Assembly);
+            PrisaZo.Gui.MainForm lForm = new PrisaZo.Gui.MainForm();
+            lForm.Show();
+            Application.DoEvents();
+            TabControl lGraphs = Helpers.Field<TabControl>(lForm, "mGraphTabControl");
+            Launch(((PrisaZo.Gui.GraphGrid)lGraphs.TabPages[0].Controls[0]).Graph);
+            // The output clears the Demo graph as it closes, which restyles the graph's canvas.
+            Helpers.CloseMainWindow(lForm);
+            Assert.False(Launcher.Singleton.WindowVisible);
         }
     }
 }
