@@ -377,7 +377,6 @@ namespace PrisaZo.Gui
             // 
             this.comboBox1.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.comboBox1.FormattingEnabled = true;
-            this.comboBox1.ItemHeight = 13;
             this.comboBox1.Location = new System.Drawing.Point(56, 4);
             this.comboBox1.Name = "comboBox1";
             this.comboBox1.Size = new System.Drawing.Size(66, 21);
