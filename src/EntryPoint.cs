@@ -9,6 +9,7 @@ using PrisaZo.Audio;
 
 using Tao.OpenGl;
 using Tao.OpenAl;
+using Tao.Glfw;
 using Tao.FreeGlut;
 
 namespace PrisaZo

@@ -1,3 +1,4 @@
+using Lassalle.Flow;
 using System.Windows.Forms;
 using OpenTK;
 

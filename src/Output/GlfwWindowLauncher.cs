@@ -8,6 +8,7 @@ using OpenTK;
 
 using System.Windows.Forms;
 
+using Lassalle.Flow;
 using PrisaZo.OpenGl;
 using PrisaZo.Utils;
 

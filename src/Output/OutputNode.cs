@@ -1,3 +1,4 @@
+using Lassalle.Flow;
 using PrisaZo.Logging;
 using PrisaZo.Scenes;
 using PrisaZo.Scenes.Controllers;

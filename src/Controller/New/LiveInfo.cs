@@ -1,4 +1,5 @@
 using System;
+using Lassalle.Flow;
 using PrisaZo.Media;
 using DirectShowLib;
 

@@ -1,4 +1,5 @@
 using System;
+using Lassalle.Flow;
 
 namespace PrisaZo.Media.OpenGl
 {

@@ -2,6 +2,7 @@ using System;
 using PrisaZo.Utils;
 using PrisaZo.Scenes.Attributes;
 using Tao.OpenGl;
+using Lassalle.Flow;
 
 namespace PrisaZo.Scenes.CoreScenes
 {

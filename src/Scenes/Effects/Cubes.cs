@@ -1,4 +1,5 @@
 using Tao.OpenGl;
+using VisualHint.SmartPropertyGrid;
 using PrisaZo.Utils;
 using PrisaZo.Scenes.Attributes;
 
