@@ -11,8 +11,9 @@ namespace PrisaZo.Scenes.BaseComponents
     static class MetaBallUtils
     {
         /// <summary>
-        /// Each cube cell is split into six tetrahedra around its diagonal from corner 0 to corner
-        /// 6, with the corners numbered as GridCell documents.
+        /// Each cube cell is split into six tetrahedra of a sixth of its volume each, four of them
+        /// on its diagonal from corner 0 to corner 6, with the corners numbered as GridCell
+        /// documents.
         /// </summary>
         private static readonly int[,] TETRAHEDRA = new int[,] {
             {0, 2, 3, 7},

@@ -22,7 +22,7 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
             Gl.glDisable(Gl.GL_TEXTURE_2D);
             if (mMode == eFilterMode.Colour)
             {
-                // Fade multiplies the scene by the colour. The other mode multiplies the inverted
+                // Colour multiplies the scene by the colour. The other modes multiply the inverted
                 // scene by the colour, which gives the negative strips.
                 Gl.glBlendFunc(Gl.GL_DST_COLOR, Gl.GL_ZERO);
             }
