@@ -13,7 +13,7 @@ namespace DirectShowLib
     public class DsDevice : IDisposable
     {
         /// <summary>The environment setting that names the stand-in camera's video file.</summary>
-        public const string CAMERA_FILE_SETTING = "PRISAZO_CAMERA_FILE";
+        private const string CAMERA_FILE_SETTING = "PRISAZO_CAMERA_FILE";
         /// <summary>Device paths of the stand-in camera start with this.</summary>
         internal const string FILE_DEVICE_PREFIX = "file-camera:";
 

@@ -15,14 +15,19 @@ namespace Lassalle.Flow
 {
     public enum ShapeStyle { Rectangle = 0, RoundRectangle = 1, Image = 2 }
     public enum ShapeOrientation { Up = 0 }
-    /// <summary>Text placement in a node; the text wraps inside the node less its TextMargin.</summary>
-    public enum Alignment { CenterMiddle = 0, LeftMiddle = 1, RightMiddle = 2, CenterBottom = 3, LeftBottom = 4, RightBottom = 5, CenterTop = 6, LeftTop = 7, RightTop = 8 }
+    /// <summary>
+    /// Text placement in a node, given by number: 0 to 2 in the middle, 3 to 5 at the bottom, 6 to 8
+    /// at the top, each centred, left and right. The text wraps inside the node less its TextMargin.
+    /// </summary>
+    public enum Alignment { }
     /// <summary>NodeToText sizes the node to its text on one line.</summary>
     public enum AutoSize { None = 0, NodeToText = 3 }
     /// <summary>AtImageLocation draws the image at ImageLocation inside the node; otherwise it is centred.</summary>
-    public enum ImagePosition { Center = 0, AtImageLocation = 10 }
-    public enum MouseAction { Selection = 0, MultipleSelect = 1 }
-    public enum GridStyle { Lines = 0, Dots = 1 }
+    public enum ImagePosition { AtImageLocation = 10 }
+    /// <summary>Without MultipleSelect a click selects one node at a time.</summary>
+    public enum MouseAction { MultipleSelect = 1 }
+    /// <summary>Without Dots the grid is drawn as lines.</summary>
+    public enum GridStyle { Dots = 1 }
 
     /// <summary>Something drawn on the canvas: a node or a link.</summary>
     public class Item
@@ -67,14 +72,14 @@ namespace Lassalle.Flow
 
     public class Link : Item
     {
-        public Link(Node iOrg, Node iDst)
+        internal Link(Node iOrg, Node iDst)
         {
             Org = iOrg;
             Dst = iDst;
         }
 
-        public Node Org { get; private set; }
-        public Node Dst { get; private set; }
+        internal Node Org { get; private set; }
+        internal Node Dst { get; private set; }
         public bool Selectable { get; set; } = true;
     }
 
@@ -233,9 +238,6 @@ namespace Lassalle.Flow
 
         internal NodeCollection(AddFlow iFlow) { mFlow = iFlow; }
 
-        public int Count { get { return mNodes.Count; } }
-        public Node this[int iIndex] { get { return mNodes[iIndex]; } }
-
         /// <summary>Adds the node with the canvas's default node properties.</summary>
         public void Add(Node iNode)
         {
@@ -267,12 +269,11 @@ namespace Lassalle.Flow
         public IEnumerator GetEnumerator() { return mNodes.ToArray().GetEnumerator(); }
     }
 
-    public class ItemCollection : IEnumerable
+    public class ItemCollection
     {
         internal readonly List<Item> mItems = new List<Item>();
 
         public int Count { get { return mItems.Count; } }
-        public IEnumerator GetEnumerator() { return mItems.GetEnumerator(); }
     }
 
     public class SelectedItemCollection : IEnumerable
@@ -353,9 +354,9 @@ namespace Lassalle.Flow
     {
     }
 
+    /// <summary>Nothing raises it here: the editor's handler for it is subscribed by nothing.</summary>
     public class AfterRemoveNodeEventArgs : EventArgs
     {
-        public AfterRemoveNodeEventArgs(Node iNode) { Node = iNode; }
         public Node Node { get; private set; }
     }
 }

@@ -13,8 +13,8 @@ namespace VisualHint.SmartPropertyGrid
 {
     public class PropertyGrid : UserControl, ISupportInitialize
     {
-        public enum ToolTipModes { None, ToolTipsOnLabels }
-        public enum ValueNotValidBehaviorModes { KeepFocus, IgnoreAndRestore }
+        public enum ToolTipModes { ToolTipsOnLabels = 1 }
+        public enum ValueNotValidBehaviorModes { IgnoreAndRestore = 1 }
         public delegate void InPlaceCtrlCreatedEventHandler(object sender, InPlaceCtrlCreatedEventArgs e);
         public event InPlaceCtrlCreatedEventHandler InPlaceCtrlCreated;
 

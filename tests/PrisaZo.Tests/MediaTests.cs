@@ -67,7 +67,7 @@ namespace PrisaZo.Tests
         public void StandInCameraIsListedAndItsLiveTextureShowsItsFrames()
         {
             string lCamera = MakeVideo("green", "color=c=green:s=64x48:d=2");
-            Environment.SetEnvironmentVariable(DsDevice.CAMERA_FILE_SETTING, lCamera);
+            Environment.SetEnvironmentVariable("PRISAZO_CAMERA_FILE", lCamera);
             DsDevice lDevice = TextureLoader.Singleton.GetLiveDevices().Single(d => d.DevicePath.EndsWith(lCamera));
 
             LiveInfo lInfo = MediaManager.Singleton.InsertLiveDevice(lDevice);
