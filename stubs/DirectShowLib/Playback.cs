@@ -342,12 +342,6 @@ namespace DirectShowLib
                             lRateAtStart = 0;
                         }
                         lPosition = mPosition;
-                        if (lRateAtStart != mRate)
-                        {
-                            lMediaStart = lPosition;
-                            lClockStart = lClock.Elapsed.TotalSeconds;
-                            lRateAtStart = mRate;
-                        }
                     }
                     if (lDecoder == null)
                     {
@@ -385,7 +379,18 @@ namespace DirectShowLib
                     }
                     if (!mSource.IsLive)
                     {
-                        // A file plays at its own rate times the playback rate.
+                        // A file plays at its own rate times the playback rate, counted from the
+                        // first frame that arrives after a start, a seek, a pause or a new rate,
+                        // so that the decoder's start-up does not count as playing time.
+                        lock (mLock)
+                        {
+                            if (lRateAtStart != mRate)
+                            {
+                                lMediaStart = lPosition;
+                                lClockStart = lClock.Elapsed.TotalSeconds;
+                                lRateAtStart = mRate;
+                            }
+                        }
                         double lDue = lClockStart + (lPosition - lMediaStart) / lRateAtStart;
                         int lWait = (int)((lDue - lClock.Elapsed.TotalSeconds) * 1000);
                         if (lWait > 0)
