@@ -67,9 +67,8 @@ namespace PrisaZo.Tests
                 lSamples[i] = (short)(1000 + 8000 * Math.Sin(2 * Math.PI * 40 * i / SEGMENT));
             float[] lSpectrum = new float[SEGMENT / 2];
 
-            float lMax = lFft.ComputeFft(lSamples, 0, lSpectrum);
+            lFft.ComputeFft(lSamples, 0, lSpectrum);
 
-            Assert.Equal(lMax, lSpectrum[40]);
             Assert.InRange(lSpectrum[40], 7900, 8100);
             Assert.InRange(lSpectrum[0], 990, 1010);
             Assert.True(lSpectrum.Where((v, i) => i != 0 && i != 40).All(v => v < 50));

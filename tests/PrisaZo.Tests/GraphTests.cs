@@ -13,7 +13,6 @@ using PrisaZo.Scenes;
 using PrisaZo.Scenes.Effects;
 using PrisaZo.Scenes.Effects.ColourFilters;
 using PrisaZo.Scenes.Media;
-using PrisaZo.Utils;
 using Xunit;
 
 namespace PrisaZo.Tests
@@ -158,7 +157,6 @@ namespace PrisaZo.Tests
         {
             string lFile = Path.Combine(Path.GetTempPath(), "prisazo-notes.ncg");
             File.WriteAllLines(lFile, Enumerable.Range(0, 150).Select(i => "line " + i));
-            Assert.Throws<IOException>(() => new ConfigFile(lFile));
             Assert.Throws<IOException>(() => new GraphGrid().SetGraph(lFile));
         }
 

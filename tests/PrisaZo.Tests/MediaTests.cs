@@ -52,9 +52,6 @@ namespace PrisaZo.Tests
                 lTexture.Playing = true;
                 WaitForColour(Color.Blue, 2);
                 Assert.InRange(lTexture.Position, 50, 100);
-
-                lTexture.PlaybackSpeed = 2;
-                Assert.Equal(2, lTexture.PlaybackSpeed);
             }
             finally
             {

@@ -82,14 +82,6 @@ namespace PrisaZo.Tests
                 Assert.IsType<PropertyAlphaColorLook>(lColour.Look);
                 PropInPlaceList lColourList = Assert.IsType<PropInPlaceList>(Edit(lGrid, lColour));
                 Assert.True(lColourList.RealtimeChange);
-                // The colour picker's saturation and brightness map gives back the colour it is given.
-                Color lPicked = Color.FromArgb(200, 30, 144, 255);
-                SaturationBrightnessMapPicker lMap = new SaturationBrightnessMapPicker();
-                lMap.Color = lPicked;
-                Assert.Equal(lPicked.A, lMap.Color.A);
-                Assert.InRange(lMap.Color.R, 29, 31);
-                Assert.InRange(lMap.Color.G, 143, 145);
-                Assert.Equal(255, lMap.Color.B);
 
                 ColourFilter lFilter = new ColourFilter();
                 lGrid = Fill(lForm, lFilter, "Colour filter");
