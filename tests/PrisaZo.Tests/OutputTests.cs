@@ -223,5 +223,49 @@ namespace PrisaZo.Tests
             Helpers.CloseMainWindow(lForm);
             Assert.False(Launcher.Singleton.WindowVisible);
         }
+
+        /// <summary>
+        /// Puts the trial overlay's logo back in its first hidden time of 120 s, iHidden seconds
+        /// into it, on the render thread between frames.
+        /// </summary>
+        private static void HideTrialLogo(double iHidden)
+        {
+            System.Reflection.BindingFlags lPrivate = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance;
+            object lTrial = typeof(RenderManager).GetField("mTrial", lPrivate).GetValue(null);
+            ManualResetEvent lDone = new ManualResetEvent(false);
+            RenderManager.Singleton.ScheduleWorkInGlThread(new Action(() =>
+            {
+                System.Reflection.FieldInfo lState = lTrial.GetType().GetField("mState", lPrivate);
+                lState.SetValue(lTrial, Enum.Parse(lState.FieldType, "Out"));
+                lTrial.GetType().GetField("mElapsedTime", lPrivate).SetValue(lTrial, iHidden);
+                lTrial.GetType().GetField("mSegmentTime", lPrivate).SetValue(lTrial, 120f);
+                Helpers.Field<PrisaZo.Scenes.Overlays.PictureInPicture>(lTrial, "mLogoOverlay").Alpha = 0;
+                lDone.Set();
+            }), null);
+            Assert.True(lDone.WaitOne(10000), "no frame was drawn");
+        }
+
+        [Fact]
+        public void TrialLogoShowsOverAnyGraphOnceItsHiddenTimeIsUp()
+        {
+            Launch(GraphOf(new SolidScene(Color.Red)));
+            try
+            {
+                // Time passes: the hidden time is up.
+                HideTrialLogo(120);
+                WaitForCentre(c => c == Color.FromArgb(255, 255, 255), "the trial logo did not show", 5);
+
+                Launcher.Singleton.OutputPin.Target = GraphOf(new SolidScene(Color.Blue));
+                int lWidth, lHeight;
+                Assert.True(WaitFor(() => ReadFrame(out lWidth, out lHeight)[2] == 255), "the new graph is not drawn");
+                Assert.Equal(Color.FromArgb(255, 255, 255), CentreColour());
+            }
+            finally
+            {
+                // Hidden again as at the start, so that the next tests see their scenes.
+                HideTrialLogo(0);
+                Close();
+            }
+        }
     }
 }

@@ -51,5 +51,39 @@ namespace PrisaZo.Tests
                 Helpers.CloseMainWindow(lForm);
             }
         }
+
+        [Fact]
+        public void EachHelpMenuItemOpensItsPageInTheBrowser()
+        {
+            SceneManager.Singleton.LoadScenesFromAssembly(typeof(MainForm).Assembly);
+            using (MainForm lForm = new MainForm())
+            {
+                lForm.Show();
+                Application.DoEvents();
+                // A browser that writes down the addresses it is asked to open.
+                string lBrowser = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "prisazo-browser");
+                string lOpened = System.IO.Path.Combine(lBrowser, "opened");
+                System.IO.Directory.CreateDirectory(lBrowser);
+                System.IO.File.WriteAllText(System.IO.Path.Combine(lBrowser, "xdg-open"), "#!/bin/sh\necho \"$*\" >> '" + lOpened + "'\n");
+                Helpers.Shell("chmod +x '" + lBrowser + "/xdg-open'; rm -f '" + lOpened + "'");
+                string lPath = Environment.GetEnvironmentVariable("PATH");
+                Environment.SetEnvironmentVariable("PATH", lBrowser + ":" + lPath);
+                try
+                {
+                    MenuItem[] lItems = Helpers.Field<MenuItem>(lForm, "mHelpMenu").MenuItems.Cast<MenuItem>().Where(i => i.Text != "-").ToArray();
+                    foreach (MenuItem lItem in lItems)
+                        lItem.PerformClick();
+                    Func<string[]> lPages = () => System.IO.File.Exists(lOpened) ? System.IO.File.ReadAllLines(lOpened) : new string[0];
+                    Assert.True(OutputTests.WaitFor(() => lPages().Length == lItems.Length), "pages opened: " + lPages().Length);
+                    Assert.Equal(lItems.Length, lPages().Distinct().Count());
+                    Assert.All(lPages(), a => Assert.StartsWith("http://www.visuals-editor.example", a));
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("PATH", lPath);
+                    Helpers.CloseMainWindow(lForm);
+                }
+            }
+        }
     }
 }
