@@ -5,10 +5,11 @@ cd "$(dirname "$0")"
 bash build.sh
 source stubs/env.sh
 start_display
-start_audio_input
 RUNNER="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
-# The editor writes its libraries into the application-data folder: the tests get their own.
+# The editor writes its libraries into the application-data folder: the tests get their own. It
+# is set before the sound server starts, which stops at the end only where it was started.
 export HOME="$(mktemp -d)"
+start_audio_input
 set +e
 mono "$RUNNER" tests/PrisaZo.Tests/bin/Debug/net48/PrisaZo.Tests.dll -noshadow -noappdomain -parallel none | tee "$HOME/xunit.log"
 status=${PIPESTATUS[0]}
