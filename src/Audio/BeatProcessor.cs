@@ -82,6 +82,7 @@ namespace PrisaZo.Audio
                 float totalBoost = 0; ;
 
                 mTrebleEnergy = 0;
+                mBaseEnergy = 0;
 
                 int i = 0;
                 for (; i < iFft.Length; ++i)
@@ -113,8 +114,7 @@ namespace PrisaZo.Audio
                 mBeatValues[mBeatIndex] = totalBoost;
                 mBeatIndex = (mBeatIndex + 1) % mBeatValues.Length;
 
-                // Treble is the fraction of onset bins in its band. Bass is never reset here, so
-                // it keeps building across calls before each division.
+                // Treble and bass are the fractions of onset bins in their bands.
                 mTrebleEnergy /= (mMaxTreble - mMinTreble);
                 mBaseEnergy /= (mMaxBass - mMinBass);
 
@@ -138,6 +138,16 @@ namespace PrisaZo.Audio
                 // Averages only the positive correlations and serves as the baseline for all
                 // confidence ratios.
                 meanDP /= mCombs.Count;
+
+                // No comb correlates with the onset history (a flat or silent one): there is no
+                // beat to follow in this frame.
+                if (bestComb == null)
+                {
+                    mPeakToMean = 0;
+                    mComputedBeatValue = 0;
+                    mSmoothedBeatEnergy = 0.55f * mSmoothedBeatEnergy;
+                    return;
+                }
 
 
                 //we need to detect if the beat is changing tempo, therefore we need confidence

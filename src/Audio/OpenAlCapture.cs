@@ -148,6 +148,7 @@ namespace PrisaZo.Audio
             if (mDevice == IntPtr.Zero)
             {
                 Console.WriteLine("Failed to connect to device");
+                return;
             }
 
             Alc.alcCaptureStart(mDevice);
@@ -219,6 +220,7 @@ namespace PrisaZo.Audio
             if(mStarted)
             {
                 Alc.alcCaptureStop(mDevice);
+                Alc.alcCaptureCloseDevice(mDevice);
                 mStarted = false;
             }
         }

@@ -450,7 +450,7 @@ namespace PrisaZo.OpenGl
             // Skips ids already in use once the counter wraps around.
             while (mLockedTargets.ContainsKey(ret))
             {
-                mLockedTextureId++;
+                ret = mLockedTextureId++;
             }
             Console.WriteLine("LOCKED\t" + target);
             mLockedTargets.Add(ret, target); 

@@ -154,8 +154,9 @@ namespace PrisaZo.Output
                         Glfw.glfwSwapBuffers();
                     }
 
-                    // close
-                    mFullScreen = !mFullScreen;
+                    // close; only a toggle reopens the window in the other mode
+                    if (mToggleFullscreen)
+                        mFullScreen = !mFullScreen;
                     RenderManager.Singleton.glClose();
                     Glfw.glfwCloseWindow();
                 }
@@ -177,7 +178,7 @@ namespace PrisaZo.Output
             {
                 if (mFullScreen)
                 {
-                    Glfw.glfwOpenWindow(mResolution.Width, mResolution.Height, mScreen.Default.BitsPerPixel, mScreen.Default.BitsPerPixel, mScreen.Default.BitsPerPixel, mScreen.Default.BitsPerPixel, 16, 0, Glfw.GLFW_FULLSCREEN);
+                    Glfw.glfwOpenWindow(mResolution.Width, mResolution.Height, mScreen.Default.BitsPerPixel / 4, mScreen.Default.BitsPerPixel / 4, mScreen.Default.BitsPerPixel / 4, mScreen.Default.BitsPerPixel / 4, 16, 0, Glfw.GLFW_FULLSCREEN);
                 }
                 else
                 {
@@ -189,7 +190,7 @@ namespace PrisaZo.Output
                     int x = (int)(mScreen.Bounds.X * 0.2f);
                     int y = (int)(mScreen.Bounds.Y * 0.2f);
                     Glfw.glfwOpenWindow(width, height, 
-                        mScreen.Default.BitsPerPixel, mScreen.Default.BitsPerPixel, mScreen.Default.BitsPerPixel, mScreen.Default.BitsPerPixel, 
+                        mScreen.Default.BitsPerPixel / 4, mScreen.Default.BitsPerPixel / 4, mScreen.Default.BitsPerPixel / 4, mScreen.Default.BitsPerPixel / 4, 
                         16, 0, Glfw.GLFW_WINDOW);
                     Glfw.glfwSetWindowPos(x, y);
                 }
@@ -207,8 +208,9 @@ namespace PrisaZo.Output
 
                 string str = Gl.glGetString(Gl.GL_VERSION);
                 // Only the first character of GL_VERSION is read. For example, "2.1.0" gives 2. A
-                // major version of 10 or more would read as 1.
-                int versionNum = int.Parse(str.Substring(0, 1));
+                // major version of 10 or more would read as 1. Without a window or context there
+                // is no version, which counts as too old.
+                int versionNum = str == null ? 0 : int.Parse(str.Substring(0, 1));
                 if (versionNum >= 2)
                 {
                     mOpenGlVersionOk = true;

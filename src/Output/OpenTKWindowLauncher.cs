@@ -83,14 +83,18 @@ namespace PrisaZo.Output
             // there; not being modal, it leaves the editor's windows enabled (under Mono a modal
             // loop disables the forms of every thread). Calls from other threads must go through
             // BeginInvoke.
-            mLaunchedWindow = new OpenTkWindow(mScreen, mFullscreen, mResolution);
+            OpenTkWindow lWindow = new OpenTkWindow(mScreen, mFullscreen, mResolution);
+            mLaunchedWindow = lWindow;
             mLaunchedWindow.KeyDown += new KeyEventHandler(RelayKeyEvent);
             mLaunchedWindow.Load += new EventHandler(Window_Load);
-            Application.Run(mLaunchedWindow);
+            Application.Run(lWindow);
             // Runs only after the window closes, so the output pin is cleared whenever the window
-            // ends, including when the version check fails.
-            Launcher.Singleton.OutputPin.Clear();
-            mLaunchedWindow = null;
+            // ends, including when the version check fails; a window opened since keeps both.
+            if (mLaunchedWindow == lWindow)
+            {
+                Launcher.Singleton.OutputPin.Clear();
+                mLaunchedWindow = null;
+            }
         }
 
         public override void CloseWindow()

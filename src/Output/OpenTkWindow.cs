@@ -145,6 +145,10 @@ namespace PrisaZo.Output
 		/// <param name="e">Event</param>
 		protected override void OnClosing(CancelEventArgs e) {
 			if (mFullScreen) mScreen.RestoreResolution();
+			if (mCursorHidden) {
+				Cursor.Show();
+				mCursorHidden=false;
+			}
 			RenderManager.Singleton.glClose();
 			// Unhooking the idle handler stops the render loop before the control goes away.
 			Application.Idle-=new EventHandler(Application_Idle);
