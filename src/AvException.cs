@@ -15,11 +15,7 @@ namespace PrisaZo
         public const int DEVICE_LOST = 3;
         public const int UNRECOGNISED_FORMAT = 4;
         public const int NO_AVAILABLE_OBJECT = 5;
-        /// <summary>
-        /// UNKNOWN has the same value as NO_AVAILABLE_OBJECT, so ErrorCode alone can't tell them
-        /// apart.
-        /// </summary>
-        public const int UNKNOWN = 5;
+        public const int UNKNOWN = 6;
         private int mErrorCode;
 
         public AvException(string iMessage, int iErrorCode)

@@ -183,10 +183,10 @@ namespace PrisaZo.Gui
 			{
 				if (sender == _hueBar)
 				{
-					// The bar runs 0..255 and maps to 0..359 degrees, while 51 and 223 scale by
-					// 360. For example, hue 180 gives bar round(127.5) = 128, which reads back as
-					// 128/255*359 ≈ 180.2.
-					double hue = (_hueBar.Value / 255.0 * 359.0);
+					// The bar runs 0..255 over 0..360 degrees, the scale it is set with, so 255
+					// is red again. For example, hue 180 gives bar round(127.5) = 128, which reads
+					// back as 128/255*360 ≈ 180.7.
+					double hue = (_hueBar.Value / 255.0 * 360.0);
 					_sbMapPicker.Hue = hue;
 					OnSbMapValueChanged(sender, EventArgs.Empty);
 				}

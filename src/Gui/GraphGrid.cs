@@ -305,6 +305,7 @@ namespace PrisaZo.Gui
                         twr = (int)(twr * wrat);
 
                     Image thumb = img.GetThumbnailImage(twr, tht, new Image.GetThumbnailImageAbort(this.DummyMethod), IntPtr.Zero);
+                    img.Dispose();
                     mThumbnails[path] = thumb;
                 }
                 if (!Images.Contains(mThumbnails[path]))
@@ -424,8 +425,6 @@ namespace PrisaZo.Gui
 
         private void mLaunchButton_Click(object sender, EventArgs e)
         {
-            // The output target is set even when the graph is not ready.
-            Launcher.Singleton.OutputPin.Target = mGraph;
             if (mGraph.IsReady)
             {
                 Launcher.Singleton.OutputPin.Target = mGraph;

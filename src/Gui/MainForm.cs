@@ -946,7 +946,7 @@ namespace PrisaZo.Gui
 			if(!lStartupInfo.Exists)
 			{
 				OpenConfigInstructions();
-				lStartupInfo.Create();
+				lStartupInfo.Create().Close();
 			}
 			// Gives the form focus again after the external page has been opened.
 			Activate();
@@ -2215,6 +2215,7 @@ namespace PrisaZo.Gui
 						mGraphTabControl.SelectedIndex = lOldIndex-1;
 					}				
 				Logger.Singleton.newLogEvent(Logger.eLogEventType.Info, "Closed "+lGraph.Text+".", null);
+				lGraph.Dispose();
 			}
 		}
 		#region Graph loading

@@ -191,6 +191,7 @@ namespace PrisaZo.Media
 							{
 								oldState = (mStreams[iDevicePath] as DsLiveStream).State;
 								mStreams[iDevicePath].Dispose();
+								mLiveDeviceCount--;
 								Console.WriteLine("DISPOSE LIVE STREAM??? WTF???");
 							}
 							retVal = new DsLiveStream(devices[i]);
@@ -200,8 +201,8 @@ namespace PrisaZo.Media
 								retVal.Start();
 							}
 							mStreams[iDevicePath] = retVal;
-							// Counts every stream created here, including ones that replace a lost
-							// stream.
+							// Counts every stream created here; one that replaces a lost stream
+							// took that stream's count off above.
 							mLiveDeviceCount++;
 
 						}
@@ -249,8 +250,10 @@ namespace PrisaZo.Media
 					{
 						if (strPair.Value is DsLiveStream)
 						{
-							// Only live streams are retried; a lost video stream is not recorded.
-							mLostStreams.Add(strPair.Key);
+							// Only live streams are retried, each once however often it is lost; a
+							// lost video stream is not recorded.
+							if (!mLostStreams.Contains(strPair.Key))
+								mLostStreams.Add(strPair.Key);
 						}
 					}
 				}

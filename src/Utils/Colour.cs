@@ -229,7 +229,7 @@ namespace PrisaZo.Utils
 					get { return this.luminance;}
 					set
 					{
-						if(luminance<0.0f || luminance>1.0f)
+						if(value<0.0f || value>1.0f)
 						{
 							throw new ArgumentOutOfRangeException("Luminance","Luminance must be between 0.0 and 1.0");
 						}
@@ -242,7 +242,7 @@ namespace PrisaZo.Utils
 					get { return this.hue;}
 					set
 					{
-					if(hue<0.0f || hue>360.0f)
+					if(value<0.0f || value>360.0f)
 						{
 							throw new ArgumentOutOfRangeException("Hue","Hue must be between 0.0 and 360.0");
 						}
@@ -255,7 +255,7 @@ namespace PrisaZo.Utils
 					get { return this.saturation; }
 					set
 					{
-					if(saturation<0.0f || saturation>1.0f)
+					if(value<0.0f || value>1.0f)
 						{
 							throw new ArgumentOutOfRangeException("Saturation","Saturation must be between 0.0 and 1.0");
 						}

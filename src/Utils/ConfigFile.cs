@@ -40,7 +40,7 @@ namespace PrisaZo.Utils
                     {
                         throw(new IOException("Error opening file : Not a valid graph file"));
                     }
-                    string lLine = lStream.ReadLine().Trim();
+                    string lLine = lStream.ReadLine().Trim(' ');
                     switch (lState)
                     {
                         case eReading.NONE:

@@ -87,8 +87,8 @@ namespace PrisaZo.Utils
         }
 
         /// <summary>
-        /// The first item is written bare and every later one gets a leading tab, so a line never
-        /// starts or ends with a separator; a null item still adds an empty field.
+        /// The first item is written bare and every later one gets a leading tab; a null or empty
+        /// item still adds an empty field, so a line can start or end with a separator.
         /// </summary>
         private void Append(object iItem)
         { 

@@ -291,11 +291,20 @@ namespace PrisaZo.Controller.New
 				if( img != null )
 				{
 					if( mForegroundImages.Contains( img ) )
+					{
 						mForegroundImages.Remove( img );
+						SetAccumulatedWeights( mForegroundImages );
+					}
 					else if( mLogos.Contains( img ) )
+					{
 						mLogos.Remove( img );
+						SetAccumulatedWeights( mLogos );
+					}
 					else if( mBackgroundImages.Contains( img ) )
+					{
 						mBackgroundImages.Remove( img );
+						SetAccumulatedWeights( mBackgroundImages );
+					}
 				}
 
                 VideoInfo vnfo = iNode as VideoInfo;
@@ -350,14 +359,15 @@ namespace PrisaZo.Controller.New
 		#region Serialization
 		public void Serialize( string iFileName )
 		{
-			FileStream fs = new FileStream( iFileName, FileMode.Create );
+			using( FileStream fs = new FileStream( iFileName, FileMode.Create ) )
+			{
+				XmlSerializer xs = new XmlSerializer( typeof( MediaManager), 
+	                new Type[] { typeof(ImageInfo), typeof(LiveInfo), typeof(VideoInfo) } );
 
-			XmlSerializer xs = new XmlSerializer( typeof( MediaManager), 
-                new Type[] { typeof(ImageInfo), typeof(LiveInfo), typeof(VideoInfo) } );
+				xs.Serialize( fs, this );
 
-			xs.Serialize( fs, this );
-
-			fs.Close();
+				fs.Close();
+			}
 		}
 
 		public static void DeSerialize( string iFile )

@@ -181,8 +181,8 @@ namespace PrisaZo.Media.Directshow
                             break;
                         
                         case EventCode.DeviceLost:
-                            // Thrown before FreeEventParams, so the parameters of this event are
-                            // not freed.
+                            // The event's parameters are freed before the throw ends this loop.
+                            mediaEventEx.FreeEventParams(ev, lParam1, lParam2);
                             throw new DeviceLostException("Device lost!");
                     }
 
