@@ -491,9 +491,7 @@ namespace PrisaZo.Scenes
         {
             mX = iLogItem.ReadFloat();
             mY = iLogItem.ReadFloat();
-            // The logged name goes into the runtime name, not mDrawableName, so DrawableName keeps
-            // the value taken from the attribute or set through the property.
-            mRuntimeName = iLogItem.ReadString();
+            mDrawableName = iLogItem.ReadString();
         }
     }
 }

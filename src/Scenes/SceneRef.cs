@@ -69,7 +69,7 @@ namespace PrisaZo.Scenes
                 if (old != null)
                 {
                     old.RemoveInLink(this);
-                    if (iDisposeOfOld)
+                    if (iDisposeOfOld && old != iReplacement)
                     {
                         ADrawable oldCopy = old;
                         // Disposal is queued to the utility thread rather than run here.

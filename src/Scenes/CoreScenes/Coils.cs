@@ -47,8 +47,8 @@ namespace PrisaZo.Scenes.CoreScenes
 
         public override void RandomSetup()
         {
-            mFirst = (eColours)mRandom.Next(3);
-            mSecond = (eColours)mRandom.Next(3);
+            PrimaryColour = (eColours)mRandom.Next(3);
+            SecondaryColour = (eColours)mRandom.Next(3);
             mTertiary = mRandom.Next(100) / 200.0f;
         }
 

@@ -92,7 +92,7 @@ namespace PrisaZo.Scenes.CoreScenes
                 }
                 Gl.glBegin(Gl.GL_QUADS);
                 Gl.glVertex3f((-8) - mAudio.BeatProcessor.SmoothedBeatValue * mAudio.BufferVolume / 20 + mSpacing * i, 0f, (float)i / 10f);
-                Gl.glVertex3f((-12) - mAudio.BeatProcessor.SmoothedBeatValue * mAudio.BufferVolume / 20 + mSpacing * i, height, (float)i / 10f + height);
+                Gl.glVertex3f((-8) - mAudio.BeatProcessor.SmoothedBeatValue * mAudio.BufferVolume / 20 + mSpacing * i, height, (float)i / 10f + height);
                 Gl.glVertex3f((-8) - mAudio.BeatProcessor.SmoothedBeatValue * mAudio.BufferVolume / 20 + mSpacing * i + height, height, (float)i / 10f + height);
                 Gl.glVertex3f((-8) - mAudio.BeatProcessor.SmoothedBeatValue * mAudio.BufferVolume / 20 + mSpacing * i + height, 0, (float)i / 10f);
 

@@ -153,8 +153,6 @@ namespace PrisaZo.Scenes.CoreScenes
 							
 							minsegx=minsegx%1.0f;
 							maxsegx=maxsegx%1.0f;
-							minsegx=0.5f;
-							maxsegx=minsegx;
 							if(maxsegx<minsegx)
 							{
 								// Pebble is the fraction along the segment where the texture v

@@ -74,7 +74,7 @@ namespace PrisaZo.Scenes.Effects
             // The subtract pass stretches the same texture mEdgeAmount past every side. For
             // example, with 0.02 it spans -0.02 to 1.02. Flat areas cancel out and only places
             // where the image changes within that distance stay visible.
-            Gl.glBlendEquation(Gl.GL_FUNC_SUBTRACT);
+            Gl.glBlendEquation(Gl.GL_FUNC_REVERSE_SUBTRACT);
 
             Gl.glBegin(Gl.GL_QUADS);
                 Gl.glTexCoord2f(0.0f, 0.0f);

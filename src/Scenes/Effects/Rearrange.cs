@@ -152,14 +152,18 @@ namespace PrisaZo.Scenes.Effects
 
             // Only when the slide completes is the source's texture pair copied into the
             // destination; the source cell then becomes the gap on the next choice.
-            if (mIncrement > Math.PI / 2.0)
+            // Under the lock, since a new tile count rebuilds the grid from another thread.
+            lock (mTileLock)
             {
-                mIncrement = -(Math.PI / 2.0);
+                if (mIncrement > Math.PI / 2.0)
+                {
+                    mIncrement = -(Math.PI / 2.0);
 
-                mTileLocations[mXTo][mYTo][0] = mTileLocations[mXFrom][mYFrom][0];
-                mTileLocations[mXTo][mYTo][1] = mTileLocations[mXFrom][mYFrom][1];
+                    mTileLocations[mXTo][mYTo][0] = mTileLocations[mXFrom][mYFrom][0];
+                    mTileLocations[mXTo][mYTo][1] = mTileLocations[mXFrom][mYFrom][1];
 
-                ChooseNextToMove();
+                    ChooseNextToMove();
+                }
             }
         }
 

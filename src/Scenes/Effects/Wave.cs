@@ -164,7 +164,7 @@ namespace PrisaZo.Scenes.Effects
         #endregion
 
         float mTimeAccumulator;
-        static float[, ,] mPoints = new float[45, 45, 3];
+        float[, ,] mPoints = new float[45, 45, 3];
         float mXRot, mYRot, mZRot = 90;
 
         float mZoom = 10;

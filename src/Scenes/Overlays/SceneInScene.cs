@@ -67,8 +67,9 @@ namespace PrisaZo.Scenes.Overlays
         /// </summary>
         sealed protected override void glDrawScene(int iFrameIndex, float iElapsedTime)
         {
-            //Draw the with scene normally
-            mScene1.Target.glUpdateAndDrawScene(iFrameIndex, iElapsedTime);
+            //Draw the with scene normally, if it is set
+            if (mScene1.Target != null)
+                mScene1.Target.glUpdateAndDrawScene(iFrameIndex, iElapsedTime);
 
             //Only draw the second scene if it has been set
             if (mScene2.Target != null)

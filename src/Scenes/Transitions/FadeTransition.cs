@@ -57,7 +57,7 @@ namespace PrisaZo.Scenes.Transitions
             Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE);
 
             mRenderer.glBindSceneTexture(mOldScene.Target);
-            Gl.glColor4f(1 - mFade, 1 - mFade, 1 - mFade, 1 - mFade);
+            Gl.glColor4f(1, 1, 1, 1 - mFade);
             Gl.glBegin(Gl.GL_QUADS);
             Gl.glTexCoord2f(0, 0);
             Gl.glVertex2f(0, 0);
@@ -70,7 +70,7 @@ namespace PrisaZo.Scenes.Transitions
             Gl.glEnd();
 
             mRenderer.glBindSceneTexture(mNewScene.Target);
-            Gl.glColor4f(mFade, mFade, mFade, mFade);
+            Gl.glColor4f(1, 1, 1, mFade);
             Gl.glBegin(Gl.GL_QUADS);
             Gl.glTexCoord2f(0, 0);
             Gl.glVertex2f(0, 0);

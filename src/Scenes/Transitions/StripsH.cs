@@ -47,9 +47,8 @@ namespace PrisaZo.Scenes.Transitions
             {
                 mIncrement = (float)(-Math.PI / 2);
                 mStrip++;
-                // Equality test: if NumberOfStrips is changed to a value below the current strip
-                // count while the transition runs, this never finishes.
-                if (mStrip == mNoStrips)
+                // Also ends when NumberOfStrips is lowered to the strips already done.
+                if (mStrip >= mNoStrips)
                 {
                     SetFinished();
                 }
@@ -151,6 +150,7 @@ namespace PrisaZo.Scenes.Transitions
         }
 
         [ExposedProperty("Number of strips", "The number of strips")]
+        [IntLimits(Min = 1)]
         public int NumberOfStrips
         {
             get

@@ -69,9 +69,8 @@ namespace PrisaZo.Scenes.Transitions
             {
                 mIncrement = -(float)(Math.PI / 2.0);
                 mStrip++;
-                // Equality test: finishing happens exactly once when the last strip completes;
-                // later calls keep incrementing mStrip past mNoStrips.
-                if (mStrip == mNoStrips)
+                // Also ends when NumberOfStrips is lowered to the strips already done.
+                if (mStrip >= mNoStrips)
                     SetFinished();
             }
         }
@@ -209,6 +208,7 @@ namespace PrisaZo.Scenes.Transitions
         /// Gets or sets the number of strips
         /// </summary>
         [ExposedProperty("Number of strips", "The number of strips")]
+        [IntLimits(Min = 1)]
         public int NumberOfStrips
         {
             get { return mNoStrips; }

@@ -48,7 +48,7 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
         {
             mChild.Target.glUpdateAndDrawScene(iFrameIndex, iElapsedTime);
 
-            Gl.glClear(Gl.GL_ACCUM_BUFFER_BIT);
+            Gl.glClear(Gl.GL_DEPTH_BUFFER_BIT);
             Gl.glLoadIdentity();
             glSetDefaultOrtho();
             Gl.glDisable(Gl.GL_TEXTURE_2D);
@@ -78,9 +78,9 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
             Gl.glVertex2f(1, 0);
             Gl.glEnd();
 
-            // Restores the additive blend and equation that other scenes expect, since Saturate
-            // and Cap change the equation.
-            Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE);
+            // Restores the alpha blend and equation that other scenes expect, since Saturate and
+            // Cap change the equation.
+            Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
             Gl.glBlendEquation(Gl.GL_FUNC_ADD);
             Gl.glEnable(Gl.GL_TEXTURE_2D);
             glSetDefaultPerspective();

@@ -31,7 +31,7 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
         {
             mChild.Target.glUpdateAndDrawScene(iFrameIndex, iElapsedTime);
 
-            Gl.glClear(Gl.GL_ACCUM_BUFFER_BIT);
+            Gl.glClear(Gl.GL_DEPTH_BUFFER_BIT);
             Gl.glLoadIdentity();
             Gl.glRotatef(mAngle, 0, 0, 1);
             
@@ -80,7 +80,7 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
 
             Gl.glEnd();
 
-            Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE);
+            Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
             Gl.glEnable(Gl.GL_TEXTURE_2D);
         }
 

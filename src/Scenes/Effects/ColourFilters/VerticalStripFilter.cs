@@ -48,9 +48,8 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
                 }
             }
             Gl.glEnd();
-            // Blend is left additive here, not the alpha blend, while texturing and the projection
-            // are restored.
-            Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE);
+            // The alpha blend, texturing and the projection are restored for the scenes drawn next.
+            Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
             Gl.glEnable(Gl.GL_TEXTURE_2D);
             glSetDefaultPerspective();
         }
