@@ -56,6 +56,10 @@ namespace PrisaZo.Tests
             Capture(lAudio, 1.5);
             Assert.Empty(Capture(lAudio, 2));
             Assert.True(lAudio.BufferVolume < 5, "volume " + lAudio.BufferVolume);
+
+            // Starting again, as on a change of device, leaves the sound server one recording stream.
+            lAudio.StartCapture(OpenAlCapture.getDefaultDevice());
+            Helpers.Shell("[ $(pactl list short source-outputs | wc -l) -eq 1 ]");
         }
 
         [Fact]
@@ -103,6 +107,10 @@ namespace PrisaZo.Tests
             // Both tempos lie where the combs cannot take their double (over 190 BPM).
             double lAt130 = 60 / (130 * SEGMENT / RATE);
             double lAt100 = 60 / (100 * SEGMENT / RATE);
+
+            // A loud frame before any onset: no comb matches the history yet, so there is no beat.
+            lBeats.ComputeBeatValue(new float[SEGMENT / 2], 50, 0);
+            Assert.Equal(0, lBeats.BeatValue);
 
             List<int> lFirst = FeedBeats(lBeats, ref lSegment, 600, lAt130, 50).Where(s => s > 300).ToList();
             List<int> lSecond = FeedBeats(lBeats, ref lSegment, 600, lAt100, 50).Where(s => s > 900).ToList();

@@ -53,7 +53,7 @@ namespace PrisaZo.Tests
         public void SavedGraphOpensWithItsNodesLinksPositionsAndHotkey()
         {
             GraphGrid lGrid = NewGrid();
-            DNegative lEffect = new DNegative { X = 220, Y = 80 };
+            DNegative lEffect = new DNegative { X = 220, Y = 80, DrawableName = "Inverted" };
             ADrawable lPicture = MediaManager.Singleton.InsertBackgroundImage(Picture()).CreateInstance();
             lPicture.X = 400;
             lPicture.Y = 150;
@@ -75,6 +75,7 @@ namespace PrisaZo.Tests
             Graph lGraph = lOpened.Graph;
             DNegative lEffectAgain = Assert.IsType<DNegative>(lGraph.Root.Target);
             Assert.Equal(new PointF(220, 80), new PointF(lEffectAgain.X, lEffectAgain.Y));
+            Assert.Equal("Inverted", lEffectAgain.DrawableName);
             ImageTexture lPictureAgain = Assert.IsType<ImageTexture>(lEffectAgain.Child.Target);
             Assert.Equal(new PointF(400, 150), new PointF(lPictureAgain.X, lPictureAgain.Y));
             Assert.Equal(new PointF(400, 150), lOpened.GetGraphicalNode(lPictureAgain).Location);

@@ -48,6 +48,14 @@ namespace PrisaZo.Tests
             Assert.Equal(3, lLibrary.BackgroundImages.Last().AccumulatedWeight);
             for (int i = 0; i < 40; i++)
                 Assert.Equal(lKept, ((ImageTexture)lLibrary.CreateWeightedBackground()).Path);
+
+            // Deleting an item weighs its list again: the whole chance goes to the one left with a weight.
+            string lWeighted = Picture("weighted");
+            lLibrary.InsertBackgroundImage(lWeighted).Weight = 1;
+            lChosenAgain.Delete();
+            Assert.Equal(1, lLibrary.BackgroundImages.Last().AccumulatedWeight);
+            for (int i = 0; i < 40; i++)
+                Assert.Equal(lWeighted, ((ImageTexture)lLibrary.CreateWeightedBackground()).Path);
         }
     }
 }

@@ -23,6 +23,7 @@ namespace PrisaZo.Tests
         {
             Gl.glClearColor(mColour.R / 255f, mColour.G / 255f, mColour.B / 255f, 1f);
             Gl.glClear(Gl.GL_COLOR_BUFFER_BIT);
+            Gl.glClearColor(0, 0, 0, 0);
         }
     }
 

@@ -15,8 +15,10 @@ using PrisaZo.Scenes.BaseComponents;
 using PrisaZo.Scenes.Composition;
 using PrisaZo.Scenes.Controllers;
 using PrisaZo.Scenes.CoreScenes;
+using PrisaZo.Scenes.Effects;
 using PrisaZo.Scenes.Effects.ColourFilters;
 using PrisaZo.Scenes.Transitions;
+using PrisaZo.Utils;
 using Tao.OpenGl;
 using Xunit;
 
@@ -90,9 +92,67 @@ namespace PrisaZo.Tests
             lFade.NewScene.SetTarget(new SolidScene(Color.Blue));
             Show(lFade, () =>
             {
-                OutputTests.WaitForCentre(c => c.R > 60 && c.B > 60 && c.G < 40, "red and blue together", 5);
+                OutputTests.WaitForCentre(c => c.R > 100 && c.B > 100 && c.G < 40, "red and blue at about half each", 5);
                 OutputTests.WaitForCentre(c => OutputTests.Near(c, Color.FromArgb(0, 0, 255), 40), "the new scene alone", 5);
             });
+        }
+
+        [Fact]
+        public void StripsFinishWhenTheirNumberIsLoweredToTheStripsDone()
+        {
+            StripsH lStrips = new StripsH();
+            lStrips.TransitionTime = 2;
+            lStrips.OldScene.SetTarget(new SolidScene(Color.Red));
+            lStrips.NewScene.SetTarget(new SolidScene(Color.Blue));
+            Show(lStrips, () =>
+            {
+                Assert.True(OutputTests.WaitFor(() => Helpers.Field<int>(lStrips, "mStrip") >= 2, 5), "the strips did not move");
+                lStrips.NumberOfStrips = 1;
+                Assert.True(OutputTests.WaitFor(() => lStrips.Finished, 5), "the strips never finished");
+            });
+        }
+
+        [Fact]
+        public void EdgeDetectorKeepsOnlyThePictureOutline()
+        {
+            // White on its left quarter, black elsewhere: one edge, a quarter of the way across.
+            string lPicture = Path.Combine(Path.GetTempPath(), "prisazo-edge.png");
+            using (Bitmap lBitmap = new Bitmap(64, 64))
+            {
+                using (Graphics g = Graphics.FromImage(lBitmap))
+                {
+                    g.Clear(Color.Black);
+                    g.FillRectangle(Brushes.White, 0, 0, 16, 64);
+                }
+                lBitmap.Save(lPicture);
+            }
+            EdgeDetect lEdges = new EdgeDetect { Edge = 0.05f };
+            lEdges.Child.SetTarget(MediaManager.Singleton.InsertBackgroundImage(lPicture).CreateInstance());
+            Show(lEdges, () =>
+            {
+                int lWidth = 0, lHeight = 0, lLit = 0;
+                Assert.True(OutputTests.WaitFor(() =>
+                {
+                    byte[] lPixels = OutputTests.ReadFrame(out lWidth, out lHeight);
+                    lLit = Enumerable.Range(0, lPixels.Length / 4).Count(i => lPixels[i * 4] > 200);
+                    return lLit > lHeight / 2;
+                }, 5), "no outline, " + lLit + " lit pixels");
+                // The outline is a band, not the white quarter.
+                Assert.InRange(lLit, lHeight / 2, lWidth * lHeight / 8);
+            });
+        }
+
+        [Fact]
+        public void ColourRefusesAHueSaturationOrLuminanceOutOfRangeAndTakesTheNextGoodOne()
+        {
+            Colour lColour = Colour.fromRgb(1, 0, 0);
+            Assert.Throws<ArgumentOutOfRangeException>(() => lColour.Hue = 400);
+            Assert.Throws<ArgumentOutOfRangeException>(() => lColour.Saturation = 1.5f);
+            Assert.Throws<ArgumentOutOfRangeException>(() => lColour.Luminance = -0.5f);
+            lColour.Hue = 120;
+            lColour.Saturation = 1;
+            lColour.Luminance = 0.5f;
+            Assert.Equal(new[] { 0f, 1f, 0f }, new[] { lColour.Red, lColour.Green, lColour.Blue }.Select(v => (float)Math.Round(v, 2)));
         }
 
         [Fact]
