@@ -76,7 +76,7 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
             }
 
             Gl.glEnd();
-            Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE);
+            Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
             Gl.glEnable(Gl.GL_TEXTURE_2D);
         }
 

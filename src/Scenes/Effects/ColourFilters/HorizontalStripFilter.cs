@@ -52,8 +52,8 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
             }
 
             Gl.glEnd();
-            // This puts back an additive blend, unlike the alpha blend that other scenes restore.
-            Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE);
+            // Puts back the alpha blend that other scenes restore.
+            Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
             Gl.glEnable(Gl.GL_TEXTURE_2D);
             glSetDefaultPerspective();
         }
