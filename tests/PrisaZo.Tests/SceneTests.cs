@@ -50,6 +50,21 @@ namespace PrisaZo.Tests
             }
         }
 
+        /// <summary>
+        /// A 32x32 picture drawn by iDraw, in a temporary file.
+        /// </summary>
+        private static string Picture(string iName, Action<Graphics> iDraw)
+        {
+            string lFile = Path.Combine(Path.GetTempPath(), "prisazo-" + iName + ".png");
+            using (Bitmap lBitmap = new Bitmap(32, 32))
+            {
+                using (Graphics g = Graphics.FromImage(lBitmap))
+                    iDraw(g);
+                lBitmap.Save(lFile);
+            }
+            return lFile;
+        }
+
         [Fact]
         public void MetaballsDrawTheirSurface()
         {
@@ -69,15 +84,28 @@ namespace PrisaZo.Tests
         }
 
         [Fact]
+        public void LaserWrapsItsWholePictureAlongTheTunnel()
+        {
+            // White but for a black band across the middle row.
+            string lPicture = Picture("band", g => { g.Clear(Color.White); g.FillRectangle(Brushes.Black, 0, 12, 32, 8); });
+            Laser lLaser = new Laser();
+            Helpers.Field<SceneRef>(lLaser, "mBase").SetTarget(MediaManager.Singleton.InsertBackgroundImage(lPicture).CreateInstance());
+            Show(lLaser, () =>
+            {
+                int lWidth = 0, lHeight = 0, lLit = 0;
+                Assert.True(OutputTests.WaitFor(() =>
+                {
+                    byte[] lPixels = OutputTests.ReadFrame(out lWidth, out lHeight);
+                    lLit = Enumerable.Range(0, lPixels.Length / 4).Count(i => lPixels[i * 4] > 100);
+                    return lLit > lWidth * lHeight / 20;
+                }, 5), "the tunnel shows only the middle row, " + lLit + " lit pixels");
+            });
+        }
+
+        [Fact]
         public void NegativeFilterInvertsItsPicture()
         {
-            string lPicture = Path.Combine(Path.GetTempPath(), "prisazo-orange.png");
-            using (Bitmap lBitmap = new Bitmap(32, 32))
-            {
-                using (Graphics g = Graphics.FromImage(lBitmap))
-                    g.Clear(Color.FromArgb(255, 160, 0));
-                lBitmap.Save(lPicture);
-            }
+            string lPicture = Picture("orange", g => g.Clear(Color.FromArgb(255, 160, 0)));
             DNegative lFilter = new DNegative();
             lFilter.Child.SetTarget(MediaManager.Singleton.InsertBackgroundImage(lPicture).CreateInstance());
             Show(lFilter, () => OutputTests.WaitForCentre(c => OutputTests.Near(c, Color.FromArgb(0, 95, 255), 40), "the inverted picture", 5));
@@ -116,16 +144,7 @@ namespace PrisaZo.Tests
         public void EdgeDetectorKeepsOnlyThePictureOutline()
         {
             // White on its left quarter, black elsewhere: one edge, a quarter of the way across.
-            string lPicture = Path.Combine(Path.GetTempPath(), "prisazo-edge.png");
-            using (Bitmap lBitmap = new Bitmap(64, 64))
-            {
-                using (Graphics g = Graphics.FromImage(lBitmap))
-                {
-                    g.Clear(Color.Black);
-                    g.FillRectangle(Brushes.White, 0, 0, 16, 64);
-                }
-                lBitmap.Save(lPicture);
-            }
+            string lPicture = Picture("edge", g => { g.Clear(Color.Black); g.FillRectangle(Brushes.White, 0, 0, 8, 32); });
             EdgeDetect lEdges = new EdgeDetect { Edge = 0.05f };
             lEdges.Child.SetTarget(MediaManager.Singleton.InsertBackgroundImage(lPicture).CreateInstance());
             Show(lEdges, () =>
