@@ -107,8 +107,16 @@ namespace PrisaZo.Tests
         {
             string lPicture = Picture("orange", g => g.Clear(Color.FromArgb(255, 160, 0)));
             DNegative lFilter = new DNegative();
-            lFilter.Child.SetTarget(MediaManager.Singleton.InsertBackgroundImage(lPicture).CreateInstance());
-            Show(lFilter, () => OutputTests.WaitForCentre(c => OutputTests.Near(c, Color.FromArgb(0, 95, 255), 40), "the inverted picture", 5));
+            ADrawable lImage = MediaManager.Singleton.InsertBackgroundImage(lPicture).CreateInstance();
+            lFilter.Child.SetTarget(lImage);
+            Show(lFilter, () =>
+            {
+                OutputTests.WaitForCentre(c => OutputTests.Near(c, Color.FromArgb(0, 95, 255), 40), "the inverted picture", 5);
+                // Set again to the scene it holds, the pin keeps that scene alive.
+                lFilter.Child.SetTargetDisposeOfOld(lImage);
+                Thread.Sleep(1000);
+                OutputTests.WaitForCentre(c => OutputTests.Near(c, Color.FromArgb(0, 95, 255), 40), "the inverted picture after", 1);
+            });
         }
 
         [Fact]
