@@ -156,8 +156,7 @@ namespace PrisaZo.Scenes
             {
                 SceneInfoAttribute lAttrib = (SceneInfoAttribute)lAttribs[0];
                 mDrawableName = lAttrib.FriendlyName;
-                // The runtime name starts equal to the friendly name, and FromLogItem can replace
-                // it later.
+                // The runtime name starts equal to the friendly name.
                 mRuntimeName = mDrawableName;
             }
         }
