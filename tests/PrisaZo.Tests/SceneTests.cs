@@ -119,13 +119,21 @@ namespace PrisaZo.Tests
             });
         }
 
+        /// <summary>
+        /// The transition set to take iSeconds from a red scene to a blue one.
+        /// </summary>
+        private static T RedToBlue<T>(T iTransition, float iSeconds) where T : ATimedTransition
+        {
+            iTransition.TransitionTime = iSeconds;
+            iTransition.OldScene.SetTarget(new SolidScene(Color.Red));
+            iTransition.NewScene.SetTarget(new SolidScene(Color.Blue));
+            return iTransition;
+        }
+
         [Fact]
         public void FadeShowsBothScenesHalfWayThenTheNewOne()
         {
-            FadeTransition lFade = new FadeTransition();
-            lFade.TransitionTime = 3;
-            lFade.OldScene.SetTarget(new SolidScene(Color.Red));
-            lFade.NewScene.SetTarget(new SolidScene(Color.Blue));
+            FadeTransition lFade = RedToBlue(new FadeTransition(), 3);
             Show(lFade, () =>
             {
                 OutputTests.WaitForCentre(c => c.R > 100 && c.B > 100 && c.G < 40, "red and blue at about half each", 5);
@@ -136,10 +144,7 @@ namespace PrisaZo.Tests
         [Fact]
         public void StripsFinishWhenTheirNumberIsLoweredToTheStripsDone()
         {
-            StripsH lStrips = new StripsH();
-            lStrips.TransitionTime = 2;
-            lStrips.OldScene.SetTarget(new SolidScene(Color.Red));
-            lStrips.NewScene.SetTarget(new SolidScene(Color.Blue));
+            StripsH lStrips = RedToBlue(new StripsH(), 2);
             Show(lStrips, () =>
             {
                 Assert.True(OutputTests.WaitFor(() => Helpers.Field<int>(lStrips, "mStrip") >= 2, 5), "the strips did not move");
