@@ -37,10 +37,10 @@ namespace PrisaZo.Scenes.BaseComponents
 			      // under 1.
 			      for (int j = i; j < i + mAudio.SamplesPerSegment; j+=2)
 			      {
-                float s = mAmplitudeScaler * (float)mAudio[j];
+                float s = mAmplitudeScaler * mAudio[j];
 			          // A full-scale 16-bit sample maps y into 0.25 to 0.75. With a scaler of 1.2
 			          // the range is 0.2 to 0.8.
-			          Gl.glVertex2f((float)(j - i) * 1.0f / mAudio.SamplesPerSegment, 0.50f + 0.25f * s / 32767.0f);
+			          Gl.glVertex2f((j - i) * 1.0f / mAudio.SamplesPerSegment, 0.50f + 0.25f * s / 32767.0f);
 			      }
 						
 			      Gl.glEnd();

@@ -91,17 +91,17 @@ namespace PrisaZo.Scenes.CoreScenes
                     height = 1;
                 }
                 Gl.glBegin(Gl.GL_QUADS);
-                Gl.glVertex3f((-8) - mAudio.BeatProcessor.SmoothedBeatValue * mAudio.BufferVolume / 20 + mSpacing * i, 0f, (float)i / 10f);
-                Gl.glVertex3f((-8) - mAudio.BeatProcessor.SmoothedBeatValue * mAudio.BufferVolume / 20 + mSpacing * i, height, (float)i / 10f + height);
-                Gl.glVertex3f((-8) - mAudio.BeatProcessor.SmoothedBeatValue * mAudio.BufferVolume / 20 + mSpacing * i + height, height, (float)i / 10f + height);
-                Gl.glVertex3f((-8) - mAudio.BeatProcessor.SmoothedBeatValue * mAudio.BufferVolume / 20 + mSpacing * i + height, 0, (float)i / 10f);
+                Gl.glVertex3f((-8) - mAudio.BeatProcessor.SmoothedBeatValue * mAudio.BufferVolume / 20 + mSpacing * i, 0f, i / 10f);
+                Gl.glVertex3f((-8) - mAudio.BeatProcessor.SmoothedBeatValue * mAudio.BufferVolume / 20 + mSpacing * i, height, i / 10f + height);
+                Gl.glVertex3f((-8) - mAudio.BeatProcessor.SmoothedBeatValue * mAudio.BufferVolume / 20 + mSpacing * i + height, height, i / 10f + height);
+                Gl.glVertex3f((-8) - mAudio.BeatProcessor.SmoothedBeatValue * mAudio.BufferVolume / 20 + mSpacing * i + height, 0, i / 10f);
 
                 // Mirror of the first quad at negative z, making each bar symmetric about the z =
                 // 0 plane.
-                Gl.glVertex3f((-8) - mAudio.BeatProcessor.SmoothedBeatValue * mAudio.BufferVolume / 20 + mSpacing * i, 0f, (float)-i / 10f);
-                Gl.glVertex3f((-8) - mAudio.BeatProcessor.SmoothedBeatValue * mAudio.BufferVolume / 20 + mSpacing * i, height, (float)-i / 10f - height);
-                Gl.glVertex3f((-8) - mAudio.BeatProcessor.SmoothedBeatValue * mAudio.BufferVolume / 20 + mSpacing * i + height, height, (float)-i / 10f - height);
-                Gl.glVertex3f((-8) - mAudio.BeatProcessor.SmoothedBeatValue * mAudio.BufferVolume / 20 + mSpacing * i + height, 0, (float)-i / 10f);
+                Gl.glVertex3f((-8) - mAudio.BeatProcessor.SmoothedBeatValue * mAudio.BufferVolume / 20 + mSpacing * i, 0f, -i / 10f);
+                Gl.glVertex3f((-8) - mAudio.BeatProcessor.SmoothedBeatValue * mAudio.BufferVolume / 20 + mSpacing * i, height, -i / 10f - height);
+                Gl.glVertex3f((-8) - mAudio.BeatProcessor.SmoothedBeatValue * mAudio.BufferVolume / 20 + mSpacing * i + height, height, -i / 10f - height);
+                Gl.glVertex3f((-8) - mAudio.BeatProcessor.SmoothedBeatValue * mAudio.BufferVolume / 20 + mSpacing * i + height, 0, -i / 10f);
                 Gl.glEnd();
             }
             mColour.Hue = oldColour;

@@ -134,11 +134,11 @@ namespace PrisaZo.Scenes.CoreScenes
             // depth 32, and z is -depth. For example, depth 16 has radius 1.5.
             for (int pngon = 0; pngon < 25; pngon++)
             {
-                for (int mDepth = 0; mDepth < 33; mDepth++)
+                for (int depth = 0; depth < 33; depth++)
                 {
-                    Tunnels[pngon,mDepth,0]=(3.0f-mDepth*3.0f/32.0f)*(float)Math.Cos(15.0f*Math.PI/180.0f*pngon);
-                    Tunnels[pngon,mDepth,1]=(3.0f-mDepth*3.0f/32.0f)*(float)Math.Sin(15.0f*Math.PI/180.0f*pngon);
-                    Tunnels[pngon,mDepth,2]=(float)(-mDepth);
+                    Tunnels[pngon,depth,0]=(3.0f-depth*3.0f/32.0f)*(float)Math.Cos(15.0f*Math.PI/180.0f*pngon);
+                    Tunnels[pngon,depth,1]=(3.0f-depth*3.0f/32.0f)*(float)Math.Sin(15.0f*Math.PI/180.0f*pngon);
+                    Tunnels[pngon,depth,2]= -depth;
                 }
             }
 
@@ -146,10 +146,10 @@ namespace PrisaZo.Scenes.CoreScenes
 						float maxsegx=0.0f;
 						// There are 32 segments between the 33 depth slices. Each segment is drawn
 						// as a band of quads around the ring.
-						for( int mDepth=0;mDepth<32;mDepth++)
+						for( int depth=0;depth<32;depth++)
 						{
-							minsegx=(float)(mDepth) /3.0f+Angle/50.0f+1.0f;
-							maxsegx=(float)(mDepth+1) /3.0f+Angle/50.0f+1.0f;
+							minsegx= depth / 3.0f+Angle/50.0f+1.0f;
+							maxsegx= (depth + 1) / 3.0f+Angle/50.0f+1.0f;
 							
 							minsegx=minsegx%1.0f;
 							maxsegx=maxsegx%1.0f;
@@ -166,47 +166,47 @@ namespace PrisaZo.Scenes.CoreScenes
 								for(int pngon=0;pngon<12;pngon++)
 								{
 								
-								Gl.glTexCoord2f((float)(pngon/12.0f), minsegx);
-                Gl.glVertex3f(Tunnels[pngon,mDepth,0],Tunnels[pngon,mDepth,1], Tunnels[pngon,mDepth,2]);
+								Gl.glTexCoord2f(pngon/12.0f, minsegx);
+                Gl.glVertex3f(Tunnels[pngon,depth,0],Tunnels[pngon,depth,1], Tunnels[pngon,depth,2]);
 
 
 
-                Gl.glTexCoord2f((float)((pngon+1)/12.0f), minsegx);
-                Gl.glVertex3f( Tunnels[pngon+1,mDepth,0],Tunnels[pngon+1,mDepth,1],Tunnels[pngon+1,mDepth,2]);
+                Gl.glTexCoord2f((pngon+1)/12.0f, minsegx);
+                Gl.glVertex3f( Tunnels[pngon+1,depth,0],Tunnels[pngon+1,depth,1],Tunnels[pngon+1,depth,2]);
 
 								float[] point0={
-												Tunnels[pngon+1,mDepth,0]+Pebble*(Tunnels[pngon+1,mDepth+1,0]-Tunnels[pngon+1,mDepth,0]),
-												Tunnels[pngon+1,mDepth,1]+Pebble*(Tunnels[pngon+1,mDepth+1,1]-Tunnels[pngon+1,mDepth,1]),
-												Tunnels[pngon+1,mDepth,2]+Pebble*(Tunnels[pngon+1,mDepth+1,2]-Tunnels[pngon+1,mDepth,2]),
+												Tunnels[pngon+1,depth,0]+Pebble*(Tunnels[pngon+1,depth+1,0]-Tunnels[pngon+1,depth,0]),
+												Tunnels[pngon+1,depth,1]+Pebble*(Tunnels[pngon+1,depth+1,1]-Tunnels[pngon+1,depth,1]),
+												Tunnels[pngon+1,depth,2]+Pebble*(Tunnels[pngon+1,depth+1,2]-Tunnels[pngon+1,depth,2]),
 								};
 
 
-								Gl.glTexCoord2f((float)((pngon+1)/12.0f), 1.0f);
+								Gl.glTexCoord2f((pngon+1)/12.0f, 1.0f);
                 Gl.glVertex3fv( point0);
 
 								float[] point1={
-												Tunnels[pngon,mDepth,0]+Pebble*(Tunnels[pngon,mDepth+1,0]-Tunnels[pngon,mDepth,0]),
-												Tunnels[pngon,mDepth,1]+Pebble*(Tunnels[pngon,mDepth+1,1]-Tunnels[pngon,mDepth,1]),
-												Tunnels[pngon,mDepth,2]+Pebble*(Tunnels[pngon,mDepth+1,2]-Tunnels[pngon,mDepth,2])
+												Tunnels[pngon,depth,0]+Pebble*(Tunnels[pngon,depth+1,0]-Tunnels[pngon,depth,0]),
+												Tunnels[pngon,depth,1]+Pebble*(Tunnels[pngon,depth+1,1]-Tunnels[pngon,depth,1]),
+												Tunnels[pngon,depth,2]+Pebble*(Tunnels[pngon,depth+1,2]-Tunnels[pngon,depth,2])
 								};
 
 
-                Gl.glTexCoord2f((float)(pngon/12.0f), 1.0f);
+                Gl.glTexCoord2f(pngon/12.0f, 1.0f);
                 Gl.glVertex3fv( point1);
 
-								Gl.glTexCoord2f((float)(pngon/12.0f), 0);
+								Gl.glTexCoord2f(pngon/12.0f, 0);
 								Gl.glVertex3fv(point1);
 								
-								Gl.glTexCoord2f((float)((pngon+1)/12.0f),0);
+								Gl.glTexCoord2f((pngon+1)/12.0f,0);
 								Gl.glVertex3fv(point0);
 								
-								Gl.glTexCoord2f((float)((pngon+1)/12.0f),maxsegx);
-                Gl.glVertex3f( Tunnels[pngon+1,mDepth+1,0],Tunnels[pngon+1,mDepth+1,1],Tunnels[pngon+1,mDepth+1,2]);
+								Gl.glTexCoord2f((pngon+1)/12.0f,maxsegx);
+                Gl.glVertex3f( Tunnels[pngon+1,depth+1,0],Tunnels[pngon+1,depth+1,1],Tunnels[pngon+1,depth+1,2]);
 
 
 
-                Gl.glTexCoord2f((float)(pngon/12.0f),maxsegx);
-                Gl.glVertex3f(Tunnels[pngon,mDepth+1,0],Tunnels[pngon,mDepth+1,1], Tunnels[pngon,mDepth+1,2]);
+                Gl.glTexCoord2f(pngon/12.0f,maxsegx);
+                Gl.glVertex3f(Tunnels[pngon,depth+1,0],Tunnels[pngon,depth+1,1], Tunnels[pngon,depth+1,2]);
 								}
 								Gl.glEnd();
 
@@ -219,47 +219,47 @@ namespace PrisaZo.Scenes.CoreScenes
 								for(int pngon=12;pngon<24;pngon++)
 								{
 								
-								Gl.glTexCoord2f((float)(1.0f-(pngon-12)/12.0f), minsegx);
-                Gl.glVertex3f(Tunnels[pngon,mDepth,0],Tunnels[pngon,mDepth,1], Tunnels[pngon,mDepth,2]);
+								Gl.glTexCoord2f(1.0f-(pngon-12)/12.0f, minsegx);
+                Gl.glVertex3f(Tunnels[pngon,depth,0],Tunnels[pngon,depth,1], Tunnels[pngon,depth,2]);
 
 
 
-                Gl.glTexCoord2f((float)(1.0f-(pngon-11)/12.0f), minsegx);
-                Gl.glVertex3f( Tunnels[pngon+1,mDepth,0],Tunnels[pngon+1,mDepth,1],Tunnels[pngon+1,mDepth,2]);
+                Gl.glTexCoord2f(1.0f-(pngon-11)/12.0f, minsegx);
+                Gl.glVertex3f( Tunnels[pngon+1,depth,0],Tunnels[pngon+1,depth,1],Tunnels[pngon+1,depth,2]);
 
 								float[] point0={
-												Tunnels[pngon+1,mDepth,0]+Pebble*(Tunnels[pngon+1,mDepth+1,0]-Tunnels[pngon+1,mDepth,0]),
-												Tunnels[pngon+1,mDepth,1]+Pebble*(Tunnels[pngon+1,mDepth+1,1]-Tunnels[pngon+1,mDepth,1]),
-												Tunnels[pngon+1,mDepth,2]+Pebble*(Tunnels[pngon+1,mDepth+1,2]-Tunnels[pngon+1,mDepth,2]),
+												Tunnels[pngon+1,depth,0]+Pebble*(Tunnels[pngon+1,depth+1,0]-Tunnels[pngon+1,depth,0]),
+												Tunnels[pngon+1,depth,1]+Pebble*(Tunnels[pngon+1,depth+1,1]-Tunnels[pngon+1,depth,1]),
+												Tunnels[pngon+1,depth,2]+Pebble*(Tunnels[pngon+1,depth+1,2]-Tunnels[pngon+1,depth,2]),
 								};
 
 
-								Gl.glTexCoord2f((float)(1.0f-(pngon-11)/12.0f), 1.0f);
+								Gl.glTexCoord2f(1.0f-(pngon-11)/12.0f, 1.0f);
                 Gl.glVertex3fv( point0);
 
 								float[] point1={
-												Tunnels[pngon,mDepth,0]+Pebble*(Tunnels[pngon,mDepth+1,0]-Tunnels[pngon,mDepth,0]),
-												Tunnels[pngon,mDepth,1]+Pebble*(Tunnels[pngon,mDepth+1,1]-Tunnels[pngon,mDepth,1]),
-												Tunnels[pngon,mDepth,2]+Pebble*(Tunnels[pngon,mDepth+1,2]-Tunnels[pngon,mDepth,2])
+												Tunnels[pngon,depth,0]+Pebble*(Tunnels[pngon,depth+1,0]-Tunnels[pngon,depth,0]),
+												Tunnels[pngon,depth,1]+Pebble*(Tunnels[pngon,depth+1,1]-Tunnels[pngon,depth,1]),
+												Tunnels[pngon,depth,2]+Pebble*(Tunnels[pngon,depth+1,2]-Tunnels[pngon,depth,2])
 								};
 
 
-                Gl.glTexCoord2f((float)(1.0f-(pngon-12)/12.0f), 1.0f);
+                Gl.glTexCoord2f(1.0f-(pngon-12)/12.0f, 1.0f);
                 Gl.glVertex3fv( point1);
 
-								Gl.glTexCoord2f((float)(1.0f-(pngon-12)/12.0f), 0);
+								Gl.glTexCoord2f(1.0f-(pngon-12)/12.0f, 0);
 								Gl.glVertex3fv(point1);
 								
-								Gl.glTexCoord2f((float)(1.0f-(pngon-11)/12.0f),0);
+								Gl.glTexCoord2f(1.0f-(pngon-11)/12.0f,0);
 								Gl.glVertex3fv(point0);
 								
-								Gl.glTexCoord2f((float)(1.0f-(pngon-11)/12.0f),maxsegx);
-                Gl.glVertex3f( Tunnels[pngon+1,mDepth+1,0],Tunnels[pngon+1,mDepth+1,1],Tunnels[pngon+1,mDepth+1,2]);
+								Gl.glTexCoord2f(1.0f-(pngon-11)/12.0f,maxsegx);
+                Gl.glVertex3f( Tunnels[pngon+1,depth+1,0],Tunnels[pngon+1,depth+1,1],Tunnels[pngon+1,depth+1,2]);
 
 
 
-                Gl.glTexCoord2f((float)(1.0f-(pngon-12)/12.0f),maxsegx);
-                Gl.glVertex3f(Tunnels[pngon,mDepth+1,0],Tunnels[pngon,mDepth+1,1], Tunnels[pngon,mDepth+1,2]);
+                Gl.glTexCoord2f(1.0f-(pngon-12)/12.0f,maxsegx);
+                Gl.glVertex3f(Tunnels[pngon,depth+1,0],Tunnels[pngon,depth+1,1], Tunnels[pngon,depth+1,2]);
 								
 
 
@@ -280,19 +280,19 @@ namespace PrisaZo.Scenes.CoreScenes
 								// from minsegx to maxsegx.
 								for(int pngon=0;pngon<12;pngon++)
 								{
-								Gl.glTexCoord2f((float)(pngon/12.0f), minsegx);
-                Gl.glVertex3f(Tunnels[pngon,mDepth,0],Tunnels[pngon,mDepth,1], Tunnels[pngon,mDepth,2]);
+								Gl.glTexCoord2f(pngon/12.0f, minsegx);
+                Gl.glVertex3f(Tunnels[pngon,depth,0],Tunnels[pngon,depth,1], Tunnels[pngon,depth,2]);
 
 
 
-                Gl.glTexCoord2f((float)((pngon+1)/12.0f), minsegx);
-                Gl.glVertex3f( Tunnels[pngon+1,mDepth,0],Tunnels[pngon+1,mDepth,1],Tunnels[pngon+1,mDepth,2]);
+                Gl.glTexCoord2f((pngon+1)/12.0f, minsegx);
+                Gl.glVertex3f( Tunnels[pngon+1,depth,0],Tunnels[pngon+1,depth,1],Tunnels[pngon+1,depth,2]);
 
-								Gl.glTexCoord2f((float)((pngon+1)/12.0f), maxsegx);
-                Gl.glVertex3f( Tunnels[pngon+1,mDepth+1,0],Tunnels[pngon+1,mDepth+1,1],Tunnels[pngon+1,mDepth+1,2]);
+								Gl.glTexCoord2f((pngon+1)/12.0f, maxsegx);
+                Gl.glVertex3f( Tunnels[pngon+1,depth+1,0],Tunnels[pngon+1,depth+1,1],Tunnels[pngon+1,depth+1,2]);
 
-								Gl.glTexCoord2f((float)(pngon/12.0f), maxsegx);
-                Gl.glVertex3f(Tunnels[pngon,mDepth+1,0],Tunnels[pngon,mDepth+1,1], Tunnels[pngon,mDepth+1,2]);
+								Gl.glTexCoord2f(pngon/12.0f, maxsegx);
+                Gl.glVertex3f(Tunnels[pngon,depth+1,0],Tunnels[pngon,depth+1,1], Tunnels[pngon,depth+1,2]);
 								}
 								Gl.glEnd();
 
@@ -301,19 +301,19 @@ namespace PrisaZo.Scenes.CoreScenes
             	Gl.glBegin(Gl.GL_QUADS);
 								for(int pngon=12;pngon<24;pngon++)
 								{
-								Gl.glTexCoord2f((float)(1.0f-(pngon-12)/12.0f), minsegx);
-                Gl.glVertex3f(Tunnels[pngon,mDepth,0],Tunnels[pngon,mDepth,1], Tunnels[pngon,mDepth,2]);
+								Gl.glTexCoord2f(1.0f-(pngon-12)/12.0f, minsegx);
+                Gl.glVertex3f(Tunnels[pngon,depth,0],Tunnels[pngon,depth,1], Tunnels[pngon,depth,2]);
 
 
 
-                Gl.glTexCoord2f((float)(1.0f-(pngon-11)/12.0f), minsegx);
-                Gl.glVertex3f( Tunnels[pngon+1,mDepth,0],Tunnels[pngon+1,mDepth,1],Tunnels[pngon+1,mDepth,2]);
+                Gl.glTexCoord2f(1.0f-(pngon-11)/12.0f, minsegx);
+                Gl.glVertex3f( Tunnels[pngon+1,depth,0],Tunnels[pngon+1,depth,1],Tunnels[pngon+1,depth,2]);
 
-								Gl.glTexCoord2f((float)(1.0f-(pngon-11)/12.0f), maxsegx);
-                Gl.glVertex3f( Tunnels[pngon+1,mDepth+1,0],Tunnels[pngon+1,mDepth+1,1],Tunnels[pngon+1,mDepth+1,2]);
+								Gl.glTexCoord2f(1.0f-(pngon-11)/12.0f, maxsegx);
+                Gl.glVertex3f( Tunnels[pngon+1,depth+1,0],Tunnels[pngon+1,depth+1,1],Tunnels[pngon+1,depth+1,2]);
 
-								Gl.glTexCoord2f((float)(1.0f-(pngon-12)/12.0f), maxsegx);
-                Gl.glVertex3f(Tunnels[pngon,mDepth+1,0],Tunnels[pngon,mDepth+1,1], Tunnels[pngon,mDepth+1,2]);
+								Gl.glTexCoord2f(1.0f-(pngon-12)/12.0f, maxsegx);
+                Gl.glVertex3f(Tunnels[pngon,depth+1,0],Tunnels[pngon,depth+1,1], Tunnels[pngon,depth+1,2]);
 								
 
 

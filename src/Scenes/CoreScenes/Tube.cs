@@ -54,11 +54,8 @@ namespace PrisaZo.Scenes.CoreScenes
 
         protected override void glDrawScene(int iFrameIndex, float iElapsedTime)
         {
-            float vol = mAudio.BufferVolume;
-            float beat = mAudio.BeatProcessor.SmoothedBeatValue;
-
-            Gl.glBlendFunc(1, 1);
-            Gl.glClear(16640);
+            Gl.glBlendFunc(Gl.GL_ONE, Gl.GL_ONE);
+            Gl.glClear(Gl.GL_COLOR_BUFFER_BIT | Gl.GL_DEPTH_BUFFER_BIT);
             Gl.glLoadIdentity();
             Gl.glTranslatef(0f, 0f, -3.2f);
             Gl.glRotatef(this.mRotation, 0f, 0f, 1f);
@@ -70,7 +67,7 @@ namespace PrisaZo.Scenes.CoreScenes
             {
                 this.mRotation += (this.mBaseRotate * 60f + this.mBeatRotate * this.mAudio.BeatProcessor.BeatValue * this.mAudio.BufferVolume) * iElapsedTime;// seconds
             }
-            this.Angle += (6f + 1.2f + 0.120000005f * this.mAudio.BeatProcessor.BeatValue * this.mAudio.BufferVolume) * iElapsedTime;// seconds
+            this.Angle += (6f + 1.2f + 0.12f * this.mAudio.BeatProcessor.BeatValue * this.mAudio.BufferVolume) * iElapsedTime;// seconds
             this.Angle %= 360f;
             this.mRenderer.glBindSceneTexture(this.mBase.Target);
             Gl.glColor4f(1f, 1f, 1f, 1f);
@@ -79,85 +76,85 @@ namespace PrisaZo.Scenes.CoreScenes
                 for (int j = 0; j < 33; j++)
                 {                    
                     //juts making the 'circle shape                	
-                	this.Tunnels[i, j, 0] = (3f - (float) j / 11f) * (float) Math.Cos(0.2617993877991494 * i) + 2f * (float) Math.Sin((double) ((this.Angle + (float) (2 * j)) / 29f)) + (float) Math.Cos((double) ((this.Angle + (float) (2 * j)) / 13f)) - 2f * (float) Math.Sin((double) (this.Angle / 29f)) - (float) Math.Cos((double) (this.Angle / 13f));
-                	this.Tunnels[i, j, 1] = (3f - (float) j / 11f) * (float) Math.Sin(0.2617993877991494 * i) + 2f * (float) Math.Cos((double) ((this.Angle + (float) (2 * j)) / 33f)) + (float) Math.Sin((double) ((this.Angle + (float) (2 * j)) / 17f)) - 2f * (float) Math.Cos((double) (this.Angle / 33f)) - (float) Math.Sin((double) (this.Angle / 17f));
-                	this.Tunnels[i, j, 2] = (float) (-1 * j);
+                	this.Tunnels[i, j, 0] = (3f - j / 11f) * (float) Math.Cos(Math.PI / 12 * i) + 2f * (float) Math.Sin((this.Angle + 2 * j) / 29f) + (float) Math.Cos((this.Angle + 2 * j) / 13f) - 2f * (float) Math.Sin(this.Angle / 29f) - (float) Math.Cos(this.Angle / 13f);
+                	this.Tunnels[i, j, 1] = (3f - j / 11f) * (float) Math.Sin(Math.PI / 12 * i) + 2f * (float) Math.Cos((this.Angle + 2 * j) / 33f) + (float) Math.Sin((this.Angle + 2 * j) / 17f) - 2f * (float) Math.Cos(this.Angle / 33f) - (float) Math.Sin(this.Angle / 17f);
+                	this.Tunnels[i, j, 2] = -j;
                 }
             }
             
-            float ofscur1 = 0f;
-            float ofscur2 = 0f;
+            float minsegx = 0f;
+            float maxsegx = 0f;
             for (int i = 0; i < 32; i++)
             {            
             	
-            	ofscur1 = (float) i / 3f + this.Angle / 50f + 1f;
-            	ofscur2 = (float) (i + 1) / 3f + this.Angle / 50f + 1f;
-            	ofscur1 %= 1f;
-            	ofscur2 %= 1f;
+            	minsegx = i / 3f + this.Angle / 50f + 1f;
+            	maxsegx = (i + 1) / 3f + this.Angle / 50f + 1f;
+            	minsegx %= 1f;
+            	maxsegx %= 1f;
             	
-            	ofscur1 = 0.5f;
-            	ofscur2 = 0.5f;            	          	
-            	if (ofscur2 < ofscur1) {
-                    float ratio = (1f - ofscur1) / (1f - ofscur1 + ofscur2);
+            	minsegx = 0.5f;
+            	maxsegx = 0.5f;            	          	
+            	if (maxsegx < minsegx) {
+                    float ratio = (1f - minsegx) / (1f - minsegx + maxsegx);
                     Gl.glPushMatrix();
-                    Gl.glBegin(7);
+                    Gl.glBegin(Gl.GL_QUADS);
                     //angle j here                    
                     for (int j = 0; j < 12; j ++) {
-                        Gl.glTexCoord2f((float) j / 12f, ofscur1);
+                        Gl.glTexCoord2f(j / 12f, minsegx);
                         Gl.glVertex3f(this.Tunnels[j, i, 0], this.Tunnels[j, i, 1], this.Tunnels[j, i, 2]);
-                        Gl.glTexCoord2f((float) (j + 1) / 12f, ofscur1);
+                        Gl.glTexCoord2f((j + 1) / 12f, minsegx);
                         Gl.glVertex3f(this.Tunnels[j + 1, i, 0], this.Tunnels[j + 1, i, 1], this.Tunnels[j + 1, i, 2]);
                         float[] v2 = new float[3];
                         v2[0] = this.Tunnels[j + 1, i, 0] + ratio * (this.Tunnels[j + 1, i + 1, 0] - this.Tunnels[j + 1, i, 0]);
                         v2[1] = this.Tunnels[j + 1, i, 1] + ratio * (this.Tunnels[j + 1, i + 1, 1] - this.Tunnels[j + 1, i, 1]);
                         v2[2] = this.Tunnels[j + 1, i, 2] + ratio * (this.Tunnels[j + 1, i + 1, 2] - this.Tunnels[j + 1, i, 2]);                        
-                        Gl.glTexCoord2f((float) (j + 1) / 12f, 1f);
+                        Gl.glTexCoord2f((j + 1) / 12f, 1f);
                         Gl.glVertex3fv(v2);
                         float[] v1 = new float[3];
                         v1[0] = this.Tunnels[j, i, 0] + ratio * (this.Tunnels[j, i + 1, 0] - this.Tunnels[j, i, 0]);
                         v1[1] = this.Tunnels[j, i, 1] + ratio * (this.Tunnels[j, i + 1, 1] - this.Tunnels[j, i, 1]);
                         v1[2] = this.Tunnels[j, i, 2] + ratio * (this.Tunnels[j, i + 1, 2] - this.Tunnels[j, i, 2]); 
-                        Gl.glTexCoord2f((float) j / 12f, 1f);
+                        Gl.glTexCoord2f(j / 12f, 1f);
                         Gl.glVertex3fv(v1);
-                        Gl.glTexCoord2f((float) j / 12f, 0f);
+                        Gl.glTexCoord2f(j / 12f, 0f);
                         Gl.glVertex3fv(v1);
-                        Gl.glTexCoord2f((float) (j + 1) / 12f, 0f);
+                        Gl.glTexCoord2f((j + 1) / 12f, 0f);
                         Gl.glVertex3fv(v2);                        
-                        Gl.glTexCoord2f((float) (j + 1) / 12f, ofscur2);
+                        Gl.glTexCoord2f((j + 1) / 12f, maxsegx);
                         Gl.glVertex3f(this.Tunnels[j + 1, i + 1, 0], this.Tunnels[j + 1, i + 1, 1], this.Tunnels[j + 1, i + 1, 2]);
-                        Gl.glTexCoord2f((float) j / 12f, ofscur2);
+                        Gl.glTexCoord2f(j / 12f, maxsegx);
                         Gl.glVertex3f(this.Tunnels[j, i + 1, 0], this.Tunnels[j, i + 1, 1], this.Tunnels[j, i + 1, 2]);
                     }
                     Gl.glEnd();                                                           	
 
                     Gl.glPopMatrix();
                     Gl.glPushMatrix();
-                    Gl.glBegin(7);
+                    Gl.glBegin(Gl.GL_QUADS);
                     //angle j here                    
                     for (int j = 12; j < 24; j ++) {
-                        Gl.glTexCoord2f(1f - (float) (j - 12) / 12f, ofscur1);
+                        Gl.glTexCoord2f(1f - (j - 12) / 12f, minsegx);
                         Gl.glVertex3f(this.Tunnels[j, i, 0], this.Tunnels[j, i, 1], this.Tunnels[j, i, 2]);
-                        Gl.glTexCoord2f(1f - (float) (j - 11) / 12f, ofscur1);
+                        Gl.glTexCoord2f(1f - (j - 11) / 12f, minsegx);
                         Gl.glVertex3f(this.Tunnels[j + 1, i, 0], this.Tunnels[j + 1, i, 1], this.Tunnels[j + 1, i, 2]);
                         float[] v2 = new float[3];
                         v2[0] = this.Tunnels[j + 1, i, 0] + ratio * (this.Tunnels[j + 1, i + 1, 0] - this.Tunnels[j + 1, i, 0]);
                         v2[1] = this.Tunnels[j + 1, i, 1] + ratio * (this.Tunnels[j + 1, i + 1, 1] - this.Tunnels[j + 1, i, 1]);
                         v2[2] = this.Tunnels[j + 1, i, 2] + ratio * (this.Tunnels[j + 1, i + 1, 2] - this.Tunnels[j + 1, i, 2]);                        
-                        Gl.glTexCoord2f(1f - (float) (j - 11) / 12f, 1f);
+                        Gl.glTexCoord2f(1f - (j - 11) / 12f, 1f);
                         Gl.glVertex3fv(v2);
                         float[] v1 = new float[3];
                         v1[0] = this.Tunnels[j, i, 0] + ratio * (this.Tunnels[j, i + 1, 0] - this.Tunnels[j, i, 0]);
                         v1[1] = this.Tunnels[j, i, 1] + ratio * (this.Tunnels[j, i + 1, 1] - this.Tunnels[j, i, 1]);
                         v1[2] = this.Tunnels[j, i, 2] + ratio * (this.Tunnels[j, i + 1, 2] - this.Tunnels[j, i, 2]); 
-                        Gl.glTexCoord2f(1f - (float) (j - 12) / 12f, 1f);
+                        Gl.glTexCoord2f(1f - (j - 12) / 12f, 1f);
                         Gl.glVertex3fv(v1);
-                        Gl.glTexCoord2f(1f - (float) (j - 12) / 12f, 0f);
+                        Gl.glTexCoord2f(1f - (j - 12) / 12f, 0f);
                         Gl.glVertex3fv(v1);
-                        Gl.glTexCoord2f(1f - (float) (j - 11) / 12f, 0f);
+                        Gl.glTexCoord2f(1f - (j - 11) / 12f, 0f);
                         Gl.glVertex3fv(v2);                        
-                        Gl.glTexCoord2f(1f - (float) (j - 11) / 12f, ofscur2);
+                        Gl.glTexCoord2f(1f - (j - 11) / 12f, maxsegx);
                         Gl.glVertex3f(this.Tunnels[j + 1, i + 1, 0], this.Tunnels[j + 1, i + 1, 1], this.Tunnels[j + 1, i + 1, 2]);
-                        Gl.glTexCoord2f(1f - (float) (j - 12) / 12f, ofscur2);
+                        Gl.glTexCoord2f(1f - (j - 12) / 12f, maxsegx);
                         Gl.glVertex3f(this.Tunnels[j, i + 1, 0], this.Tunnels[j, i + 1, 1], this.Tunnels[j, i + 1, 2]);
                     }
                 
@@ -165,32 +162,32 @@ namespace PrisaZo.Scenes.CoreScenes
                     Gl.glPopMatrix();
                 } else {
                     Gl.glPushMatrix();
-                    Gl.glBegin(7);
+                    Gl.glBegin(Gl.GL_QUADS);
                     //angle j here                    
                     for (int j = 0; j < 12; j ++) {
-                        Gl.glTexCoord2f((float) j / 12f, ofscur1);
+                        Gl.glTexCoord2f(j / 12f, minsegx);
                         Gl.glVertex3f(this.Tunnels[j, i, 0], this.Tunnels[j, i, 1], this.Tunnels[j, i, 2]);
-                        Gl.glTexCoord2f((float) (j + 1) / 12f, ofscur1);
+                        Gl.glTexCoord2f((j + 1) / 12f, minsegx);
                         Gl.glVertex3f(this.Tunnels[j + 1, i, 0], this.Tunnels[j + 1, i, 1], this.Tunnels[j + 1, i, 2]);                        
-                        Gl.glTexCoord2f((float) (j + 1) / 12f, ofscur2);
+                        Gl.glTexCoord2f((j + 1) / 12f, maxsegx);
                         Gl.glVertex3f(this.Tunnels[j + 1, i + 1, 0], this.Tunnels[j + 1, i + 1, 1], this.Tunnels[j + 1, i + 1, 2]);
-                        Gl.glTexCoord2f((float) j / 12f, ofscur2);
+                        Gl.glTexCoord2f(j / 12f, maxsegx);
                         Gl.glVertex3f(this.Tunnels[j, i + 1, 0], this.Tunnels[j, i + 1, 1], this.Tunnels[j, i + 1, 2]);
                     }
                     Gl.glEnd();                                                           	
 
                     Gl.glPopMatrix();
                     Gl.glPushMatrix();
-                    Gl.glBegin(7);
+                    Gl.glBegin(Gl.GL_QUADS);
                     //angle j here                    
                     for (int j = 12; j < 24; j ++) {
-                        Gl.glTexCoord2f(1f - (float) (j - 12) / 12f, ofscur1);
+                        Gl.glTexCoord2f(1f - (j - 12) / 12f, minsegx);
                         Gl.glVertex3f(this.Tunnels[j, i, 0], this.Tunnels[j, i, 1], this.Tunnels[j, i, 2]);
-                        Gl.glTexCoord2f(1f - (float) (j - 11) / 12f, ofscur1);
+                        Gl.glTexCoord2f(1f - (j - 11) / 12f, minsegx);
                         Gl.glVertex3f(this.Tunnels[j + 1, i, 0], this.Tunnels[j + 1, i, 1], this.Tunnels[j + 1, i, 2]);                       
-                        Gl.glTexCoord2f(1f - (float) (j - 11) / 12f, ofscur2);
+                        Gl.glTexCoord2f(1f - (j - 11) / 12f, maxsegx);
                         Gl.glVertex3f(this.Tunnels[j + 1, i + 1, 0], this.Tunnels[j + 1, i + 1, 1], this.Tunnels[j + 1, i + 1, 2]);
-                        Gl.glTexCoord2f(1f - (float) (j - 12) / 12f, ofscur2);
+                        Gl.glTexCoord2f(1f - (j - 12) / 12f, maxsegx);
                         Gl.glVertex3f(this.Tunnels[j, i + 1, 0], this.Tunnels[j, i + 1, 1], this.Tunnels[j, i + 1, 2]);
                     }
                 
@@ -199,10 +196,9 @@ namespace PrisaZo.Scenes.CoreScenes
                 }
             }
 
-            Gl.glBlendFunc(770, 771);
-            Gl.glPolygonMode(1032, 6914);
-            Gl.glEnable(3553);
-            return;
+            Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
+            Gl.glPolygonMode(Gl.GL_FRONT_AND_BACK, Gl.GL_FILL);
+            Gl.glEnable(Gl.GL_TEXTURE_2D);
         }
 
         [ExposedProperty("Clockwise", SubCategory = "Rotate")]

@@ -73,7 +73,7 @@ namespace PrisaZo.Scenes.CoreScenes
 
             mRotate += mBeat;
 
-            mRotate += (float)( iElapsedTime * 10.0f );
+            mRotate += iElapsedTime * 10.0f;
             // Keeps the angle within 360 so the float does not lose precision after long runs.
             mRotate %= 360;
 
@@ -124,8 +124,8 @@ namespace PrisaZo.Scenes.CoreScenes
 
                 // Each strip runs from a sample height at z = -4 down to y = -1 at z = +4, so the
                 // quads form a sheet that follows the waveform.
-                Gl.glVertex3f(-50 + mSpacing * i,        (float)(mAudio[mAudio.AudioLatestUpdateIndex + i] / 500), -4);
-                Gl.glVertex3f(-50 + mSpacing * i + lWidth,        (float)(mAudio[mAudio.AudioLatestUpdateIndex + i] / 500), -4);
+                Gl.glVertex3f(-50 + mSpacing * i, mAudio[mAudio.AudioLatestUpdateIndex + i] / 500, -4);
+                Gl.glVertex3f(-50 + mSpacing * i + lWidth, mAudio[mAudio.AudioLatestUpdateIndex + i] / 500, -4);
                 Gl.glVertex3f(-50 + mSpacing * (i + 1) + lWidth,         -1f, 4);
                 Gl.glVertex3f(-50 + mSpacing * (i + 1),          -1, 4);
 

@@ -47,13 +47,13 @@ namespace PrisaZo.Scenes.Effects
 					Gl.glTexCoord2f(0, 0);
 					// Each tile fills 1/mTilesAcross of the width; with 3 tiles, tile 1 covers
 					// 0.333 to 0.667.
-					Gl.glVertex2f((float)i / (float)mTilesAcross, (float)j / (float)mTilesDown);
+					Gl.glVertex2f(i / (float)mTilesAcross, j / (float)mTilesDown);
 					Gl.glTexCoord2f(0, 1);
-					Gl.glVertex2f((float)i / (float)mTilesAcross, (float)(j + 1) / (float)mTilesDown);
+					Gl.glVertex2f(i / (float)mTilesAcross, (j + 1) / (float)mTilesDown);
 					Gl.glTexCoord2f(1, 1);
-					Gl.glVertex2f((float)(i + 1) / (float)mTilesAcross, (float)(j + 1) / (float)mTilesDown);
+					Gl.glVertex2f((i + 1) / (float)mTilesAcross, (j + 1) / (float)mTilesDown);
 					Gl.glTexCoord2f(1, 0);
-					Gl.glVertex2f((float)(i + 1) / (float)mTilesAcross, (float)j / (float)mTilesDown);
+					Gl.glVertex2f((i + 1) / (float)mTilesAcross, j / (float)mTilesDown);
 				}
 			}
 			Gl.glEnd();

@@ -31,7 +31,7 @@ namespace PrisaZo.Scenes.Media
                 // In OnBeat mode every new beat resets the angle to a random whole degree from 0
                 // to 359, which discards the rotation built up so far.
                 if (mAudio.BeatProcessor.IsNewBeat(mRenderer.FrameIndex))
-                    mRotate = (float)(mRandom.Next(360));
+                    mRotate = mRandom.Next(360);
             }
 
             // BeatZoom is divided by 600 to keep the beat kick small. For example, with a BeatZoom

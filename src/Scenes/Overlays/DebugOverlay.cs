@@ -124,7 +124,7 @@ namespace PrisaZo.Scenes.Overlays
             // every 4th sample is drawn. Max(1, ...) keeps the step positive when there are fewer
             // samples than pixels.
             int samples = Math.Max(1, mAudio.Length / iWidth);
-            float dx = (float)iWidth / (float)mAudio.Length;
+            float dx = iWidth / (float)mAudio.Length;
 
             Gl.glBegin(Gl.GL_LINE_STRIP);
             for (int i = 0; i < mAudio.Length; i += samples)
@@ -156,12 +156,12 @@ namespace PrisaZo.Scenes.Overlays
                 scale = 1.0f / max;
 
             int samples = Math.Max(1, fft.Length / iWidth);
-            float dx = (float)iWidth / (float)fft.Length;
+            float dx = iWidth / (float)fft.Length;
             Gl.glBegin(Gl.GL_LINE_STRIP);
             for (int i = 0; i < fft.Length; i += samples)
             {
                 // A value of 0 maps to the bottom of the box and the maximum maps to its top edge.
-                Gl.glVertex2f(iLeft + (dx * i), iTop + (iHeight * (-1.0f + (float)fft[i] * scale)));
+                Gl.glVertex2f(iLeft + (dx * i), iTop + (iHeight * (-1.0f + fft[i] * scale)));
             }
             Gl.glEnd();
         }
@@ -255,7 +255,7 @@ namespace PrisaZo.Scenes.Overlays
             // Shrinks every thumbnail by the same factor when their natural widths exceed the row.
             // It never enlarges them. With no initialised textures maxWidth is 0, the ratio is
             // infinite, and scale becomes 1.
-            float scale = Math.Min(1.0f, (float)iWidth / (float)maxWidth);
+            float scale = Math.Min(1.0f, iWidth / (float)maxWidth);
 
             int currLeft = iLeft;
             for (int i = 0; i < targets.Length; ++i)
@@ -300,7 +300,7 @@ namespace PrisaZo.Scenes.Overlays
                 }
             }
 
-            float scale = Math.Min(1.0f, (float)iWidth / (float)maxWidth);
+            float scale = Math.Min(1.0f, iWidth / (float)maxWidth);
 
             int currLeft = iLeft;
             for (int i = 0; i < targets.Length; ++i)

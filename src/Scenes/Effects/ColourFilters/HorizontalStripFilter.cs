@@ -44,10 +44,10 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
                 // NumberOfStrips.
                 if ((i % 2 == 1 && !mInvert) || (i % 2 == 0 && mInvert))
                 {
-                    Gl.glVertex2f(0, (float)(i) / (float)(num));
-                    Gl.glVertex2f(0, (float)(i + 1) / (float)(num));
-                    Gl.glVertex2f(1, (float)(i + 1) / (float)(num));
-                    Gl.glVertex2f(1, (float)(i) / (float)(num));
+                    Gl.glVertex2f(0, i / (float)(num));
+                    Gl.glVertex2f(0, (i + 1) / (float)(num));
+                    Gl.glVertex2f(1, (i + 1) / (float)(num));
+                    Gl.glVertex2f(1, i / (float)(num));
                 }
             }
 

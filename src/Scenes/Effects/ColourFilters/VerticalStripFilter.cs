@@ -41,10 +41,10 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
                 // three strips.
                 if ((i % 2 == 1 && !mInvert) || (i % 2 == 0 && mInvert))
                 {
-                    Gl.glVertex2f((float)i / (float)iSubs, 0);
-                    Gl.glVertex2f((float)i / (float)iSubs, 1);
-                    Gl.glVertex2f((float)(i + 1) / (float)iSubs, 1);
-                    Gl.glVertex2f((float)(i + 1) / (float)iSubs, 0);
+                    Gl.glVertex2f(i / (float)iSubs, 0);
+                    Gl.glVertex2f(i / (float)iSubs, 1);
+                    Gl.glVertex2f((i + 1) / (float)iSubs, 1);
+                    Gl.glVertex2f((i + 1) / (float)iSubs, 0);
                 }
             }
             Gl.glEnd();
