@@ -155,10 +155,10 @@ namespace PrisaZo.Scenes.CoreScenes
 							maxsegx=maxsegx%1.0f;
 							if(maxsegx<minsegx)
 							{
-								// Pebble is the fraction along the segment where the texture v
+								// ratio is the fraction along the segment where the texture v
 								// coordinate wraps. The quad is split there, so v runs from
 								// minsegx up to 1 and then from 0 up to maxsegx.
-								float Pebble=(1.0f-minsegx)/(1.0f-minsegx+maxsegx);
+								float ratio=(1.0f-minsegx)/(1.0f-minsegx+maxsegx);
 							
 								Gl.glPushMatrix();
             	Gl.glBegin(Gl.GL_QUADS);
@@ -175,9 +175,9 @@ namespace PrisaZo.Scenes.CoreScenes
                 Gl.glVertex3f( Tunnels[pngon+1,depth,0],Tunnels[pngon+1,depth,1],Tunnels[pngon+1,depth,2]);
 
 								float[] point0={
-												Tunnels[pngon+1,depth,0]+Pebble*(Tunnels[pngon+1,depth+1,0]-Tunnels[pngon+1,depth,0]),
-												Tunnels[pngon+1,depth,1]+Pebble*(Tunnels[pngon+1,depth+1,1]-Tunnels[pngon+1,depth,1]),
-												Tunnels[pngon+1,depth,2]+Pebble*(Tunnels[pngon+1,depth+1,2]-Tunnels[pngon+1,depth,2]),
+												Tunnels[pngon+1,depth,0]+ratio*(Tunnels[pngon+1,depth+1,0]-Tunnels[pngon+1,depth,0]),
+												Tunnels[pngon+1,depth,1]+ratio*(Tunnels[pngon+1,depth+1,1]-Tunnels[pngon+1,depth,1]),
+												Tunnels[pngon+1,depth,2]+ratio*(Tunnels[pngon+1,depth+1,2]-Tunnels[pngon+1,depth,2]),
 								};
 
 
@@ -185,9 +185,9 @@ namespace PrisaZo.Scenes.CoreScenes
                 Gl.glVertex3fv( point0);
 
 								float[] point1={
-												Tunnels[pngon,depth,0]+Pebble*(Tunnels[pngon,depth+1,0]-Tunnels[pngon,depth,0]),
-												Tunnels[pngon,depth,1]+Pebble*(Tunnels[pngon,depth+1,1]-Tunnels[pngon,depth,1]),
-												Tunnels[pngon,depth,2]+Pebble*(Tunnels[pngon,depth+1,2]-Tunnels[pngon,depth,2])
+												Tunnels[pngon,depth,0]+ratio*(Tunnels[pngon,depth+1,0]-Tunnels[pngon,depth,0]),
+												Tunnels[pngon,depth,1]+ratio*(Tunnels[pngon,depth+1,1]-Tunnels[pngon,depth,1]),
+												Tunnels[pngon,depth,2]+ratio*(Tunnels[pngon,depth+1,2]-Tunnels[pngon,depth,2])
 								};
 
 
@@ -228,9 +228,9 @@ namespace PrisaZo.Scenes.CoreScenes
                 Gl.glVertex3f( Tunnels[pngon+1,depth,0],Tunnels[pngon+1,depth,1],Tunnels[pngon+1,depth,2]);
 
 								float[] point0={
-												Tunnels[pngon+1,depth,0]+Pebble*(Tunnels[pngon+1,depth+1,0]-Tunnels[pngon+1,depth,0]),
-												Tunnels[pngon+1,depth,1]+Pebble*(Tunnels[pngon+1,depth+1,1]-Tunnels[pngon+1,depth,1]),
-												Tunnels[pngon+1,depth,2]+Pebble*(Tunnels[pngon+1,depth+1,2]-Tunnels[pngon+1,depth,2]),
+												Tunnels[pngon+1,depth,0]+ratio*(Tunnels[pngon+1,depth+1,0]-Tunnels[pngon+1,depth,0]),
+												Tunnels[pngon+1,depth,1]+ratio*(Tunnels[pngon+1,depth+1,1]-Tunnels[pngon+1,depth,1]),
+												Tunnels[pngon+1,depth,2]+ratio*(Tunnels[pngon+1,depth+1,2]-Tunnels[pngon+1,depth,2]),
 								};
 
 
@@ -238,9 +238,9 @@ namespace PrisaZo.Scenes.CoreScenes
                 Gl.glVertex3fv( point0);
 
 								float[] point1={
-												Tunnels[pngon,depth,0]+Pebble*(Tunnels[pngon,depth+1,0]-Tunnels[pngon,depth,0]),
-												Tunnels[pngon,depth,1]+Pebble*(Tunnels[pngon,depth+1,1]-Tunnels[pngon,depth,1]),
-												Tunnels[pngon,depth,2]+Pebble*(Tunnels[pngon,depth+1,2]-Tunnels[pngon,depth,2])
+												Tunnels[pngon,depth,0]+ratio*(Tunnels[pngon,depth+1,0]-Tunnels[pngon,depth,0]),
+												Tunnels[pngon,depth,1]+ratio*(Tunnels[pngon,depth+1,1]-Tunnels[pngon,depth,1]),
+												Tunnels[pngon,depth,2]+ratio*(Tunnels[pngon,depth+1,2]-Tunnels[pngon,depth,2])
 								};
 
 

@@ -116,11 +116,11 @@ namespace PrisaZo.Scenes.Effects
 
                 // we need ndy > ny so whe always draw the same texture (and not one at the top and one at the bottom,
                 // so we correct here firstly...
-                float tnescale = 0f;
+                float ratio = 0f;
 
                 if (ndy < ny)
                 {
-                    tnescale = (1 - ny) / (1 - (ny) + ndy);
+                    ratio = (1 - ny) / (1 - (ny) + ndy);
                 }
 
                 #endregion
@@ -142,17 +142,17 @@ namespace PrisaZo.Scenes.Effects
                         Gl.glVertex3f(Tunnels[j + 1, i, 0], Tunnels[j + 1, i, 1], Tunnels[j + 1, i, 2]);
 
                         float[] tmp = {
-						Tunnels[j+1, i, 0] + tnescale * (Tunnels[j+1, i+1, 0] - Tunnels[j+1, i, 0]),
-						Tunnels[j+1, i, 1] + tnescale * (Tunnels[j+1, i+1, 1] - Tunnels[j+1, i, 1]),
-						Tunnels[j+1, i, 2] + tnescale * (Tunnels[j+1, i+1, 2] - Tunnels[j+1, i, 2])};
+						Tunnels[j+1, i, 0] + ratio * (Tunnels[j+1, i+1, 0] - Tunnels[j+1, i, 0]),
+						Tunnels[j+1, i, 1] + ratio * (Tunnels[j+1, i+1, 1] - Tunnels[j+1, i, 1]),
+						Tunnels[j+1, i, 2] + ratio * (Tunnels[j+1, i+1, 2] - Tunnels[j+1, i, 2])};
 
                         Gl.glTexCoord2f((j + 1) / 12.0f, 1);
                         Gl.glVertex3fv(tmp);
 
                         float[] sTmp = {
-						Tunnels[j, i, 0] + tnescale * (Tunnels[j, i+1, 0] - Tunnels[j, i, 0]),
-						Tunnels[j, i, 1] + tnescale * (Tunnels[j, i+1, 1] - Tunnels[j, i, 1]),
-						Tunnels[j, i, 2] + tnescale * (Tunnels[j, i+1, 2] - Tunnels[j, i, 2])};
+						Tunnels[j, i, 0] + ratio * (Tunnels[j, i+1, 0] - Tunnels[j, i, 0]),
+						Tunnels[j, i, 1] + ratio * (Tunnels[j, i+1, 1] - Tunnels[j, i, 1]),
+						Tunnels[j, i, 2] + ratio * (Tunnels[j, i+1, 2] - Tunnels[j, i, 2])};
 
                         Gl.glTexCoord2f(j / 12.0f, 1);
                         Gl.glVertex3fv(sTmp);
@@ -189,17 +189,17 @@ namespace PrisaZo.Scenes.Effects
 
 
                         float[] tmp = {
-						Tunnels[j+1, i, 0] + tnescale * (Tunnels[j+1, i+1, 0] - Tunnels[j+1, i, 0]),
-						Tunnels[j+1, i, 1] + tnescale * (Tunnels[j+1, i+1, 1] - Tunnels[j+1, i, 1]),
-						Tunnels[j+1, i, 2] + tnescale * (Tunnels[j+1, i+1, 2] - Tunnels[j+1, i, 2])};
+						Tunnels[j+1, i, 0] + ratio * (Tunnels[j+1, i+1, 0] - Tunnels[j+1, i, 0]),
+						Tunnels[j+1, i, 1] + ratio * (Tunnels[j+1, i+1, 1] - Tunnels[j+1, i, 1]),
+						Tunnels[j+1, i, 2] + ratio * (Tunnels[j+1, i+1, 2] - Tunnels[j+1, i, 2])};
 
                         Gl.glTexCoord2f(1.0f - (j - 11) / 12.0f, 1);
                         Gl.glVertex3fv(tmp);
 
                         float[] sTmp = {
-						Tunnels[j, i, 0] + tnescale * (Tunnels[j, i+1, 0] - Tunnels[j, i, 0]),
-						Tunnels[j, i, 1] + tnescale * (Tunnels[j, i+1, 1] - Tunnels[j, i, 1]),
-						Tunnels[j, i, 2] + tnescale * (Tunnels[j, i+1, 2] - Tunnels[j, i, 2])};
+						Tunnels[j, i, 0] + ratio * (Tunnels[j, i+1, 0] - Tunnels[j, i, 0]),
+						Tunnels[j, i, 1] + ratio * (Tunnels[j, i+1, 1] - Tunnels[j, i, 1]),
+						Tunnels[j, i, 2] + ratio * (Tunnels[j, i+1, 2] - Tunnels[j, i, 2])};
 
                         Gl.glTexCoord2f(1.0f - (j - 12) / 12.0f, 1);
                         Gl.glVertex3fv(sTmp);
