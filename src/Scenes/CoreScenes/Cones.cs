@@ -5,10 +5,11 @@ using PrisaZo.Scenes;
 using PrisaZo.Scenes.CoreScenes;
 using PrisaZo.Media;
 using PrisaZo.Utils;
+using PrisaZo.Scenes.Attributes;
 
 namespace PrisaZo.Scenes.CoreScenes
 {
-    [PrisaZo.Scenes.Attributes.SceneInfo("PrisaZo", "Cones", 1f)]
+    [SceneInfo("PrisaZo", "Cones", 1f)]
     class Cones : ABlurryScene
     {
         private float mRotate;
@@ -110,7 +111,7 @@ namespace PrisaZo.Scenes.CoreScenes
         }
 
 
-        [Scenes.Attributes.ExposedProperty("Rainbow", "Whether the scene is multi-colored")]
+        [ExposedProperty("Rainbow", "Whether the scene is multi-colored")]
         public virtual bool Rainbow
         {
             get
@@ -123,7 +124,7 @@ namespace PrisaZo.Scenes.CoreScenes
             }
         }
 
-        [Scenes.Attributes.ExposedProperty("Auto hue", "Whether the color is automatically varied")]
+        [ExposedProperty("Auto hue", "Whether the color is automatically varied")]
         public virtual bool AutoHue
         {
             get
@@ -136,7 +137,7 @@ namespace PrisaZo.Scenes.CoreScenes
             }
         }
 
-        [Scenes.Attributes.ExposedProperty("Colour")]
+        [ExposedProperty("Colour")]
         public virtual Color SceneColor
         {
             get
@@ -153,7 +154,7 @@ namespace PrisaZo.Scenes.CoreScenes
             }
         }
 
-        public override void BuildLogItem(PrisaZo.Utils.LogLineBuilder iBuilder)
+        public override void BuildLogItem(LogLineBuilder iBuilder)
         {
             base.BuildLogItem(iBuilder);
             iBuilder.AppendBool(mRainbow);
@@ -161,7 +162,7 @@ namespace PrisaZo.Scenes.CoreScenes
             iBuilder.AppendColour(mColour);
         }
 
-        public override void FromLogItem(PrisaZo.Utils.LogLine iLogItem)
+        public override void FromLogItem(LogLine iLogItem)
         {
             base.FromLogItem(iLogItem);
             mRainbow = iLogItem.ReadBool();

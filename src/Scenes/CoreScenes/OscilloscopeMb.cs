@@ -2,6 +2,7 @@ using PrisaZo.OpenGl;
 using PrisaZo.Scenes.Attributes;
 using PrisaZo.Scenes.BaseComponents;
 using Tao.OpenGl;
+using PrisaZo.Utils;
 
 namespace PrisaZo.Scenes.CoreScenes
 {
@@ -155,7 +156,7 @@ namespace PrisaZo.Scenes.CoreScenes
 		}
 		#endregion
 		
-		public override void BuildLogItem(PrisaZo.Utils.LogLineBuilder iBuilder)
+		public override void BuildLogItem(LogLineBuilder iBuilder)
 		{
 			// Write order bool, amplitude, line width must match FromLogItem.
 			base.BuildLogItem(iBuilder);
@@ -164,7 +165,7 @@ namespace PrisaZo.Scenes.CoreScenes
 			iBuilder.AppendFloat(BaseLineWidth);
 		}
 
-		public override void FromLogItem(PrisaZo.Utils.LogLine iLogItem)
+		public override void FromLogItem(LogLine iLogItem)
 		{
 			base.FromLogItem(iLogItem);
 			IncreaseWidthOnBeat = iLogItem.ReadBool();

@@ -2,13 +2,14 @@ using PrisaZo.OpenGl;
 using PrisaZo.Scenes.Attributes;
 using System.Drawing;
 using Tao.OpenGl;
+using PrisaZo.Utils;
 
 namespace PrisaZo.Scenes.CoreScenes
 {
 	[SceneInfo("Prisarel", "Point morph", 1)]
 	internal class PointMorph : ABlurryScene
 	{
-		PrisaZo.Utils.Set<SceneRef> mChildren;
+		Set<SceneRef> mChildren;
 		BaseComponents.BPointMorph mBaseMorph = new BaseComponents.BPointMorph();
 		
 		public PointMorph()
@@ -118,7 +119,7 @@ namespace PrisaZo.Scenes.CoreScenes
 			mBaseMorph.Dispose();
 		}
 
-		public override PrisaZo.Utils.Set<SceneRef> Descendants {
+		public override Set<SceneRef> Descendants {
 			get { return mChildren; }
 		}
 	}

@@ -76,8 +76,8 @@ namespace PrisaZo.Scenes.CoreScenes
                 for (int j = 0; j < 33; j++)
                 {                    
                     //juts making the 'circle shape                	
-                	this.Tunnels[i, j, 0] = (3f - j / 11f) * (float) Math.Cos(Math.PI / 12 * i) + 2f * (float) Math.Sin((this.Angle + 2 * j) / 29f) + (float) Math.Cos((this.Angle + 2 * j) / 13f) - 2f * (float) Math.Sin(this.Angle / 29f) - (float) Math.Cos(this.Angle / 13f);
-                	this.Tunnels[i, j, 1] = (3f - j / 11f) * (float) Math.Sin(Math.PI / 12 * i) + 2f * (float) Math.Cos((this.Angle + 2 * j) / 33f) + (float) Math.Sin((this.Angle + 2 * j) / 17f) - 2f * (float) Math.Cos(this.Angle / 33f) - (float) Math.Sin(this.Angle / 17f);
+                	this.Tunnels[i, j, 0] = (3f - j / 11f) * (float) Math.Cos(0.2617993877991494 * i) + 2f * (float) Math.Sin((this.Angle + 2 * j) / 29f) + (float) Math.Cos((this.Angle + 2 * j) / 13f) - 2f * (float) Math.Sin(this.Angle / 29f) - (float) Math.Cos(this.Angle / 13f);
+                	this.Tunnels[i, j, 1] = (3f - j / 11f) * (float) Math.Sin(0.2617993877991494 * i) + 2f * (float) Math.Cos((this.Angle + 2 * j) / 33f) + (float) Math.Sin((this.Angle + 2 * j) / 17f) - 2f * (float) Math.Cos(this.Angle / 33f) - (float) Math.Sin(this.Angle / 17f);
                 	this.Tunnels[i, j, 2] = -j;
                 }
             }

@@ -4,10 +4,11 @@ using PrisaZo.Scenes;
 using PrisaZo.Media;
 using PrisaZo.Utils;
 using PrisaZo.Scenes.CoreScenes;
+using PrisaZo.Scenes.Attributes;
 
 namespace PrisaZo.Scenes.Effects
 {
-    [Scenes.Attributes.SceneInfo("Prisarel", "Jitter", 2)]
+    [SceneInfo("Prisarel", "Jitter", 2)]
     class Jitter : AEffect
     {
         public enum eJitterMode
@@ -127,14 +128,14 @@ namespace PrisaZo.Scenes.Effects
             Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
         }
 
-        [Scenes.Attributes.ExposedProperty("Jitter mode")]
+        [ExposedProperty("Jitter mode")]
         public eJitterMode JitterMode
         {
             get { return mJitterMode; }
             set { mJitterMode = value; }
         }
 
-        [Scenes.Attributes.FloatLimits(Min = 0, Max = 5), Scenes.Attributes.Trackbar(0.1f), PrisaZo.Scenes.Attributes.ExposedProperty("Jitter amount")]
+        [FloatLimits(Min = 0, Max = 5), Trackbar(0.1f), ExposedProperty("Jitter amount")]
         public float JitterAmount
         {
             get
@@ -147,7 +148,7 @@ namespace PrisaZo.Scenes.Effects
             }
         }
 
-        [Scenes.Attributes.ExposedProperty("Number of layers", "The number of jittered layers"), Scenes.Attributes.IntLimits(Min = 1, Max = 30)]
+        [ExposedProperty("Number of layers", "The number of jittered layers"), IntLimits(Min = 1, Max = 30)]
         public int Layers
         {
             get
@@ -166,7 +167,7 @@ namespace PrisaZo.Scenes.Effects
             }
         }
 
-        [Scenes.Attributes.FloatLimits(Min = 0, Max = 1), Scenes.Attributes.Trackbar(0.05f), PrisaZo.Scenes.Attributes.ExposedProperty("Layer alpha", "The alpha value of each layer")]
+        [FloatLimits(Min = 0, Max = 1), Trackbar(0.05f), ExposedProperty("Layer alpha", "The alpha value of each layer")]
         public float Alpha
         {
             get
@@ -179,7 +180,7 @@ namespace PrisaZo.Scenes.Effects
             }
         }
 
-        public override void BuildLogItem(PrisaZo.Utils.LogLineBuilder iBuilder)
+        public override void BuildLogItem(LogLineBuilder iBuilder)
         {
             base.BuildLogItem(iBuilder);
             iBuilder.AppendString(mJitterMode.ToString());
@@ -188,7 +189,7 @@ namespace PrisaZo.Scenes.Effects
             iBuilder.AppendFloat(mAlpha);
         }
 
-        public override void FromLogItem(PrisaZo.Utils.LogLine iLogItem)
+        public override void FromLogItem(LogLine iLogItem)
         {
             base.FromLogItem(iLogItem);
             // Enum.Parse throws if the saved name is not a current member of eJitterMode.

@@ -7,7 +7,7 @@ using PrisaZo.Utils;
 
 namespace PrisaZo.Scenes.Effects
 {
-	[ PrisaZo.Scenes.Attributes.SceneInfo( "Prisarel", "Metaball map", 1.5f ) ]
+	[ SceneInfo( "Prisarel", "Metaball map", 1.5f ) ]
 	class MetaballMap : AEffect
 	{
 		const float mTransparentProb = 0.5f;
@@ -22,31 +22,31 @@ namespace PrisaZo.Scenes.Effects
 		bool mBgAutoHue;
 		bool mFgAutoHue;
 
-		PrisaZo.Scenes.BaseComponents.MetaBallUtils.GridPoint[] mPoints;
+		MetaBallUtils.GridPoint[] mPoints;
 		float mRadControl2 = 0.5f;
 		float mThreshold = 1.0f;
 
-		PrisaZo.Utils.Colour mBgColour = PrisaZo.Utils.Colour.fromHLSa( 1.0f, 1.0f, 1.0f, 1.0f );
-		PrisaZo.Utils.Colour mFgColour = PrisaZo.Utils.Colour.fromHLSa( 1.0f, 1.0f, 1.0f, 1.0f );
+		Colour mBgColour = Colour.fromHLSa( 1.0f, 1.0f, 1.0f, 1.0f );
+		Colour mFgColour = Colour.fromHLSa( 1.0f, 1.0f, 1.0f, 1.0f );
 		float[] mRot = new float[ 3 ];
 		float[] mRotAxis = new float[ 3 ] { 0.3f, 0.5f, 0.58f };
-		PrisaZo.Scenes.BaseComponents.MetaBallUtils.MetaSphere[] mSpheres = new PrisaZo.Scenes.BaseComponents.MetaBallUtils.MetaSphere[ 4 ];
-		PrisaZo.Scenes.BaseComponents.MetaBallUtils.GridCell[] mCells = new PrisaZo.Scenes.BaseComponents.MetaBallUtils.GridCell[ INSIDE.GetLength( 0 ) ];
+		MetaBallUtils.MetaSphere[] mSpheres = new MetaBallUtils.MetaSphere[ 4 ];
+		MetaBallUtils.GridCell[] mCells = new MetaBallUtils.GridCell[ INSIDE.GetLength( 0 ) ];
 
 		public MetaballMap()
 		{
-			mSpheres[ 0 ] = new PrisaZo.Scenes.BaseComponents.MetaBallUtils.MetaSphere( new float[ 3 ] { -0.35f, -0.35f, -0.35f }, 0.15f );
-			mSpheres[ 1 ] = new PrisaZo.Scenes.BaseComponents.MetaBallUtils.MetaSphere( new float[ 3 ] { 0.35f, 0.35f, 0.35f }, 0.1f );
-			mSpheres[ 2 ] = new PrisaZo.Scenes.BaseComponents.MetaBallUtils.MetaSphere( new float[ 3 ] { -0.35f, 0.35f, 0.35f }, 0.1f );
-			mSpheres[ 3 ] = new PrisaZo.Scenes.BaseComponents.MetaBallUtils.MetaSphere( new float[ 3 ] { -0.35f, -0.35f, 0.35f }, 0.1f );
+			mSpheres[ 0 ] = new MetaBallUtils.MetaSphere( new float[ 3 ] { -0.35f, -0.35f, -0.35f }, 0.15f );
+			mSpheres[ 1 ] = new MetaBallUtils.MetaSphere( new float[ 3 ] { 0.35f, 0.35f, 0.35f }, 0.1f );
+			mSpheres[ 2 ] = new MetaBallUtils.MetaSphere( new float[ 3 ] { -0.35f, 0.35f, 0.35f }, 0.1f );
+			mSpheres[ 3 ] = new MetaBallUtils.MetaSphere( new float[ 3 ] { -0.35f, -0.35f, 0.35f }, 0.1f );
 
 			float x = -1;
 			float y = -1;
 			float z = 1;
 			float d = 0.1f;
 
-			PrisaZo.Scenes.BaseComponents.MetaBallUtils.GridPoint[,,] v = new PrisaZo.Scenes.BaseComponents.MetaBallUtils.GridPoint[ mResolution, mResolution, mResolution ];
-			List<PrisaZo.Scenes.BaseComponents.MetaBallUtils.GridPoint> pv = new List<PrisaZo.Scenes.BaseComponents.MetaBallUtils.GridPoint>();
+			MetaBallUtils.GridPoint[,,] v = new MetaBallUtils.GridPoint[ mResolution, mResolution, mResolution ];
+			List<MetaBallUtils.GridPoint> pv = new List<MetaBallUtils.GridPoint>();
 
 			for ( int i = 0; i < INSIDE.GetLength( 0 ); i++ )
 			{
@@ -64,7 +64,7 @@ namespace PrisaZo.Scenes.Effects
 
 							if ( v[ ix, iy, iz ] == null )
 							{
-								v[ ix, iy, iz ] = new PrisaZo.Scenes.BaseComponents.MetaBallUtils.GridPoint( new float[ 3 ] { cx, cy, cz }, 0.0f );
+								v[ ix, iy, iz ] = new MetaBallUtils.GridPoint( new float[ 3 ] { cx, cy, cz }, 0.0f );
 								pv.Add( v[ ix, iy, iz ] );
 							}
 						}
@@ -75,7 +75,7 @@ namespace PrisaZo.Scenes.Effects
 				int i1 = INSIDE[ i, 1 ];
 				int i2 = INSIDE[ i, 2 ];
 
-				PrisaZo.Scenes.BaseComponents.MetaBallUtils.GridPoint[] pointArr = new PrisaZo.Scenes.BaseComponents.MetaBallUtils.GridPoint[ 8 ];
+				MetaBallUtils.GridPoint[] pointArr = new MetaBallUtils.GridPoint[ 8 ];
 				pointArr[ 0 ] = v[ i0, i1, i2 ];
 				pointArr[ 1 ] = v[ i0 + 1, i1, i2 ];
 				pointArr[ 2 ] = v[ i0 + 1, i1, i2 + 1 ];
@@ -85,7 +85,7 @@ namespace PrisaZo.Scenes.Effects
 				pointArr[ 6 ] = v[ i0 + 1, i1 + 1, i2 + 1 ];
 				pointArr[ 7 ] = v[ i0, i1 + 1, i2 + 1 ];
 
-				mCells[ i ] = new PrisaZo.Scenes.BaseComponents.MetaBallUtils.GridCell( pointArr );
+				mCells[ i ] = new MetaBallUtils.GridCell( pointArr );
 			}
 
 			mPoints = pv.ToArray();
@@ -106,7 +106,7 @@ namespace PrisaZo.Scenes.Effects
 			for ( int i = 0; i < mPoints.Length; i++ )
 			{
 
-				mPoints[ i ].mValue = PrisaZo.Scenes.BaseComponents.MetaBallUtils.EvaluateAll( mSpheres, mPoints[ i ].mPoint );
+				mPoints[ i ].mValue = MetaBallUtils.EvaluateAll( mSpheres, mPoints[ i ].mPoint );
 			}
 
 			if ( mAudio.BeatProcessor.IsNewBeat( mRenderer.FrameIndex ) )
@@ -204,59 +204,59 @@ namespace PrisaZo.Scenes.Effects
 			Gl.glBlendFunc( Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA );
 		}
 
-		private void glDrawBalls( PrisaZo.Scenes.BaseComponents.MetaBallUtils.MetaSphere[] iSpheres )
+		private void glDrawBalls( MetaBallUtils.MetaSphere[] iSpheres )
 		{
 			Gl.glBegin( Gl.GL_TRIANGLES );
 			for ( int i = 0; i < mCells.Length; i++ )
 			{
-				PrisaZo.Scenes.BaseComponents.MetaBallUtils.glTriangulateCell( mCells[ i ], mSpheres, mThreshold, true );
+				MetaBallUtils.glTriangulateCell( mCells[ i ], mSpheres, mThreshold, true );
 			}
 			Gl.glEnd();
 		}
 
-		[ PrisaZo.Scenes.Attributes.ExposedProperty( "Show background" ) ]
+		[ ExposedProperty( "Show background" ) ]
 		public bool ShowChildScene
 		{
 			get { return mShowChild; }
 			set { mShowChild = value; }
 		}
 
-		[ PrisaZo.Scenes.Attributes.ExposedProperty( "Transparent" ) ]
+		[ ExposedProperty( "Transparent" ) ]
 		public bool Transparent
 		{
 			get { return mTransparent; }
 			set { mTransparent = value; }
 		}
 
-		[ PrisaZo.Scenes.Attributes.ExposedProperty( "Fg filter colour" ) ]
+		[ ExposedProperty( "Fg filter colour" ) ]
 		public System.Drawing.Color FgHint
 		{
 			get { return mFgColour.SystemColor; }
 			set { mFgColour.SetFromColor( value ); }
 		}
 
-		[ PrisaZo.Scenes.Attributes.ExposedProperty( "Bg filter colour" ) ]
+		[ ExposedProperty( "Bg filter colour" ) ]
 		public System.Drawing.Color BgHint
 		{
 			get { return mBgColour.SystemColor; }
 			set { mBgColour.SetFromColor( value ); }
 		}
 
-		[ PrisaZo.Scenes.Attributes.ExposedProperty( "Fg auto hue" ) ]
+		[ ExposedProperty( "Fg auto hue" ) ]
 		public bool FgAutoHue
 		{
 			get { return mFgAutoHue; }
 			set { mFgAutoHue = value; }
 		}
 
-		[ PrisaZo.Scenes.Attributes.ExposedProperty( "Bg auto hue" ) ]
+		[ ExposedProperty( "Bg auto hue" ) ]
 		public bool BgAutoHue
 		{
 			get { return mBgAutoHue; }
 			set { mBgAutoHue = value; }
 		}
 
-		public override void BuildLogItem( PrisaZo.Utils.LogLineBuilder iBuilder )
+		public override void BuildLogItem( LogLineBuilder iBuilder )
 		{
 			base.BuildLogItem( iBuilder );
 			iBuilder.AppendBool( mShowChild );
@@ -267,7 +267,7 @@ namespace PrisaZo.Scenes.Effects
 			iBuilder.AppendColour( mFgColour );
 		}
 
-		public override void FromLogItem( PrisaZo.Utils.LogLine iLogItem )
+		public override void FromLogItem( LogLine iLogItem )
 		{
 			base.FromLogItem( iLogItem );
 			mShowChild = iLogItem.ReadBool();

@@ -1,4 +1,5 @@
 using PrisaZo.Scenes.Attributes;
+using PrisaZo.Utils;
 
 namespace PrisaZo.Scenes.Transitions
 {
@@ -40,13 +41,13 @@ namespace PrisaZo.Scenes.Transitions
             }
         }
 
-        public override void BuildLogItem(PrisaZo.Utils.LogLineBuilder iBuilder)
+        public override void BuildLogItem(LogLineBuilder iBuilder)
         {
             base.BuildLogItem(iBuilder);
             iBuilder.AppendFloat(mTransitionTime);
         }
 
-        public override void FromLogItem(PrisaZo.Utils.LogLine iLogItem)
+        public override void FromLogItem(LogLine iLogItem)
         {
             base.FromLogItem(iLogItem);
             mTransitionTime = iLogItem.ReadFloat();

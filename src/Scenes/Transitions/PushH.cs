@@ -1,6 +1,7 @@
 using System;
 using PrisaZo.Scenes.Attributes;
 using Tao.OpenGl;
+using PrisaZo.Utils;
 
 namespace PrisaZo.Scenes.Transitions
 {
@@ -102,13 +103,13 @@ namespace PrisaZo.Scenes.Transitions
             }
         }
 
-        public override void BuildLogItem(PrisaZo.Utils.LogLineBuilder iBuilder)
+        public override void BuildLogItem(LogLineBuilder iBuilder)
         {
             base.BuildLogItem(iBuilder);
             iBuilder.AppendBool(mLeftToRight);
         }
 
-        public override void FromLogItem(PrisaZo.Utils.LogLine iLogItem)
+        public override void FromLogItem(LogLine iLogItem)
         {
             base.FromLogItem(iLogItem);
             mLeftToRight = iLogItem.ReadBool();

@@ -1,6 +1,7 @@
 using System;
 using PrisaZo.Scenes.Attributes;
 using Tao.OpenGl;
+using PrisaZo.Utils;
 
 namespace PrisaZo.Scenes.Transitions
 {
@@ -192,7 +193,7 @@ namespace PrisaZo.Scenes.Transitions
         /// <summary>
         /// Log order is strip count, top-to-bottom and then left-to-right, matching FromLogItem.
         /// </summary>
-        public override void BuildLogItem(PrisaZo.Utils.LogLineBuilder iBuilder)
+        public override void BuildLogItem(LogLineBuilder iBuilder)
         {
             base.BuildLogItem(iBuilder);
             iBuilder.AppendInt(mNoStrips);
@@ -200,7 +201,7 @@ namespace PrisaZo.Scenes.Transitions
             iBuilder.AppendBool(mLeftToRight);
         }
 
-        public override void FromLogItem(PrisaZo.Utils.LogLine iLogItem)
+        public override void FromLogItem(LogLine iLogItem)
         {
             base.FromLogItem(iLogItem);
             mNoStrips = iLogItem.ReadInt();

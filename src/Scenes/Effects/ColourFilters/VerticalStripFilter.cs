@@ -2,10 +2,11 @@ using Tao.OpenGl;
 using PrisaZo.Controller;
 using PrisaZo.Utils;
 using PrisaZo.Scenes.CoreScenes;
+using PrisaZo.Scenes.Attributes;
 
 namespace PrisaZo.Scenes.Effects.ColourFilters
 {
-    [PrisaZo.Scenes.Attributes.SceneInfo("Prisarel", "Vertical strips", 0.1f)]
+    [SceneInfo("Prisarel", "Vertical strips", 0.1f)]
     class VerticalStripFilter : ColourFilter
     {
         private int mNumberNegativeStrips = 1;
@@ -54,14 +55,14 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
             glSetDefaultPerspective();
         }
 
-        [Scenes.Attributes.ExposedProperty("Invert", "Inverts the scene")]
+        [ExposedProperty("Invert", "Inverts the scene")]
         public bool Invert
         {
             get { return mInvert; }
             set { mInvert = value; }
         }
 
-        [Scenes.Attributes.ExposedProperty("Number of Strips", "The number of negative strips")]
+        [ExposedProperty("Number of Strips", "The number of negative strips")]
         public int NumberOfStrips
         {
             get
@@ -74,14 +75,14 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
             }
         }
 
-        public override void BuildLogItem(PrisaZo.Utils.LogLineBuilder iBuilder)
+        public override void BuildLogItem(LogLineBuilder iBuilder)
         {
             base.BuildLogItem(iBuilder);
             iBuilder.AppendInt(mNumberNegativeStrips);
             iBuilder.AppendBool(mInvert);
         }
 
-        public override void FromLogItem(PrisaZo.Utils.LogLine iLogItem)
+        public override void FromLogItem(LogLine iLogItem)
         {
             base.FromLogItem(iLogItem);
             mNumberNegativeStrips = iLogItem.ReadInt();
@@ -89,7 +90,7 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
         }
     }
 
-    [PrisaZo.Scenes.Attributes.SceneInfo("Prisarel", "Derived Base", 0f, false)]
+    [SceneInfo("Prisarel", "Derived Base", 0f, false)]
     abstract class DBaseV : VerticalStripFilter
     {
         /// <summary>
@@ -104,7 +105,7 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
         /// Re-declared only to attach the ExposedProperty attribute. The setter comes from the base
         /// class.
         /// </summary>
-        [Scenes.Attributes.ExposedProperty("Preset", "")]
+        [ExposedProperty("Preset", "")]
         public override PrisaZo.Scenes.Effects.ColourFilters.ColourFilter.ePresets Preset
         {
             get
@@ -113,7 +114,7 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
             }
         }
 
-        [Scenes.Attributes.ExposedProperty("Auto hue", "When set, the hue is automatically varied")]
+        [ExposedProperty("Auto hue", "When set, the hue is automatically varied")]
         public override bool AutoHue
         {
             get
@@ -122,7 +123,7 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
             }
         }
 
-        [Scenes.Attributes.ExposedProperty("Colour mode", "")]
+        [ExposedProperty("Colour mode", "")]
         public override PrisaZo.Scenes.Effects.ColourFilters.ColourFilter.eFilterMode FilterMode
         {
             get
@@ -131,7 +132,7 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
             }
         }
 
-        [Scenes.Attributes.ExposedProperty("Colour")]
+        [ExposedProperty("Colour")]
         public override System.Drawing.Color Tint
         {
             get
@@ -142,7 +143,7 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
 
     }
 
-    [PrisaZo.Scenes.Attributes.SceneInfo("Prisarel", "Negative", 0.1f)]
+    [SceneInfo("Prisarel", "Negative", 0.1f)]
     class DNegativeV : DBaseV
     {
         public DNegativeV()
@@ -151,7 +152,7 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
         }
     }
 
-    [PrisaZo.Scenes.Attributes.SceneInfo("Prisarel", "Colour Wheel", 0.1f)]
+    [SceneInfo("Prisarel", "Colour Wheel", 0.1f)]
     class DWheelV : DBaseV
     {
         public DWheelV()
@@ -159,7 +160,7 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
             Preset = ePresets.Colour_Wheel;
         }
     }
-    [PrisaZo.Scenes.Attributes.SceneInfo("Prisarel", "Inverse Colour Wheel", 0.1f)]
+    [SceneInfo("Prisarel", "Inverse Colour Wheel", 0.1f)]
     class DInvWheelV : DBaseV
     {
         public DInvWheelV()
