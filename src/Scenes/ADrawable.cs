@@ -250,8 +250,8 @@ namespace PrisaZo.Scenes
         {
             // Loops over a copy so that mInLinks can change while each reference is retargeted
             // without breaking the enumeration of the live list.
-            List<SceneRef> lCoppiedSceneList = new List<SceneRef>(mInLinks);
-            foreach (SceneRef lIt in lCoppiedSceneList)
+            List<SceneRef> lCopiedSceneList = new List<SceneRef>(mInLinks);
+            foreach (SceneRef lIt in lCopiedSceneList)
                 lIt.SetTarget(null);
             mInLinks.Clear();
             // The counter is zeroed directly. No ActiveStateChange event is raised and nothing is
@@ -462,9 +462,9 @@ namespace PrisaZo.Scenes
         {
             // Same lookup as the constructor: it reads only the given type's own attribute and
             // returns null when there is none.
-            object[] ls_Attribs = iSceneType.GetCustomAttributes(typeof(SceneInfoAttribute), false);
-            if (ls_Attribs.Length > 0)
-                return (SceneInfoAttribute)ls_Attribs[0];
+            object[] lAttribs = iSceneType.GetCustomAttributes(typeof(SceneInfoAttribute), false);
+            if (lAttribs.Length > 0)
+                return (SceneInfoAttribute)lAttribs[0];
             return null;
         }
 

@@ -28,20 +28,20 @@ namespace PrisaZo.Scenes
         /// <summary>
         /// Holds only the root reference, added in the constructor.
         /// </summary>
-        private Set<SceneRef> mDescendents = new Set<SceneRef>();
+        private Set<SceneRef> mDescendants = new Set<SceneRef>();
         private string mPreferredHotkey = "None";
         public override Set<SceneRef> Descendants
         {
             get
             {
-                return mDescendents;
+                return mDescendants;
             }
         }
 
         public Graph()
         {
             mBaseNode = new SceneRef(this);
-            mDescendents.Add(mBaseNode);
+            mDescendants.Add(mBaseNode);
         }
 
         protected override void glDrawScene(int iFrame, float iElapsed)
