@@ -58,9 +58,9 @@ namespace PrisaZo.Gui
         base.ZOrder = value;
         for (int i = 0; i < mChildScenePins.Count; i++)
         {
-          ((Item)mChildScenePins[i]).ZOrder = value;
+          mChildScenePins[i].ZOrder = value;
           for (int a = 0; a < mChildScenePins[i].OutLinks.Count; a++)
-            ((Item)mChildScenePins[i].OutLinks[a]).ZOrder = value;
+            mChildScenePins[i].OutLinks[a].ZOrder = value;
         }
       }
     }
@@ -145,7 +145,7 @@ namespace PrisaZo.Gui
         {
           ExposedPropertyAttribute a = (ExposedPropertyAttribute)atts[0];
           ScenePin pin = new ScenePin(AddFlow, this, (SceneRef)p.GetValue(mWrapped, null));
-          ((Item)pin).Text = a.FriendlyName;
+          pin.Text = a.FriendlyName;
           pin.Parent = this;
           mChildScenePins.Add(pin);
         }

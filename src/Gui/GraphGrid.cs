@@ -189,7 +189,7 @@ namespace PrisaZo.Gui
         // This allows multiple moving
         void GraphGrid_SelectionChange(object sender, SelectionChangeArgs e)
         {
-            for (int i = 0; i < (int)SelectedItems.Count; i++)
+            for (int i = 0; i < SelectedItems.Count; i++)
             {
                 DrawableNode n = SelectedItems[i] as DrawableNode;
                 if (n != null)
@@ -283,40 +283,40 @@ namespace PrisaZo.Gui
         {
             // Image index -1 means no image. Indexes 0 and 1 are the camera and video icons added
             // in Initialise.
-            int tp = -1;
+            int imageIndex = -1;
             if (iDrawable is VideoTexture)
-                tp = 1;
+                imageIndex = 1;
             else if (iDrawable is LiveTexture)
-                tp = 0;
+                imageIndex = 0;
             else if (iDrawable is ImageTexture)
             {
                 string path = ((ImageTexture)iDrawable).Path;
                 if (!mThumbnails.ContainsKey(path))
                 {
                     Image img = new Bitmap(path);
-                    float wrat = (float)img.Width / (float)img.Height;
-                    int twr = 40, tht = 40;
+                    float ratio = img.Width / (float)img.Height;
+                    int thumbWidth = 40, thumbHeight = 40;
 
                     // Scale to fit a 40x40 box while keeping the aspect ratio. For example, an
                     // 800x400 image gives a ratio of 2, so the thumbnail is 40x20.
-                    if (wrat > 1)
-                        tht = (int)(tht / wrat);
+                    if (ratio > 1)
+                        thumbHeight = (int)(thumbHeight / ratio);
                     else
-                        twr = (int)(twr * wrat);
+                        thumbWidth = (int)(thumbWidth * ratio);
 
-                    Image thumb = img.GetThumbnailImage(twr, tht, new Image.GetThumbnailImageAbort(this.DummyMethod), IntPtr.Zero);
+                    Image thumb = img.GetThumbnailImage(thumbWidth, thumbHeight, new Image.GetThumbnailImageAbort(this.DummyMethod), IntPtr.Zero);
                     img.Dispose();
                     mThumbnails[path] = thumb;
                 }
                 if (!Images.Contains(mThumbnails[path]))
                     Images.Add(mThumbnails[path]);
 
-                tp = Images.IndexOf(mThumbnails[path]);
+                imageIndex = Images.IndexOf(mThumbnails[path]);
             }
 
             PointF pos = new PointF(iDrawable.X, iDrawable.Y);
             string label = iDrawable.DrawableName;
-            DrawableNode dr = DrawableNode.GetNode(this, tp, label, iDrawable, pos.X, pos.Y);
+            DrawableNode dr = DrawableNode.GetNode(this, imageIndex, label, iDrawable, pos.X, pos.Y);
             mNodes.Add(iDrawable, dr);
         }
 

@@ -44,7 +44,7 @@ namespace PrisaZo.Gui
 		#region constants
 		/// <summary>
 		/// File names joined to the application data folder path; both are read in MainForm_Load
-		/// and rewritten in Form1_FormClosing.
+		/// and rewritten in MainForm_FormClosing.
 		/// </summary>
 		private const string MEDIA_FILE = "medialibrary.xml";
 		private const string SCENE_FILE = "scenelibrary.xml";
@@ -763,8 +763,8 @@ namespace PrisaZo.Gui
 			this.mMediaTree.ShowNodeToolTips = true;
 			this.mMediaTree.Size = new System.Drawing.Size(173, 231);
 			this.mMediaTree.TabIndex = 0;
-			this.mMediaTree.AfterLabelEdit += new System.Windows.Forms.NodeLabelEditEventHandler(this.treeView2_AfterLabelEdit);
-			this.mMediaTree.MouseDown += new System.Windows.Forms.MouseEventHandler(this.treeView2_MouseDown_1);
+			this.mMediaTree.AfterLabelEdit += new System.Windows.Forms.NodeLabelEditEventHandler(this.mMediaTree_AfterLabelEdit);
+			this.mMediaTree.MouseDown += new System.Windows.Forms.MouseEventHandler(this.mMediaTree_SelectNodeUnderCursor);
 			// 
 			// mPropertyGrid
 			// 
@@ -816,7 +816,7 @@ namespace PrisaZo.Gui
 			this.Text = "Torberel Editor";
 			this.Load += new System.EventHandler(this.MainForm_Load);
 			this.Shown += new System.EventHandler(this.MainForm_Shown);
-			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosing);
+			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MainForm_FormClosing);
 			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.MainForm_KeyDown);
 			this.mMediaMenuStrip.ResumeLayout(false);
 			this.mLaunchToolStrip.ResumeLayout(false);
@@ -866,14 +866,14 @@ namespace PrisaZo.Gui
 		/// </summary>
 		private void MainForm_Load(object sender, EventArgs e)
 		{
-			mComponentTree.ItemDrag += new ItemDragEventHandler(TreeView1_ItemDrag);
-			mMediaTree.ItemDrag += new ItemDragEventHandler(treeView2_ItemDrag);
+			mComponentTree.ItemDrag += new ItemDragEventHandler(mComponentTree_ItemDrag);
+			mMediaTree.ItemDrag += new ItemDragEventHandler(mMediaTree_ItemDrag);
 
 			mComponentTree.AfterSelect += new TreeViewEventHandler(mComponentTree_AfterSelect);
 			mMediaTree.AfterSelect += new TreeViewEventHandler(mMediaTree_AfterSelect);
 			mMediaTree.MouseDown += new MouseEventHandler(mMediaTree_MouseDown);
 			mComponentTree.MouseDown += new MouseEventHandler(mComponentTree_MouseDown);
-			mPropertyGrid.InPlaceCtrlCreated += new PropertyGrid.InPlaceCtrlCreatedEventHandler(propertyGrid1_InPlaceCtrlCreated);
+			mPropertyGrid.InPlaceCtrlCreated += new PropertyGrid.InPlaceCtrlCreatedEventHandler(mPropertyGrid_InPlaceCtrlCreated);
 			
 			try{
 				string lAppDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)+"\\TorbeRel";
@@ -1005,7 +1005,7 @@ namespace PrisaZo.Gui
 		/// this form's canvases, then writes both libraries back. Removing a fresh delegate
 		/// instance works because delegates compare equal by target and method.
 		/// </summary>
-		private void Form1_FormClosing(object sender, FormClosingEventArgs e)
+		private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
 		{
 			Logger.Singleton.NewEvent -= new Logger.LogEvent(Singleton_NewEvent);
 			Launcher.Singleton.CloseWindow();
@@ -1391,7 +1391,7 @@ namespace PrisaZo.Gui
 		/// Makes trackbar and list editors write values to the object while the user drags or
 		/// browses, instead of only when the edit is committed.
 		/// </summary>
-		private void propertyGrid1_InPlaceCtrlCreated(object sender, VisualHint.SmartPropertyGrid.InPlaceCtrlCreatedEventArgs e)
+		private void mPropertyGrid_InPlaceCtrlCreated(object sender, VisualHint.SmartPropertyGrid.InPlaceCtrlCreatedEventArgs e)
 		{
 			if(e.InPlaceCtrl is VisualHint.SmartPropertyGrid.PropInPlaceTrackbar)
 			{
@@ -1410,7 +1410,7 @@ namespace PrisaZo.Gui
 		/// Drags the item's tag object rather than the tree node, so drop targets receive the media
 		/// item itself; folder nodes have no tag and cannot be dragged.
 		/// </summary>
-		private void treeView2_ItemDrag(object sender, ItemDragEventArgs e)
+		private void mMediaTree_ItemDrag(object sender, ItemDragEventArgs e)
 		{
 			TreeNode lNode = e.Item as TreeNode;
 			if(lNode != null && lNode.Tag != null)
@@ -1421,7 +1421,7 @@ namespace PrisaZo.Gui
 		/// As with the media tree, only nodes tagged with a scene entry start a drag, and the entry
 		/// itself is the dragged data.
 		/// </summary>
-		private void TreeView1_ItemDrag(object sender, ItemDragEventArgs e)
+		private void mComponentTree_ItemDrag(object sender, ItemDragEventArgs e)
 		{
 			TreeNode lNode = e.Item as TreeNode;
 			if(lNode != null && lNode.Tag != null)
@@ -1451,7 +1451,7 @@ namespace PrisaZo.Gui
 		/// click of any button, including the right button, select the node under the cursor, which
 		/// mMediaMenuStrip_Opening relies on; a click on empty space selects nothing.
 		/// </summary>
-		private void treeView2_MouseDown_1(object sender, System.Windows.Forms.MouseEventArgs e)
+		private void mMediaTree_SelectNodeUnderCursor(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
 			mMediaTree.SelectedNode = mMediaTree.GetNodeAt(e.X,e.Y);
 		}
@@ -1461,7 +1461,7 @@ namespace PrisaZo.Gui
 		/// item's Name is set and the grid is rebuilt. LabelEdit is switched off again afterwards,
 		/// so only the Rename command can start an edit.
 		/// </summary>
-		private void treeView2_AfterLabelEdit(object sender, System.Windows.Forms.NodeLabelEditEventArgs e)
+		private void mMediaTree_AfterLabelEdit(object sender, System.Windows.Forms.NodeLabelEditEventArgs e)
 		{
 			if(e.Label == null)
 				e.CancelEdit = true;
@@ -1576,7 +1576,7 @@ namespace PrisaZo.Gui
 		}
 		
 		/// <summary>
-		/// Enables label editing just for this edit; treeView2_AfterLabelEdit turns it off again.
+		/// Enables label editing just for this edit; mMediaTree_AfterLabelEdit turns it off again.
 		/// </summary>
 		private void mTabRename_Click(object iSender, EventArgs iArgs)
 		{
@@ -2075,7 +2075,7 @@ namespace PrisaZo.Gui
 			{
 				PropertyEnumerator lProperty = 
 				iGrid.AppendProperty(iRoot,
-				                     (int)1,
+				                     1,
 					                 lName, iScene,
 				                     iProperty.Name, 
 					                 lDescription, 

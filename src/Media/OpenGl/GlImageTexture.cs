@@ -30,7 +30,7 @@ namespace PrisaZo.Media.OpenGl
                 mHeight = mImage.Height;
                 mWidth = mImage.Width;
                 // Width divided by height, for example 1920 / 1080 gives about 1.78.
-                mWidthHeightRatio = (float)mWidth / (float)mHeight;
+                mWidthHeightRatio = mWidth / (float)mHeight;
                 // The bitmap is flipped vertically in place so its rows match OpenGL's bottom-up
                 // texture origin; a bitmap passed to the second constructor is altered the same
                 // way.
@@ -47,7 +47,7 @@ namespace PrisaZo.Media.OpenGl
             mImage = iImage;
             mHeight = mImage.Height;
             mWidth = mImage.Width;
-            mWidthHeightRatio = (float)mWidth / (float)mHeight;
+            mWidthHeightRatio = mWidth / (float)mHeight;
             mImage.RotateFlip(RotateFlipType.Rotate180FlipX);
         }
         public override int Width
