@@ -2,7 +2,6 @@ using System;
 using PrisaZo.Utils;
 using PrisaZo.Scenes.Attributes;
 using Tao.OpenGl;
-using Lassalle.Flow;
 
 namespace PrisaZo.Scenes.CoreScenes
 {

@@ -1,5 +1,4 @@
 using Tao.OpenGl;
-using VisualHint.SmartPropertyGrid;
 using PrisaZo.Utils;
 using PrisaZo.Scenes.Attributes;
 

@@ -1,7 +1,6 @@
 using System;
 
 using Tao.OpenGl;
-using OpenTK.Audio;
 using OpenTK.Audio.OpenAL;
 
 using PrisaZo.Utils;

@@ -9,7 +9,6 @@ using PrisaZo.OpenGl;
 using PrisaZo.Scenes.Attributes;
 using PrisaZo.Scenes.Controllers;
 using Tao.OpenGl;
-using DirectShowLib;
 
 namespace PrisaZo.Scenes.Media
 {
