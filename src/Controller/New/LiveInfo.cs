@@ -1,5 +1,4 @@
 using System;
-using Lassalle.Flow;
 using PrisaZo.Media;
 using DirectShowLib;
 

@@ -1,5 +1,4 @@
 using System;
-using Lassalle.Flow;
 
 namespace PrisaZo.Media.OpenGl
 {
