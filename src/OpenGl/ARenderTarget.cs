@@ -21,7 +21,7 @@ namespace PrisaZo.OpenGl
         {
             mHeight = iHeight;
             mWidth = iWidth;
-            mWidthHeightRatio = ((float)mWidth / (float)mHeight);
+            mWidthHeightRatio = mWidth / (float)mHeight;
         }
 
         #region Properties

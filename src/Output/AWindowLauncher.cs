@@ -1,4 +1,3 @@
-using Lassalle.Flow;
 using System.Windows.Forms;
 using OpenTK;
 

@@ -8,7 +8,6 @@ using OpenTK;
 
 using System.Windows.Forms;
 
-using Lassalle.Flow;
 using PrisaZo.OpenGl;
 using PrisaZo.Utils;
 

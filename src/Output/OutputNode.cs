@@ -1,4 +1,3 @@
-using Lassalle.Flow;
 using PrisaZo.Logging;
 using PrisaZo.Scenes;
 using PrisaZo.Scenes.Controllers;

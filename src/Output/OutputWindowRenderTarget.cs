@@ -20,7 +20,7 @@ namespace PrisaZo.Output
             mWidth = iWidth;
             mHeight = iHeight;
             // A height of 0 gives an infinite or NaN ratio, because this is float division.
-            mWidthHeightRatio = ((float)mWidth) / ((float)mHeight);
+            mWidthHeightRatio = mWidth / (float)mHeight;
         }
     }
 }
