@@ -9,7 +9,6 @@ using PrisaZo.Audio;
 
 using Tao.OpenGl;
 using Tao.OpenAl;
-using Tao.Glfw;
 using Tao.FreeGlut;
 
 namespace PrisaZo
