@@ -110,7 +110,7 @@ namespace PrisaZo.OpenGl
                 
             }
 
-            // Held until the work queues have been drained, so ScheduleWorkOrhogonalGlThread runs
+            // Held until the work queues have been drained, so ScheduleWorkOrthogonalGlThread runs
             // its work inline only between frames.
             mRenderLock.Lock();
             if (renderTarget != null && renderTarget.IsReady)
@@ -505,7 +505,7 @@ namespace PrisaZo.OpenGl
         /// Runs the work immediately if no frame is rendering. Earlier queued work runs first to
         /// keep the order; otherwise the unit waits for the end of the next frame.
         /// </summary>
-        internal void ScheduleWorkOrhogonalGlThread(Delegate iUnit, params object[] iParams)
+        internal void ScheduleWorkOrthogonalGlThread(Delegate iUnit, params object[] iParams)
         {
             bool acquiredLock = mRenderLock.LockIfAvailable();
             if (acquiredLock)
@@ -537,9 +537,9 @@ namespace PrisaZo.OpenGl
         /// <summary>
         /// The same for work that takes no arguments, so callers can hand over a method group.
         /// </summary>
-        internal void ScheduleWorkOrhogonalGlThread(BetweenFramesWorkUnit iUnit)
+        internal void ScheduleWorkOrthogonalGlThread(BetweenFramesWorkUnit iUnit)
         {
-            ScheduleWorkOrhogonalGlThread((Delegate)iUnit);
+            ScheduleWorkOrthogonalGlThread((Delegate)iUnit);
         }
         #endregion
 

@@ -34,19 +34,19 @@ namespace PrisaZo.Scenes
         {
             // The change is applied later on a GL worker thread. Its outcome is reported only
             // through TargetChanged.
-            RenderManager.Singleton.ScheduleWorkOrhogonalGlThread(new UpdateRefDelegate(DoUpdate), iTarget, true, false);
+            RenderManager.Singleton.ScheduleWorkOrthogonalGlThread(new UpdateRefDelegate(DoUpdate), iTarget, true, false);
         }
 
         public void ForceClear()
         {
             // Skips validation, so clearing works even while the parent is active, where
             // SetTarget(null) would fail as not ready.
-            RenderManager.Singleton.ScheduleWorkOrhogonalGlThread(new UpdateRefDelegate(DoUpdate), null, false, false);
+            RenderManager.Singleton.ScheduleWorkOrthogonalGlThread(new UpdateRefDelegate(DoUpdate), null, false, false);
         }
 
         public void SetTargetDisposeOfOld(ADrawable iTarget)
         {
-            RenderManager.Singleton.ScheduleWorkOrhogonalGlThread(new UpdateRefDelegate(DoUpdate), iTarget, true, true);
+            RenderManager.Singleton.ScheduleWorkOrthogonalGlThread(new UpdateRefDelegate(DoUpdate), iTarget, true, true);
         }
 
         private void DoUpdate(ADrawable iReplacement, bool iCheckValidity, bool iDisposeOfOld)

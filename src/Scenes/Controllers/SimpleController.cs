@@ -86,11 +86,11 @@ namespace PrisaZo.Scenes.Controllers
                 // Disposal is scheduled on the renderer's GL thread rather than run here. The
                 // transition, its old scene and, for an effect, the effect's child are all
                 // released.
-                mRenderer.ScheduleWorkOrhogonalGlThread(mTrans.Dispose);
+                mRenderer.ScheduleWorkOrthogonalGlThread(mTrans.Dispose);
 
-                 mRenderer.ScheduleWorkOrhogonalGlThread(mTrans.OldScene.Target.Dispose);
+                 mRenderer.ScheduleWorkOrthogonalGlThread(mTrans.OldScene.Target.Dispose);
                  if(mTrans.OldScene.Target is AEffect)
-                     mRenderer.ScheduleWorkOrhogonalGlThread(((AEffect)mTrans.OldScene.Target).Child.Target.Dispose);
+                     mRenderer.ScheduleWorkOrthogonalGlThread(((AEffect)mTrans.OldScene.Target).Child.Target.Dispose);
             }
         }
 
