@@ -24,7 +24,7 @@ namespace PrisaZo.Controller.New
             if (exists)
                 mErrorCode = 0;
             else
-                mErrorCode = 1;
+                mErrorCode = AvException.FILE_NOT_FOUND;
         }
 
         public ImageInfo() { }
@@ -35,7 +35,7 @@ namespace PrisaZo.Controller.New
 
             // Only codes 0 and 1 are toggled by the file's existence. Any other error code is left
             // as it is.
-            if (ErrorCode == 1)
+            if (ErrorCode == AvException.FILE_NOT_FOUND)
             {
                 if (exists)
                     ErrorCode = 0;
@@ -43,7 +43,7 @@ namespace PrisaZo.Controller.New
             else if (ErrorCode == 0)
             {
                 if (!exists)
-                    ErrorCode = 1;
+                    ErrorCode = AvException.FILE_NOT_FOUND;
             }
         }
 

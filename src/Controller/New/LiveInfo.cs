@@ -34,7 +34,7 @@ namespace PrisaZo.Controller.New
             }
             else
             {
-                mErrorCode = 2;
+                mErrorCode = AvException.DEVICE_NOT_FOUND;
             }
         }
         public LiveInfo()
@@ -62,13 +62,13 @@ namespace PrisaZo.Controller.New
         public override void UpdateErrorCode()
         {
             bool lExists = TextureLoader.Singleton.DoesStreamExist(mPath);
-            if (ErrorCode == 2 && lExists)
+            if (ErrorCode == AvException.DEVICE_NOT_FOUND && lExists)
             {
                 ErrorCode = 0;
             }
             if (ErrorCode == 0 && !lExists)
             {
-                ErrorCode = 2;
+                ErrorCode = AvException.DEVICE_NOT_FOUND;
             }
         }
 

@@ -19,7 +19,7 @@ namespace PrisaZo.Controller.New
       if (exists)
         mErrorCode = 0;
       else
-        mErrorCode = 1;
+        mErrorCode = AvException.FILE_NOT_FOUND;
     }
 
     public VideoInfo() { }
@@ -58,10 +58,10 @@ namespace PrisaZo.Controller.New
     public override void UpdateErrorCode()
     {
       bool exists = System.IO.File.Exists(mPath);
-      if (ErrorCode == 1 && exists)
+      if (ErrorCode == AvException.FILE_NOT_FOUND && exists)
         ErrorCode = 0;
       else if (ErrorCode == 0 && !exists)
-        ErrorCode = 1;
+        ErrorCode = AvException.FILE_NOT_FOUND;
     }
     #endregion
   }

@@ -23,7 +23,7 @@ namespace PrisaZo.Media.OpenGl
             : base(new FileInfo(iFileName).Name, iFileName)
         {
             if (!File.Exists(iFileName))
-                throw new MediaException("File not found : " + new FileInfo(iFileName).Name, 1);
+                throw new MediaException("File not found : " + new FileInfo(iFileName).Name, AvException.FILE_NOT_FOUND);
             try
             {
                 mImage = new Bitmap(iFileName);
@@ -38,7 +38,7 @@ namespace PrisaZo.Media.OpenGl
             }
             catch (Exception ex)
             {
-                throw new MediaException("Failed to load image file : " + new FileInfo(iFileName).Name + ". Are you sure this is a vaild image file?", 4);
+                throw new MediaException("Failed to load image file : " + new FileInfo(iFileName).Name + ". Are you sure this is a vaild image file?", AvException.UNRECOGNISED_FORMAT);
             }
         }
         internal GlImageTexture(string iName, Bitmap iImage)
