@@ -1870,16 +1870,16 @@ namespace PrisaZo.Gui
 				int lIndex = lProperties.Count;
 				foreach(PropertyInfo lInfo in lType.GetProperties(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public))
 				{
-					PropertyInfo lInfo2 = null;
+					PropertyInfo lCollectedInfo = null;
 					for(int i=0;i<lProperties.Count;i++)
 					{
 						if(lProperties[i].Name == lInfo.Name)
 						{
-							lInfo2 = lProperties[i];
+							lCollectedInfo = lProperties[i];
 							break;
 						}
 					}
-					if(lInfo2 == null)
+					if(lCollectedInfo == null)
 					{
 						lProperties.Insert(lIndex, lInfo);
 					}else
@@ -1887,9 +1887,9 @@ namespace PrisaZo.Gui
 						// A name already collected from a derived type keeps the derived
 						// PropertyInfo but moves to the base type's slot, so overridden properties
 						// appear where the base declares them.
-						lProperties.Remove(lInfo2);
+						lProperties.Remove(lCollectedInfo);
 						lIndex--;
-						lProperties.Insert(lIndex, lInfo2);
+						lProperties.Insert(lIndex, lCollectedInfo);
 					}
 				}
 				lType = lType.BaseType;
@@ -1953,23 +1953,23 @@ namespace PrisaZo.Gui
 		/// </summary>
 		private PropertyEnumerator AddProperty(PropertyGrid iGrid, PropertyEnumerator iRoot,
 		                                       Object iScene,
-                                               String lName,
-                                               String lDescription,
+                                               String iName,
+                                               String iDescription,
 		                                       PropertyInfo iProperty)
 		{
 			Type lType = iProperty.PropertyType;
 			if(lType.IsEnum)
 			{
-				PropertyEnumerator lProperty = iGrid.AppendProperty(iRoot, 1, lName,
+				PropertyEnumerator lProperty = iGrid.AppendProperty(iRoot, 1, iName,
 				                                iScene, iProperty.Name, 
-				                                lDescription);
+				                                iDescription);
 				lProperty.Property.Feel = iGrid.GetRegisteredFeel("list");
 				return lProperty;
 			}else if(lType.IsAssignableFrom(typeof(bool)))
 			{
-				PropertyEnumerator lProperty = iGrid.AppendProperty(iRoot, 1, lName,
+				PropertyEnumerator lProperty = iGrid.AppendProperty(iRoot, 1, iName,
 				                                			iScene, iProperty.Name, 
-				                                			lDescription);
+				                                			iDescription);
 				lProperty.Property.Feel = iGrid.GetRegisteredFeel("checkbox");
                 				lProperty.Property.Look = new PropertyCheckboxLook(); 
 				return lProperty;
@@ -1980,13 +1980,13 @@ namespace PrisaZo.Gui
 				FloatLimitsAttribute lFloatLimits = (FloatLimitsAttribute)GetAttribute(iProperty, typeof(FloatLimitsAttribute));
 				if(lTrackBar != null && lFloatLimits != null)
 				{
-					lProperty = iGrid.AppendProperty(iRoot, 1, lName, iScene, iProperty.Name, 
-				                           lDescription, new Attribute[]{lTrackBar});
+					lProperty = iGrid.AppendProperty(iRoot, 1, iName, iScene, iProperty.Name, 
+				                           iDescription, new Attribute[]{lTrackBar});
 					lProperty.Property.Feel = iGrid.GetRegisteredFeel("trackbar");
 				}else
 				{
-					lProperty = iGrid.AppendProperty(iRoot, 1, lName, iScene, iProperty.Name, 
-				                           lDescription);
+					lProperty = iGrid.AppendProperty(iRoot, 1, iName, iScene, iProperty.Name, 
+				                           iDescription);
 				}
 				// Adds a validator for the range; with the grid's IgnoreAndRestore mode,
 				// out-of-range input is discarded. The bounds are also appended to the
@@ -2032,13 +2032,13 @@ namespace PrisaZo.Gui
 				IntLimitsAttribute lIntLimits = (IntLimitsAttribute)GetAttribute(iProperty, typeof(IntLimitsAttribute));
 				if(lTrackBar != null && lIntLimits != null)
 				{
-					lProperty = iGrid.AppendProperty(iRoot, 1, lName, iScene, iProperty.Name, 
-				                           lDescription, new Attribute[]{lTrackBar});
+					lProperty = iGrid.AppendProperty(iRoot, 1, iName, iScene, iProperty.Name, 
+				                           iDescription, new Attribute[]{lTrackBar});
 					lProperty.Property.Feel = iGrid.GetRegisteredFeel("trackbar");
 				}else
 				{
-					lProperty = iGrid.AppendProperty(iRoot, 1, lName, iScene, iProperty.Name, 
-				                           lDescription);
+					lProperty = iGrid.AppendProperty(iRoot, 1, iName, iScene, iProperty.Name, 
+				                           iDescription);
 				}
 				if(lIntLimits != null)
 				{
@@ -2076,31 +2076,31 @@ namespace PrisaZo.Gui
 				PropertyEnumerator lProperty = 
 				iGrid.AppendProperty(iRoot,
 				                     1,
-					                 lName, iScene,
+					                 iName, iScene,
 				                     iProperty.Name, 
-					                 lDescription, 
+					                 iDescription, 
 					                 new Attribute[]{new PropertyDropDownContentAttribute(typeof(AvisColorPicker))});
 				lProperty.Property.Feel = iGrid.GetRegisteredFeel("list");
 				lProperty.Property.Look = new PropertyAlphaColorLook(); 			
 				return lProperty;
 			}else if(typeof(string).IsAssignableFrom(lType))
 			{
-				PropertyEnumerator lProperty = iGrid.AppendProperty(iRoot, 1, lName,
+				PropertyEnumerator lProperty = iGrid.AppendProperty(iRoot, 1, iName,
 				                                			iScene, iProperty.Name, 
-				                                			lDescription);
+				                                			iDescription);
 				return lProperty;
 			}else if(typeof(object).IsAssignableFrom(lType))
 			{
-				PropertyEnumerator lSubCategory = iGrid.AppendSubCategory(iRoot, 1, lName);
+				PropertyEnumerator lSubCategory = iGrid.AppendSubCategory(iRoot, 1, iName);
 				
-				PopulatePropertyGrid(iGrid, lSubCategory, iProperty.GetValue(iScene,null), lName);
+				PopulatePropertyGrid(iGrid, lSubCategory, iProperty.GetValue(iScene,null), iName);
 				
 				return lSubCategory;
 			}else
 			{
-				PropertyEnumerator lProperty = iGrid.AppendProperty(iRoot, 1, lName,
+				PropertyEnumerator lProperty = iGrid.AppendProperty(iRoot, 1, iName,
 				                                			iScene, iProperty.Name, 
-				                                			lDescription);
+				                                			iDescription);
 				return lProperty;
 			}
 		}
