@@ -8,16 +8,16 @@ namespace PrisaZo.Utils
     /// </summary>
     public class Serialiser
     {
-        public void Serialise(StreamWriter lStream, List<ADrawable> iScenes)
+        public void Serialise(StreamWriter iStream, List<ADrawable> iScenes)
         {
-            foreach (PrisaZo.Scenes.ADrawable lCurrentScene in iScenes)
+            foreach (ADrawable lCurrentScene in iScenes)
             {
                 LogLineBuilder lBuilder = new LogLineBuilder();
                 lBuilder.AppendInt(lCurrentScene.Uid);
                 // The full type name lets the reader recreate the scene class by reflection.
                 lBuilder.AppendString(lCurrentScene.GetType().AssemblyQualifiedName);
                 lCurrentScene.BuildLogItem(lBuilder);
-                lStream.WriteLine(lBuilder);
+                iStream.WriteLine(lBuilder);
             }
         }
     }
