@@ -160,7 +160,7 @@ namespace PrisaZo.Scenes
 
             // Save node container to file
             iSerializer.BeginSection("DRAWABLES");
-            foreach (PrisaZo.Scenes.ADrawable lCurrentScene in mNodes)
+            foreach (ADrawable lCurrentScene in mNodes)
             {
                 LogLineBuilder lBuilder = new LogLineBuilder();
                 lBuilder.AppendInt(lCurrentScene.Uid);
