@@ -165,7 +165,7 @@ namespace PrisaZo.Scenes
         private bool mDisposed = false;
 
         /// <summary>
-        /// Releases unmanaged resources and performs other cleanup operations before the <see cref="PrisaZo.Scenes.ADrawable"/> is reclaimed by garbage collection.
+        /// Releases unmanaged resources and performs other cleanup operations before the <see cref="ADrawable"/> is reclaimed by garbage collection.
         /// </summary>
         ~ADrawable()
         {

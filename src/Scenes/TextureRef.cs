@@ -5,13 +5,13 @@ namespace PrisaZo.Scenes
 	/// <summary>
 	/// A scene reference that only accepts textures as its target.
 	/// </summary>
-	class TextureRef : PrisaZo.Scenes.SceneRef
+	class TextureRef : SceneRef
 	{
 		public TextureRef(IParentNode iParent) : base(iParent)
 		{
 		}
 
-		protected override SceneRef.eSetResult CheckValidity(PrisaZo.Scenes.ADrawable iTarget)
+		protected override SceneRef.eSetResult CheckValidity(ADrawable iTarget)
 		{
 			if (iTarget is ATexture)
 			{

@@ -106,7 +106,7 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
         /// class.
         /// </summary>
         [ExposedProperty("Preset", "")]
-        public override PrisaZo.Scenes.Effects.ColourFilters.ColourFilter.ePresets Preset
+        public override ePresets Preset
         {
             get
             {
@@ -124,7 +124,7 @@ namespace PrisaZo.Scenes.Effects.ColourFilters
         }
 
         [ExposedProperty("Colour mode", "")]
-        public override PrisaZo.Scenes.Effects.ColourFilters.ColourFilter.eFilterMode FilterMode
+        public override eFilterMode FilterMode
         {
             get
             {
