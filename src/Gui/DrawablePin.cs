@@ -24,7 +24,7 @@ namespace PrisaZo.Gui
             iFlow.Nodes.Add(this);
         }
 
-        void mSceneRef_TargetChanged(SceneRef iSender, SceneRef.eSetResult iResult, PrisaZo.Scenes.ADrawable iTarget)
+        void mSceneRef_TargetChanged(SceneRef iSender, SceneRef.eSetResult iResult, ADrawable iTarget)
         {
             if (iResult == SceneRef.eSetResult.SUCCESS)
             {

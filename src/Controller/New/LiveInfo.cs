@@ -1,6 +1,7 @@
 using System;
 using PrisaZo.Media;
 using DirectShowLib;
+using PrisaZo.Scenes.Attributes;
 
 namespace PrisaZo.Controller.New
 {
@@ -76,12 +77,12 @@ namespace PrisaZo.Controller.New
 
         #region Public properties
 
-        [PrisaZo.Scenes.Attributes.ReadOnly]
-        [PrisaZo.Scenes.Attributes.ExposedProperty("Path")]
+        [ReadOnly]
+        [ExposedProperty("Path")]
         public string Path { get { return mPath; } set { mPath = value; } }
 
-        [PrisaZo.Scenes.Attributes.ReadOnly]
-        [PrisaZo.Scenes.Attributes.ExposedProperty("Source name")]
+        [ReadOnly]
+        [ExposedProperty("Source name")]
         public String FullName
         {
             get { return mFullName; }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using PrisaZo.Scenes;
 using PrisaZo.Media;
+using PrisaZo.Media.Directshow;
 using PrisaZo.Utils;
 using System.IO;
 using System.Xml.Serialization;
@@ -242,7 +243,7 @@ namespace PrisaZo.Controller.New
 		{	
 			if( iSource.Count == 0 )
 			{
-				throw new PrisaZo.Media.Directshow.MediaException("No media item of the specified type is available", AvException.NO_AVAILABLE_OBJECT);
+				throw new MediaException("No media item of the specified type is available", AvException.NO_AVAILABLE_OBJECT);
 			}
 			else if( iSource.Count == 1 )
 			{
@@ -258,7 +259,7 @@ namespace PrisaZo.Controller.New
 		{
 			if( iSource.Count == 0 )
 			{
-				throw new PrisaZo.Media.Directshow.MediaException("No media item of the specified type is available",AvException.NO_AVAILABLE_OBJECT);
+				throw new MediaException("No media item of the specified type is available",AvException.NO_AVAILABLE_OBJECT);
 			}
 			else if( iSource.Count == 1 )
 			{
