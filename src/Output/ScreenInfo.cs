@@ -22,7 +22,7 @@ namespace PrisaZo.Output
 
             // Strip leading backslashes and dots, so a device name such as "\\.\DISPLAY1" becomes
             // "DISPLAY1" before the case change.
-            while(name.StartsWith(@"\") || name.StartsWith(@".") || name.StartsWith(@"."))
+            while(name.StartsWith(@"\") || name.StartsWith(@"."))
                 name = name.Remove(0, 1);
 
             // Keep the first character as it is and lower-case the rest, so "DISPLAY1" becomes
