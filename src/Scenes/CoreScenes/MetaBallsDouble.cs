@@ -60,7 +60,7 @@ namespace PrisaZo.Scenes.CoreScenes
 
         #endregion
 
-        #region Private Mathods
+        #region Private Methods
 
         internal override void glDrawBalls(MetaBallUtils.MetaSphere[] iSpheres)
         {
